@@ -1,0 +1,7 @@
+namespace GalsaNia.UnityPlugins.Game.Behaviours
+{
+    internal interface ISetStatusBySceneObject
+    {
+        void SetStatus(bool status);
+    }
+}

@@ -1,0 +1,8 @@
+namespace GalsaNia.UnityPlugins.Game.Behaviours.Util
+{
+    public enum MaterialAnimationType
+    {
+        Float,
+        Color
+    }
+}

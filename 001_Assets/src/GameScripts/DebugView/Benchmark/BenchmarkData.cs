@@ -1,0 +1,4 @@
+namespace GalsaNia.UnityPlugins.Game.DebugView.Benchmark
+{
+    public delegate void BenchmarkEventHandler(BenchmarkData data);
+}

@@ -1,0 +1,7 @@
+namespace GalsaNia.UnityPlugins.Game.ResourceData
+{
+    public interface LoadRequest
+    {
+        bool Update();
+    }
+}

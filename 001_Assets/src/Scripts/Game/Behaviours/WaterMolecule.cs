@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace GalsaNia.UnityPlugins.Game.Behaviours
+{
+    class WaterMolecule
+    {
+        public Vector3 position, velocity;
+        public float birthtime, lifetime;
+    }
+}

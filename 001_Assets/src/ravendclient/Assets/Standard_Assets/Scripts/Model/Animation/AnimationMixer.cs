@@ -1,0 +1,9 @@
+namespace GalsaNia.UnityPlugins.Game.SceneObjects.Animation
+{
+    class AnimationMixer
+    {
+		public AnimationMixer()
+		{
+		}
+    }
+}
