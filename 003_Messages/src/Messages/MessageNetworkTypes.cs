@@ -256,7 +256,6 @@ namespace GalsaNia.Network.Messages
 	[ProtoInclude(4007, typeof(GetTaggedPositionsResponse))]
 	[ProtoInclude(4008, typeof(GetEmotionsResponse))]
 	[ProtoInclude(4009, typeof(GetAttachmentPositionsResponse))]
-	[ProtoInclude(5000, typeof(AnimationDetails))]
 	public class ResponseMessage : ProtoMessage
 	{
 	}
@@ -299,7 +298,6 @@ namespace GalsaNia.Network.Messages
 	}
 
 	[ProtoContract]
-	[ProtoInclude(5001, typeof(AnimationEventInfo))]
 	public class AnimationDetails
 	{
 		[ProtoMember(1)]
