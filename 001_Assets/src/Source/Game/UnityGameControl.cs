@@ -1,0 +1,125 @@
+using System;
+using GalsaNia.Game.Core.Events;
+using GalsaNia.Game.Core.Game;
+using GalsaNia.Game.Core.Util;
+using GalsaNia.UnityPlugins.Game.SceneObjects;
+using UnityEngine;
+
+namespace GalsaNia.UnityPlugins.Game
+{
+    public class UnityGameControl : BaseGameControl
+    {
+        private const float MOVE_TOLERANCE = 0.1f;
+
+        private AbstractGameApplication _application;
+        private GameContext _context;
+        private BlockOperations _blocks = BlockOperations.None;
+
+        /// <summary>
+        /// Raised when an operation starts or stops blocking the interaction.
+        /// </summary>
+        public EventUtil<EventHandler<InteractionBlockEventArgs>> InteractableChanged = new EventUtil<EventHandler<InteractionBlockEventArgs>>();
+
+        public UnityGameControl(AbstractGameApplication application, GameContext context)
+            : base(context)
+        {
+            _application = application;
+            _context = context;
+
+            _context.SequencePlayer.ActiveChanged += OnSequencePlayerActiveChanged;
+            _context.SequencePlayer.BlockingChanged += OnSequencePlayerBlockingChanged;
+            _context.DialogSystem.ActiveChanged += OnDialogSystemActiveChanged;
+        }
+
+        public void Destroy()
+        {
+            _context.SequencePlayer.ActiveChanged -= OnSequencePlayerActiveChanged;
+            _context.SequencePlayer.BlockingChanged -= OnSequencePlayerBlockingChanged;
+            _context.DialogSystem.ActiveChanged -= OnDialogSystemActiveChanged;
+            InteractableChanged.Clear();
+        }
+
+        #region interaction blocking
+
+        public void BlockInteraction(BlockOperations operations)
+        {
+            SetBlocks(_blocks | operations);
+        }
+
+        public void UnblockInteraction(BlockOperations operations)
+        {
+            SetBlocks(_blocks & ~operations);
+        }
+
+        public override bool MayInteract()
+        {
+            return MayInteract(BlockOperations.None);
+        }
+
+        /// <summary>
+        /// True if nothing but the ignored operations blocks the interaction.
+        /// </summary>
+        public bool MayInteract(BlockOperations ignored)
+        {
+            return (_blocks & ~ignored) == BlockOperations.None;
+        }
+
+        private void SetBlocks(BlockOperations blocks)
+        {
+            if (blocks == _blocks)
+                return;
+
+            BlockOperations prevBlocks = _blocks;
+            _blocks = blocks;
+            InteractableChanged.Invoke(this, new InteractionBlockEventArgs(prevBlocks, _blocks));
+        }
+
+        private void SetBlock(BlockOperations operation, bool blocking)
+        {
+            if (blocking)
+                BlockInteraction(operation);
+            else
+                UnblockInteraction(operation);
+        }
+
+        private void OnSequencePlayerActiveChanged(object sender, SequencePlayerActiveChangedEventArgs e)
+        {
+            SetBlock(BlockOperations.ActiveSequence, e.Active);
+        }
+
+        private void OnSequencePlayerBlockingChanged(object sender, SequencePlayerBlockingChangedEventArgs e)
+        {
+            SetBlock(BlockOperations.BlockingSequence, e.Blocking);
+        }
+
+        private void OnDialogSystemActiveChanged(object sender, DialogSystemActiveChangedEventArgs e)
+        {
+            SetBlock(BlockOperations.DialogSystem, e.Active);
+        }
+
+        #endregion
+
+        #region avatar
+
+        public bool IsAvatarMoving()
+        {
+            return _context.Avatar.IsMoving;
+        }
+
+        public void MoveAvatarCloseTo(Vector3 position)
+        {
+            SceneCharacter avatar = _application.SceneManager.GetAvatarCharacter();
+            if (avatar != null)
+                avatar.MoveCloseTo(position, MOVE_TOLERANCE);
+        }
+
+        public void MoveAvatarDirectly(IControllerAxisProvider axis)
+        {
+            SceneCharacter avatar = _application.SceneManager.GetAvatarCharacter();
+            if (avatar != null)
+                avatar.MoveDirectly(axis);
+        }
+
+        #endregion
+    }
+}
