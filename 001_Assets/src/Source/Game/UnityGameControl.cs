@@ -2,7 +2,6 @@ using System;
 using GalsaNia.Game.Core.Events;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.Game.Core.Util;
-using GalsaNia.UnityPlugins.Game.SceneObjects;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game
@@ -108,16 +107,12 @@ namespace GalsaNia.UnityPlugins.Game
 
         public void MoveAvatarCloseTo(Vector3 position)
         {
-            SceneCharacter avatar = _application.SceneManager.GetAvatarCharacter();
-            if (avatar != null)
-                avatar.MoveCloseTo(position, MOVE_TOLERANCE);
+            _application.AvatarView.MoveCloseTo(position, MOVE_TOLERANCE);
         }
 
         public void MoveAvatarDirectly(IControllerAxisProvider axis)
         {
-            SceneCharacter avatar = _application.SceneManager.GetAvatarCharacter();
-            if (avatar != null)
-                avatar.MoveDirectly(axis);
+            _application.AvatarView.MoveDirectly(axis);
         }
 
         #endregion
