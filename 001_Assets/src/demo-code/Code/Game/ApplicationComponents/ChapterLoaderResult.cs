@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
 
-using GalsaNia.Game.Core;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.StateChart.Engine;
@@ -15,8 +14,8 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 	{
 		public string ChapterName { get; private set; }
 
-		public AbstractAssetLoader ChapterLoader { get; set; }
-		public AbstractAssetLoader GlobalLoader { get; set; }
+		public UnityFileAssetLoader ChapterLoader { get; set; }
+		public UnityFileAssetLoader GlobalLoader { get; set; }
 
 		public ExportedFunctions ExportedFunctions { get; set; }
 		public IDataBinding DataBinding { get; set; }
