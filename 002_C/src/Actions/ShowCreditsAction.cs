@@ -1,7 +1,5 @@
 using System;
 
-using GalsaNia.Util;
-using GalsaNia.Game.Core.Debug;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Assets;
 

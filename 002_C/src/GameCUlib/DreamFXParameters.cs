@@ -1,4 +1,3 @@
-using GalsaNia.Game.Core.Debug;
 using GalsaNia.Game.Core.Util;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions

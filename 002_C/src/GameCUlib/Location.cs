@@ -5,7 +5,6 @@ using System.Linq;
 using Pixelpracht.Geometry2D;
 
 using GalsaNia.Game.Core.Assets.Pools;
-using GalsaNia.Game.Core.Debug;
 using GalsaNia.Game.Core.Scripting;
 
 namespace GalsaNia.Game.Core.Assets

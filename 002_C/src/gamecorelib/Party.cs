@@ -4,7 +4,6 @@ using System.Linq;
 
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Assets;
-using GalsaNia.Game.Core.Debug;
 using GalsaNia.Game.Core.Util;
 
 namespace GalsaNia.Game.Core.Game

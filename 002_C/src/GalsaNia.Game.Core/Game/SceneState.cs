@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 
 using GalsaNia.Game.Core.Assets;
-using GalsaNia.Game.ExchangeModel;
 using GalsaNia.Game.Core.Assets.Pools;
 
 namespace GalsaNia.Game.Core.Game

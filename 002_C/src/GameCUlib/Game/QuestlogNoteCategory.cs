@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using GalsaNia.Game.Core.Debug;
 
 namespace GalsaNia.Game.Core.Game
 {

@@ -1,4 +1,3 @@
-using GalsaNia.Game.Core.Debug;
 using GalsaNia.Game.Core.Assets.Pools;
 
 namespace GalsaNia.Game.Core.Assets

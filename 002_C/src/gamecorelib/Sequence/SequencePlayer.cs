@@ -1,6 +1,5 @@
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
-using GalsaNia.Game.Core.Debug;
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
 using GalsaNia.Game.Core.Assets.Sequence;
 using GalsaNia.Game.Core.Util;

@@ -1,7 +1,6 @@
 using System;
 
 
-using GalsaNia.Game.Core.Debug;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Assets;
 using System.Xml;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using GalsaNia.Game.Core.Assets;
-using GalsaNia.Game.Core.Debug;
 using LumenWorks.Framework.IO.Csv;
 using System.IO;
 

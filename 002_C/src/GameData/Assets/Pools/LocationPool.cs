@@ -1,4 +1,4 @@
-using Valnevan.Geometry2D;
+using Pixelpracht.Geometry2D;
 using System;
 using System.Collections.Generic;
 using System.Xml;

@@ -1,8 +1,5 @@
 using System;
 
-using TS = GalsaNia.Util.TypeStorage;
-using GalsaNia.Util;
-using GalsaNia.Game.Core.Debug;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Assets;
 

@@ -1,7 +1,5 @@
 using System;
 
-using TS = GalsaNia.Util.TypeStorage;
-using GalsaNia.Game.Core.Debug;
 
 using System.Xml;
 using GalsaNia.Game.Core.Assets.Pools;

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using Pixelpracht.Geometry2D;
 using GalsaNia.Game.Core.Assets.Pools;
-using GalsaNia.Game.Core.Visualisations;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Game.Core.AssetLoaders;
 
 namespace GalsaNia.Game.Core.Assets
 {
@@ -81,7 +79,7 @@ namespace GalsaNia.Game.Core.Assets
 
         public bool IsPickable()
         {
-            if (InteractionMode == InteractionMode.None)
+            if (InteractionMode == InteractionMode.NONE)
             {
                 return false;
             }

@@ -1,7 +1,6 @@
 using System.Linq;
 using Pixelpracht.Geometry2D;
 using GalsaNia.Game.Core.Assets;
-using GalsaNia.Game.Core.Logging;
 
 namespace GalsaNia.Game.Core.Game
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using Pixelpracht.Geometry2D;
-using GalsaNia.Game.Core.Helpers;
 
 namespace GalsaNia.Game.Core.Assets.Pools
 {

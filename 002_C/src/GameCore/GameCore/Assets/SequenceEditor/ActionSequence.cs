@@ -1,6 +1,5 @@
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Util;
-using GalsaNia.Game.Core.Globalization;
 
 namespace GalsaNia.Game.Core.Assets
 {

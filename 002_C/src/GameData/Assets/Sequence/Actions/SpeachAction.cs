@@ -1,5 +1,5 @@
 using GalsaNia.Game.Core.Assets.Pools;
-using Valnevan.Drawing;
+using Pixelpracht.Drawing;
 using System;
 using System.Xml;
 using System.Xml.Serialization;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Util;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Game.Core.Drawing;
 using Pixelpracht.Drawing;
 using Pixelpracht.Geometry2D;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Xml;
 using GalsaNia.Game.Core.Assets.Pools;
-using GalsaNia.Game.Core.Assets.Scene;
-using GalsaNia.Game.Core.Assets.Scene.Objects;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {

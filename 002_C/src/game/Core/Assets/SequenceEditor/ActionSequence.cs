@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Util;
-using GalsaNia.Game.Core.Globalization;
 
 namespace GalsaNia.Game.Core.Assets.Sequence
 {

@@ -11,17 +11,6 @@ namespace GalsaNia.Game.Core.Assets
         Number,
         Boolean
     }
-    public enum InteractionMode
-    {
-        NONE,
-        EXAMINE,
-        TAKE,
-        USE,
-        USED_BY,
-        TALK,
-        LEAVE,
-        MOVE_TO
-    }
 
     public delegate Visualisation VisualisationFactory(XmlNode visualisationNode);
     public delegate void VisualisationSerializer(Visualisation vis, XmlElement visualisationElement);

@@ -2,18 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Game.Core.Assets.Logic.Views;
-using GalsaNia.Game.Core.Assets.Logic.Requirements;
-using GalsaNia.Game.Core.Assets.Logic.Views.Listener.Stategraphs;
-using GalsaNia.Game.Core.Assets.Executables.Conversation;
 using GalsaNia.Game.Core.Util;
-using GalsaNia.Game.Core.Assets.Inventory;
-using GalsaNia.Game.Core.Assets.Abilities;
-using GalsaNia.Game.Core.Assets.Speech;
 using System.Drawing;
 
-using Res = GalsaNia.Game.Resources.Resources;
-using GalsaNia.Game.Extensions;
 using Pixelpracht.Geometry2D;
 using GalsaNia.Game.Core.Assets.Pools;
 

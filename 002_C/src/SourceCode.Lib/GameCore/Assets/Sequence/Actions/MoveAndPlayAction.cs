@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using GalsaNia.Game.Core.Assets.Scene.Objects;
 using GalsaNia.Game.Core.Assets.Pools;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions

@@ -3,8 +3,6 @@ using System.Xml;
 using System.IO;
 using GalsaNia.Game.Core;
 using GalsaNia.Game.Core.Assets;
-using GalsaNia.Game.Core.Assets.Scene;
-using GalsaNia.Game.Core.Assets.Scene.Shots;
 using GalsaNia.StateChart.Engine;
 
 namespace GalsaNia.Game.Core.Assets.Pools

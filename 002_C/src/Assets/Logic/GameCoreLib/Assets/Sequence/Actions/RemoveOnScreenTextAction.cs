@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
-using GalsaNia.Game.Core.AssetLoaders;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {

@@ -2,17 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Game.Core.Assets.Abilities;
-using GalsaNia.Game.Core.Assets.Logic.Actions;
-using GalsaNia.Game.Core.Assets.Logic.Bools;
-using GalsaNia.Game.Core.Assets.Logic.Lists;
-using GalsaNia.Game.Core.Assets.Logic;
-using GalsaNia.Game.Core.Assets.Executables.Conversation;
-using GalsaNia.Game.Core.Assets.Logic.Views;
-using GalsaNia.Game.Core.Assets.Logic.View;
-using GalsaNia.Game.Core.Assets.Logic.Numbers;
-using GalsaNia.Game.Core.Assets.Logic.Requirements;
-using GalsaNia.Game.Core.Assets.Speech;
 using GalsaNia.Game.Core.Util;
 using GalsaNia.Game.Core.Assets.Pools;
 

@@ -4,7 +4,6 @@ using Pixelpracht.Geometry2D;
 
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Game.Core.Manager;
 using GalsaNia.Game.Core.Util;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions

@@ -1,8 +1,6 @@
 using System;
 using GalsaNia.Game.Core.Game;
 using System.Xml;
-using GalsaNia.Game.Core.Assets.Scene.Shots;
-using GalsaNia.Valnevan.Editor;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {

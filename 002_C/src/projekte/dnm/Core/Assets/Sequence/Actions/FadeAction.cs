@@ -1,9 +1,7 @@
 using System;
 using System.Xml;
-using Valnevan.Drawing;
+using Pixelpracht.Drawing;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Game.Core.Assets.Scene.Shots;
-using GalsaNia.Valnevan.Editor;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {

@@ -1,6 +1,4 @@
-using GalsaNia.Game.Core.Assets.Scene.Shots;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Valnevan.Editor;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Xml;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Valnevan.Editor;
-using GalsaNia.Game.Core.Assets.Scene.Shots;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {
