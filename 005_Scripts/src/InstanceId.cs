@@ -56,6 +56,12 @@ namespace GalsaNia.StateChart.Engine
 		{
 			return data.GetHashCode();
 		}
+
+		public override bool Equals(object obj)
+		{
+			DataInstanceId<T> other = obj as DataInstanceId<T>;
+			return other != null && Equals(data, other.data);
+		}
 		#endregion
 
 		#region IComparable<T> Members

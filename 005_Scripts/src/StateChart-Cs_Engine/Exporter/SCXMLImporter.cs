@@ -172,7 +172,7 @@ namespace GalsaNia.StateChart.Engine
             doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.Load(filename);
-            return StateChartFromXml(doc.FirstChild, sc);
+            return StateChartFromXml(doc.DocumentElement, sc);
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace GalsaNia.StateChart.Engine
             doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.LoadXml(data);
-            return StateChartFromXml(doc.FirstChild, sc);
+            return StateChartFromXml(doc.DocumentElement, sc);
         }
 
         public bool ImportStateChartFromDoc(string id, XmlDocument doc, StateChartTemplate sc, IDataBindingFactory dbFactory)
@@ -202,7 +202,7 @@ namespace GalsaNia.StateChart.Engine
 
             this.doc = doc;
 
-            return StateChartFromXml(doc.FirstChild, sc);
+            return StateChartFromXml(doc.DocumentElement, sc);
         }
 
         public bool ImportStateChartFromNode(string id, XmlNode node, StateChartTemplate sc, IDataBindingFactory dbFactory)
