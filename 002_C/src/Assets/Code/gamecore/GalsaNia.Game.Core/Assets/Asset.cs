@@ -1,6 +1,5 @@
 using GalsaNia.Game.Core.Assets.Sequence;
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
-using GalsaNia.Game.ExchangeModel;
 using GalsaNia.StateChart.Engine;
 using System;
 using System.Collections.Generic;
@@ -37,7 +36,7 @@ namespace GalsaNia.Game.Core.Assets.Pools
             return new ActionSequence();
         }
 
-        protected override Asset AssetFromXml(XmlNode assetnode, ExchangeModel.AbstractAssetLoader loader, bool importAsGlobal)
+        protected override Asset AssetFromXml(XmlNode assetnode, AbstractAssetLoader loader, bool importAsGlobal)
         {
             string sequenceid = "";
             if (assetnode.Attributes["id"] != null)
@@ -420,7 +419,7 @@ namespace GalsaNia.Game.Core.Assets.Pools
 
         public void SetSequenceOwners()
         {
-            foreach (var seq in allAssets.Values)
+            foreach (ActionSequence seq in allAssets.Values)
             {
                 if (seq.Owner.ReferencedAsset == null)
                 {
@@ -433,7 +432,7 @@ namespace GalsaNia.Game.Core.Assets.Pools
         {
             // ermittle die größte verwendete id
             int mid = 0;
-            foreach (var seq in allAssets.Values)
+            foreach (ActionSequence seq in allAssets.Values)
             {
                 if (seq.SpeechFileId > mid)
                 {
@@ -441,7 +440,7 @@ namespace GalsaNia.Game.Core.Assets.Pools
                 }
             }
             //weise erst jetzt neue ids zu
-            foreach (var seq in allAssets.Values)
+            foreach (ActionSequence seq in allAssets.Values)
             {
                 if (seq.SpeechFileId == 0)
                 {
@@ -455,7 +454,7 @@ namespace GalsaNia.Game.Core.Assets.Pools
             string searchPath = seq.Path;
             while (searchPath.Length > 0)
             {
-                foreach (Item i in PoolManager.Instance.GetPool<ItemPool>().GetAssetsAtPath(searchPath))
+                foreach (ItemAsset i in PoolManager.Instance.GetPool<ItemPool>().GetAssetsAtPath(searchPath))
                 {
                     seq.Owner.ReferencedAsset = i;
                     return;

@@ -1,0 +1,52 @@
+using System;
+using System.Xml;
+
+namespace GalsaNia.Game.Core.Assets.Sequence.Actions
+{
+    /// <summary>
+    /// Lets the camera focus a scene object, with zoom and pan, over a duration.
+    /// </summary>
+    [ActionType("CameraFocusAction")]
+    public class CameraFocusAction : InstantAction
+    {
+        public override string Type
+        {
+            get { return "CameraFocusAction"; }
+        }
+
+        public string Target { get; set; }
+
+        public float Zoom { get; set; }
+
+        public float Pan { get; set; }
+
+        /// <summary>
+        /// seconds the camera takes
+        /// </summary>
+        public float Duration { get; set; }
+
+        public override void FromXml(XmlNode node)
+        {
+            base.FromXml(node);
+
+            if (node.Attributes["targetref"] != null)
+                this.Target = node.Attributes["targetref"].Value;
+            if (node.Attributes["zoom"] != null)
+                this.Zoom = float.Parse(node.Attributes["zoom"].Value);
+            if (node.Attributes["pan"] != null)
+                this.Pan = float.Parse(node.Attributes["pan"].Value);
+            if (node.Attributes["duration"] != null)
+                this.Duration = float.Parse(node.Attributes["duration"].Value);
+        }
+
+        public override void ToXml(XmlElement node)
+        {
+            base.ToXml(node);
+
+            node.SetAttribute("targetref", this.Target);
+            node.SetAttribute("zoom", this.Zoom.ToString());
+            node.SetAttribute("pan", this.Pan.ToString());
+            node.SetAttribute("duration", this.Duration.ToString());
+        }
+    }
+}
