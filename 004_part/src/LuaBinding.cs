@@ -449,7 +449,8 @@ namespace GalsaNia.StateChart.Engine.LuaDataBinding
                         }
                         else if (V == "N")
                         {
-                            lt[key] = double.Parse(node.FirstChild.Value);
+                            long integer;
+                            lt[key] = long.TryParse(node.FirstChild.Value, out integer) ? (object)integer : double.Parse(node.FirstChild.Value);
                         }
                         else if (V == "B")
                         {
@@ -505,7 +506,7 @@ namespace GalsaNia.StateChart.Engine.LuaDataBinding
 
                 string nodeName = "";
 
-                if (key is int || key is float || key is double)
+                if (key is int || key is long || key is float || key is double)
                 {
                     nodeName = "n" + key.ToString();
                 }
@@ -516,7 +517,7 @@ namespace GalsaNia.StateChart.Engine.LuaDataBinding
 
                 XmlElement itemNode = tableNode.OwnerDocument.CreateElement(nodeName);
 
-                if (key is int || key is float || key is double)
+                if (key is int || key is long || key is float || key is double)
                 {
                     itemNode.SetAttribute("I", "N");
                 }
@@ -532,7 +533,7 @@ namespace GalsaNia.StateChart.Engine.LuaDataBinding
                 }
                 else
                 {
-                    if (value is int || value is float || value is double)
+                    if (value is int || value is long || value is float || value is double)
                     {
                         itemNode.SetAttribute("V", "N");
                     }

@@ -81,6 +81,8 @@ namespace GalsaNia.Game.Core.Assets
                         return (float)value;
                     if (value is double)
                         return (float)(double)value;
+                    if (value is long || value is int)
+                        return Convert.ToSingle(value);
                     throw new Exception("invalid number!");
                 default:
                     return value.ToString();
