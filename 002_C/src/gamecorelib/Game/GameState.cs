@@ -57,7 +57,7 @@ namespace GalsaNia.Game.Core.Game {
 			this.dataBinding = dataBinding;
 		}
 		private GameState( GameState obj, IDataBinding dataBinding ) {
-			root = obj.root.OwnerDocument.Clone().FirstChild;
+			root = ( (XmlDocument)obj.root.OwnerDocument.Clone() ).DocumentElement;
 			this.dataBinding = dataBinding;
 		}
 		public void UpdateDataBinding() {
