@@ -33,7 +33,7 @@ namespace Tests.Core
 				Assert.Equal(new[] { "items_door", "items_key" }, pools.GetPool<ItemPool>().GetTypedAssets().Select(a => a.Id).OrderBy(id => id));
 				Assert.Equal(2, pools.GetPool<CharacterPool>().GetTypedAssets().Length);
 				Assert.Equal(2, pools.GetPool<TopicPool>().GetTypedAssets().Length);
-				Assert.Equal(2, pools.GetPool<ActionSequencePool>().GetTypedAssets().Length);
+				Assert.Equal(2, Chapter.Get<ActionSequence>("sequences_hello").GetActions().Length);
 				Assert.Equal(2, Chapter.Get<Scene>("scenes_room").Shots.Count);
 				Assert.Equal("Hello; how are you?", pools.GetPool<TextPool>().GetTypedAssetById("texts_hello").Content);
 				SpokenTextAsset spoken = Chapter.Get<SpokenTextAsset>("spokentexts_hello");
