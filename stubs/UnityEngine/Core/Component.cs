@@ -1,0 +1,34 @@
+// Stand-in for UnityEngine.Component (Unity 4 shortcut properties included).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		public GameObject gameObject { get { return null; } }
+		public Transform transform { get { return null; } }
+		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
+		public Animation animation { get { return GetComponent<Animation>(); } }
+		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
+		public Camera camera { get { return GetComponent<Camera>(); } }
+		public Collider collider { get { return GetComponent<Collider>(); } }
+		public Light light { get { return GetComponent<Light>(); } }
+		public Renderer renderer { get { return GetComponent<Renderer>(); } }
+		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
+		public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
+		public bool CompareTag(string tag) { return gameObject.CompareTag(tag); }
+		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
+		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
+		public Component[] GetComponents(Type type) { return gameObject.GetComponents(type); }
+		public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
+		public Component GetComponentInChildren(Type type) { return gameObject.GetComponentInChildren(type); }
+		public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
+		public Component[] GetComponentsInChildren(Type type) { return gameObject.GetComponentsInChildren(type); }
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return gameObject.GetComponentsInChildren(type, includeInactive); }
+		public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
+		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
+		public Component GetComponentInParent(Type type) { return gameObject.GetComponentInParent(type); }
+		public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
+	}
+}
