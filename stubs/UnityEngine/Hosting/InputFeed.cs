@@ -7,6 +7,10 @@ namespace UnityEngine.Hosting
 		{
 			Input.s_Down.Add(key);
 			Input.s_Held.Add(key);
+			if (key == KeyCode.Return || key == KeyCode.KeypadEnter)
+				Text("\n");
+			else if (key == KeyCode.Backspace)
+				Text("\b");
 		}
 
 		public static void Click(float x, float y)
