@@ -1,0 +1,28 @@
+// Stand-in for UnityEngine's Light, Projector, TextMesh and RenderSettings: values are kept, nothing is lit or drawn.
+namespace UnityEngine
+{
+	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
+
+	public sealed class Light : Behaviour
+	{
+		public float intensity { get; set; } = 1f;
+		public LightShadows shadows { get; set; }
+	}
+
+	public sealed class Projector : Behaviour
+	{
+		public float farClipPlane { get; set; } = 100f;
+		public int ignoreLayers { get; set; }
+	}
+
+	public sealed class TextMesh : Component
+	{
+		public string text { get; set; }
+		public FontStyle fontStyle { get; set; }
+	}
+
+	public sealed class RenderSettings : Object
+	{
+		public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
+	}
+}
