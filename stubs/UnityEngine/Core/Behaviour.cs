@@ -1,9 +1,21 @@
-// Stand-in for UnityEngine.Behaviour.
+// Stand-in for UnityEngine.Behaviour: enabled, and the lifecycle state the player loop keeps for its messages.
+using UnityEngine.Hosting;
+
 namespace UnityEngine
 {
 	public class Behaviour : Component
 	{
-		public bool enabled { get; set; }
-		public bool isActiveAndEnabled { get { return enabled; } }
+		internal bool m_Enabled = true, m_Awoken, m_Started, m_OnEnableSent;
+
+		public bool enabled
+		{
+			get { return m_Enabled; }
+			set
+			{
+				if (m_Enabled == value) return;
+				m_Enabled = value;
+				PlayerLoop.Refresh(this);
+			}
+		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Component (Unity 4 shortcut properties included).
+// Stand-in for UnityEngine.Component (Unity 4 shortcut properties included): every lookup goes to the owner GameObject.
 using System;
 using System.Collections.Generic;
 
@@ -6,8 +6,10 @@ namespace UnityEngine
 {
 	public class Component : Object
 	{
-		public GameObject gameObject { get { return null; } }
-		public Transform transform { get { return null; } }
+		internal GameObject m_GameObject;
+
+		public GameObject gameObject { get { return m_GameObject; } }
+		public Transform transform { get { return m_GameObject.m_Transform; } }
 		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
@@ -28,7 +30,5 @@ namespace UnityEngine
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return gameObject.GetComponentsInChildren(type, includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
-		public Component GetComponentInParent(Type type) { return gameObject.GetComponentInParent(type); }
-		public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
 	}
 }
