@@ -8,7 +8,7 @@ namespace UnityEngine
 	public class Object
 	{
 		internal int m_InstanceID;
-		internal string m_Name;
+		internal string m_Name = "";
 		internal bool m_Destroyed, m_IsAsset, m_DontDestroyOnLoad;
 
 		public Object() { PlayerLoop.Register(this); }

@@ -71,8 +71,9 @@ namespace UnityEngine.Hosting
 			PlayerLoop.s_LoadingAssets++;
 			try
 			{
-				o = Read(file, Kind(Path.GetFileName(file), name));
-				if (o != null && (o.m_Name == null || o is ScriptableObject)) o.m_Name = name;
+				string kind = Kind(Path.GetFileName(file), name);
+				o = Read(file, kind);
+				if (o != null) o.m_Name = Path.GetFileName(file).Substring(0, Path.GetFileName(file).Length - kind.Length);
 			}
 			finally
 			{

@@ -13,7 +13,7 @@ namespace UnityEngine.Hosting
 		static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
 		static readonly List<Object> s_PendingDestroy = new List<Object>();
 		static readonly List<AsyncOperation> s_LevelLoads = new List<AsyncOperation>();
-		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> s_Messages = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
+		static readonly Dictionary<Type, Dictionary<string, MethodInfo>> s_Messages = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 		internal static int s_LoadingAssets;
 		static int s_NextInstanceID, s_Stage;
 		static bool s_QuitSent;
@@ -88,9 +88,10 @@ namespace UnityEngine.Hosting
 
 		internal static MethodInfo FindMessage(Type type, string name, int argc)
 		{
-			KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, name);
+			Dictionary<string, MethodInfo> known;
 			MethodInfo found;
-			if (s_Messages.TryGetValue(key, out found)) return found;
+			if (!s_Messages.TryGetValue(type, out known)) s_Messages[type] = known = new Dictionary<string, MethodInfo>();
+			if (known.TryGetValue(name, out found)) return found;
 			for (Type t = type; found == null && t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(ScriptableObject) && t != typeof(Object); t = t.BaseType)
 				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 					if (m.Name == name && !m.IsGenericMethodDefinition && (m.GetParameters().Length == argc || m.GetParameters().Length == 0))
@@ -98,7 +99,7 @@ namespace UnityEngine.Hosting
 						found = m;
 						break;
 					}
-			return s_Messages[key] = found;
+			return known[name] = found;
 		}
 
 		internal static object Send(object target, string message, params object[] args)
