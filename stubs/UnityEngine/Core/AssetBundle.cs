@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AssetBundle (Unity 4 API): a bundle is a folder of files named as under Resources.
+// Stand-in for UnityEngine.AssetBundle (Unity 4 API): a bundle is a zip file (or a folder) of files named as under Resources.
 using System;
 using System.IO;
 using UnityEngine.Hosting;
@@ -11,8 +11,8 @@ namespace UnityEngine
 
 		public static AssetBundle CreateFromFile(string path)
 		{
-			if (!Directory.Exists(path)) return null;
-			return new AssetBundle { m_Folder = Path.GetFullPath(path), name = Path.GetFileName(path) };
+			string folder = Directory.Exists(path) ? path : File.Exists(path) ? AssetFiles.Unzip(path) : null;
+			return folder == null ? null : new AssetBundle { m_Folder = Path.GetFullPath(folder) };
 		}
 
 		public Object mainAsset { get { return Load("main"); } }

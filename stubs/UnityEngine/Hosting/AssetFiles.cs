@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using System.Reflection;
 using System.Text;
 using System.Xml;
@@ -326,6 +327,32 @@ namespace UnityEngine.Hosting
 						found = t.FullName == name || found == null ? t : found;
 			}
 			return s_Types[baseType.Name + ":" + name] = found;
+		}
+
+		// a zip file's entries (stored or deflated) written to a folder under the temp path; null when the file is no zip
+		internal static string Unzip(string path)
+		{
+			byte[] b = File.ReadAllBytes(path);
+			int end = b.Length - 22;
+			while (end >= 0 && BitConverter.ToInt32(b, end) != 0x06054b50) end--;
+			if (end < 0) return null;
+			string folder = Path.Combine(Path.Combine(Path.GetTempPath(), "UnityEngineBundles"), ((uint)Path.GetFullPath(path).GetHashCode()).ToString("x8"));
+			if (Directory.Exists(folder)) Directory.Delete(folder, true);
+			Directory.CreateDirectory(folder);
+			for (int i = 0, at = BitConverter.ToInt32(b, end + 16); i < BitConverter.ToUInt16(b, end + 10); i++)
+			{
+				int method = BitConverter.ToUInt16(b, at + 10), size = BitConverter.ToInt32(b, at + 20), nameLength = BitConverter.ToUInt16(b, at + 28), local = BitConverter.ToInt32(b, at + 42);
+				string name = Encoding.UTF8.GetString(b, at + 46, nameLength);
+				at += 46 + nameLength + BitConverter.ToUInt16(b, at + 30) + BitConverter.ToUInt16(b, at + 32);
+				if (name.EndsWith("/")) continue;
+				string file = Path.Combine(folder, name);
+				Directory.CreateDirectory(Path.GetDirectoryName(file));
+				Stream data = new MemoryStream(b, local + 30 + BitConverter.ToUInt16(b, local + 26) + BitConverter.ToUInt16(b, local + 28), size);
+				using (Stream input = method == 8 ? new DeflateStream(data, CompressionMode.Decompress) : data)
+				using (FileStream output = File.Create(file))
+					input.CopyTo(output);
+			}
+			return folder;
 		}
 
 		internal static void LoadLevel(string name)
