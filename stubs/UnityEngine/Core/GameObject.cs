@@ -109,11 +109,9 @@ namespace UnityEngine
 
 		public Component[] GetComponentsInChildren(Type type) { return Collect<Component>(type, true, false, false); }
 
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return Collect<Component>(type, true, includeInactive, false); }
 
 		public T[] GetComponentsInChildren<T>() { return Collect<T>(typeof(T), true, false, false); }
 
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return Collect<T>(typeof(T), true, includeInactive, false); }
 
 		T[] Collect<T>(Type type, bool children, bool includeInactive, bool first)
 		{
@@ -161,9 +159,7 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-		public static GameObject FindGameObjectWithTag(string tag)
+		public static GameObject FindWithTag(string tag)
 		{
 			GameObject[] all = FindGameObjectsWithTag(tag);
 			return all.Length > 0 ? all[0] : null;
