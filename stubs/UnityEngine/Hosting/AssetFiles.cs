@@ -306,7 +306,8 @@ namespace UnityEngine.Hosting
 		internal static Type FindType(string name, Type baseType)
 		{
 			Type found;
-			if (s_Types.TryGetValue(baseType.Name + ":" + name, out found)) return found;
+			string key = baseType.Name + ":" + name;
+			if (s_Types.TryGetValue(key, out found)) return found;
 			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
 			{
 				Type[] types;
@@ -323,10 +324,13 @@ namespace UnityEngine.Hosting
 					continue;
 				}
 				foreach (Type t in types)
-					if (t != null && (t.FullName == name || t.Name == name && (found == null || found.FullName != name)) && baseType.IsAssignableFrom(t) && !t.IsAbstract)
-						found = t.FullName == name || found == null ? t : found;
+				{
+					if (t == null || t.IsAbstract || !baseType.IsAssignableFrom(t)) continue;
+					if (t.FullName == name) return s_Types[key] = t;
+					if (t.Name == name && (found == null || t.Namespace == "UnityEngine")) found = t;
+				}
 			}
-			return s_Types[baseType.Name + ":" + name] = found;
+			return s_Types[key] = found;
 		}
 
 		// a zip file's entries (stored or deflated) written to a folder under the temp path; null when the file is no zip

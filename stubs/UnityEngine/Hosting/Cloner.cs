@@ -151,6 +151,7 @@ namespace UnityEngine.Hosting
 					foreach (object x in (IList)value) ((IList)n).Add(Copy(x, all, map));
 				return n;
 			}
+			if (t.Namespace != null && t.Namespace.StartsWith("System")) return value;
 			object copy = t.IsValueType ? value : all || t.GetConstructor(Type.EmptyTypes) == null ? FormatterServices.GetUninitializedObject(t) : Activator.CreateInstance(t);
 			if (!t.IsValueType) map[value] = copy;
 			for (Type x = t; x != null && x != typeof(object); x = x.BaseType)
