@@ -10,7 +10,19 @@ namespace UnityEngine
 
 	public class TrackedReference
 	{
-		public static implicit operator bool(TrackedReference exists) { return !ReferenceEquals(exists, null); }
+		// a reference whose engine object is gone (a removed state, a destroyed Animation) equals null, as in Unity
+		internal virtual bool Alive { get { return true; } }
+
+		public static bool operator ==(TrackedReference x, TrackedReference y)
+		{
+			bool xNull = ReferenceEquals(x, null) || !x.Alive, yNull = ReferenceEquals(y, null) || !y.Alive;
+			return xNull || yNull ? xNull && yNull : ReferenceEquals(x, y);
+		}
+
+		public static bool operator !=(TrackedReference x, TrackedReference y) { return !(x == y); }
+		public static implicit operator bool(TrackedReference exists) { return exists != null; }
+		public override bool Equals(object o) { return ReferenceEquals(this, o); }
+		public override int GetHashCode() { return base.GetHashCode(); }
 	}
 
 	public sealed class AnimationClip : Object
@@ -40,6 +52,7 @@ namespace UnityEngine
 		public float weight { get; set; }
 		public WrapMode wrapMode { get; set; }
 		public float length { get { return clip.length; } }
+		internal override bool Alive { get { return _owner != null && _owner.Has(this); } }
 
 		public bool enabled
 		{
@@ -100,6 +113,8 @@ namespace UnityEngine
 		{
 			get { return _states.Find(s => s.name == name); }
 		}
+
+		internal bool Has(AnimationState state) { return _states.Exists(s => ReferenceEquals(s, state)); }
 
 		public bool isPlaying
 		{

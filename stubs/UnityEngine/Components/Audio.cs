@@ -39,10 +39,10 @@ namespace UnityEngine
 			set { Advance(); _time = value; }
 		}
 
-		// the play head runs on Time.time at the pitch; a clip that is not looped stops at its end
+		// the play head runs on unscaled time (as Unity's audio ignores timeScale) at the pitch; a clip that is not looped stops at its end
 		void Advance()
 		{
-			float now = Time.time, dt = now - _stamp;
+			float now = Time.realtimeSinceStartup, dt = now - _stamp;
 			_stamp = now;
 			if (!_playing || _paused || dt <= 0f || _clip == null) return;
 			_time += dt * _pitch;

@@ -83,14 +83,17 @@ namespace UnityEngine
 			return true;
 		}
 
-		// the agent walks straight at its speed, turned to its way, for the scene time passed since it was last asked
+		void Update() { Advance(); }
+
+		// the agent walks straight at its speed, turned to its way, for the scene time passed since it was last moved
 		void Advance()
 		{
 			float now = Time.time, dt = now - _stamp;
 			_stamp = now;
 			if (dt <= 0f || !Moving) return;
 			Vector3 pos = transform.position, dir = _destination - pos;
-			transform.position = pos + dir.normalized * Mathf.Min(speed * dt, dir.magnitude - stoppingDistance);
+			float step = speed * dt;
+			transform.position = step >= dir.magnitude - stoppingDistance ? _destination - dir.normalized * stoppingDistance : pos + dir.normalized * step;
 			dir.y = 0f;
 			if (dir.sqrMagnitude > 0f) transform.rotation = Quaternion.LookRotation(dir);
 		}
