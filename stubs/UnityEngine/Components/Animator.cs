@@ -39,10 +39,10 @@ namespace UnityEngine
 		readonly Dictionary<int, Layer> _layers = new Dictionary<int, Layer>();
 		readonly Dictionary<int, string> _names = new Dictionary<int, string>();
 		readonly Dictionary<string, object> _parameters = new Dictionary<string, object>();
-		float _stamp;
+		float _stamp, _speed = 1f;
 
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-		public float speed { get; set; } = 1f;
+		public float speed { get { return _speed; } set { Sync(); _speed = value; } }
 		public Vector3 deltaPosition { get { return Vector3.zero; } }
 		public int layerCount { get { return System.Math.Max(1, _layers.Count); } }
 
@@ -58,7 +58,7 @@ namespace UnityEngine
 
 		void Advance(float dt)
 		{
-			foreach (Layer l in _layers.Values) l.normalizedTime += dt * speed / LengthOf(l.name);
+			foreach (Layer l in _layers.Values) l.normalizedTime += dt * _speed / LengthOf(l.name);
 		}
 
 		void Sync()
