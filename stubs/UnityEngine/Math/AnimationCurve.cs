@@ -8,19 +8,12 @@ namespace UnityEngine
 		Keyframe[] m_Keys;
 
 		public AnimationCurve() { m_Keys = new Keyframe[0]; }
-		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
-		public Keyframe[] keys
+		public AnimationCurve(params Keyframe[] keys)
 		{
-			get { return (Keyframe[])m_Keys.Clone(); }
-			set
-			{
-				m_Keys = (Keyframe[])value.Clone();
-				Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
-			}
+			m_Keys = (Keyframe[])keys.Clone();
+			Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
 		}
-
-		public int length { get { return m_Keys.Length; } }
 
 		public float Evaluate(float time)
 		{
