@@ -1,4 +1,3 @@
-using GalsaNia.Game.Core.Sequences.Instructions;
 
 
 namespace GalsaNia.UnityPlugins.Game.Sequence

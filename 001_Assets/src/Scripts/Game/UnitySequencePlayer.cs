@@ -1,16 +1,11 @@
 using System;
-using GalsaNia.Game.Core.Data;
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Sequence;
 using GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation;
-using GalsaNia.Game.Core.Assets.Character;
 using UnityEngine;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
-using GalsaNia.UnityPlugins.Game.ApplicationDialogFactory;
-using GalsaNia.Game.Core.Gui;
-using GalsaNia.UnityPlugins.Game.Gui;
 
 namespace GalsaNia.UnityPlugins.Game
 {

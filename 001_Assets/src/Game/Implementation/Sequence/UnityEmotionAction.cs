@@ -1,4 +1,3 @@
-using GalsaNia.UnityPlugins.Common;
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.Game.Core.Assets;

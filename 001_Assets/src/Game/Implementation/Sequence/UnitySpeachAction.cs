@@ -1,6 +1,5 @@
 using System;
 
-using GalsaNia.UnityPlugins.Common;
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.Game.Core.Assets;

@@ -2,7 +2,6 @@ using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Assets;
-using GalsaNia.Game.Core.Game.Sound;
 
 namespace GalsaNia.UnityPlugins.Game.Sequence
 {

@@ -1,5 +1,3 @@
-using Framework.Core.IOC;
-using GalsaNia.Game.Core.Assets.Camera;
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
 
 

@@ -1,4 +1,3 @@
-using GalsaNia.Common.Diagnostics;
 using GalsaNia.UnityPlugins.Game.Util;
 
 using UnityEngine;

@@ -1,5 +1,4 @@
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
-using GalsaNia.Pattern.StateMachine;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 
 namespace GalsaNia.UnityPlugins.Game.Sequence

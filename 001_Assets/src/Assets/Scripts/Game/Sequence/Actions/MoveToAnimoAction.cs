@@ -1,4 +1,3 @@
-using GalsaNia.Game.Core.Application.Callbacks;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using GalsaNia.Game.Core.Savegame;
 using GalsaNia.Game.Core.Util;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.UnityPlugins.Game.Util;

@@ -5,17 +5,7 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.Poker
     using System.Collections.Generic;
 
     using GalsaNia.Game.Core.Assets;
-    using GalsaNia.Game.Core.Assets.Actions;
-    using GalsaNia.Game.Core.Actions;
     using GalsaNia.Game.Core.Assets.Pools;
-    using GalsaNia.Game.Core.Foundation.CMMLocale;
-    using GalsaNia.Game.Core.Gui;
-    using GalsaNia.Game.Core.Gui.Assets.Guids;
-    using GalsaNia.UnityPlugins.Game.Gui;
-    using GalsaNia.UnityPlugins.Rendering.Gui;
-    using GalsaNia.UnityPlugins.Game.Actions;
-    using GalsaNia.UnityPlugins.Utilities;
-    using GalsaNia.Game.Core.Gui.Utilities;
     using GalsaNia.UnityPlugins.Game.ApplicationComponents;
     
     /// <summary>
