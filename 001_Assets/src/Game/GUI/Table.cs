@@ -5,8 +5,6 @@ using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using UnityEngine;
 using GalsaNia.Game.Core.Util;
 using GalsaNia.UnityPlugins.Game.Util;
-using P31.Tweening.Easing;
-using Comparer = GalsaNia.Game.Core.Util.Comparer;
 
 namespace GalsaNia.UnityPlugins.Game.GUI
 {

@@ -1,8 +1,4 @@
 using GalsaNia.Game.Core.Assets;
-using GalsaNia.Game.Core.GameComponents;
-using GalsaNia.Game.Core.Messaging.GUI;
-using GalsaNia.Game.Core.Messaging.GUI.Commands;
-using GalsaNia.Game.Core.Sequences.Instructions;
 using GalsaNia.UnityPlugins.Game.GUI;
 using UnityEngine;
 

@@ -1,5 +1,3 @@
-using GalsaNia.Game.Core.Hotspots;
-using GalsaNia.Game.Core.Messaging.GUI;
 using GalsaNia.Game.Core.Util.EventArguments;
 
 

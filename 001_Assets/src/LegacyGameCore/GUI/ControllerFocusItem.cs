@@ -3,7 +3,7 @@ using GalsaNia.UnityPlugins.Game.GUI.Effects;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.UnityPlugins.Game.Util;
 using GalsaNia.UnityPlugins.Game.View;
-using GalsaNia.UnityPlugins.Game.Util.EaseUtil;
+using static GalsaNia.UnityPlugins.Game.Util.EaseUtil;
 using System;
 using UnityEngine;
 using GalsaNia.Game.Core.Util.EventArguments;
@@ -288,7 +288,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
 
                 _secondayPickingSprite.X = (int)_position.x + 80;
                 _secondayPickingSprite.Y = (int)_position.y + 10;
-                _secondayPickingSprite.TextureAtlas = _view.GetInteractionIcon(InteractionMode.Examine);
+                _secondayPickingSprite.TextureAtlas = _view.GetInteractionIcon(InteractionMode.EXAMINE);
                 _secondayPickingSprite.Visible = true;
                 _secondayPickingSprite.Color = _secondayPickingSprite.Color.ChangeAlpha(0);
 
@@ -403,7 +403,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
         /// </returns>
         private bool HasSecondaryExamine()
         {
-            return _item.Asset.InteractionMode != InteractionMode.Examine &&  _item.Asset.CurrentState.GetInteractionSequenceId("examine") != "none";
+            return _item.Asset.InteractionMode != InteractionMode.EXAMINE &&  _item.Asset.CurrentState.GetInteractionSequenceId("examine") != "none";
         }
 
         #region ease methods

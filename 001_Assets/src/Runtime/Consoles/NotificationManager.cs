@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.Game.Core.Util;
-using GalsaNia.UnityPlugins.Game.Debugging;
 using GalsaNia.UnityPlugins.Game.Notification;
 using GalsaNia.UnityPlugins.Game.InputProvider;
 using GalsaNia.UnityPlugins.Game.View;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.Debugging;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.Game.Core.Util;
-using GalsaNia.UnityPlugins.Game.Debug;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Properties;
 using GalsaNia.UnityPlugins.Game.Image;
@@ -186,7 +185,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents {
 		}
 
 		// Overrides
-		public override void OnConfigChanged ( GalsaNia.UnityPlugins.Game.Config.ConfigData oldConfig, GalsaNia.UnityPlugins.Game.Config.ConfigData newConfig )
+		public override void OnConfigChanged ( GalsaNia.UnityPlugins.Game.ApplicationComponents.Config.ConfigData oldConfig, GalsaNia.UnityPlugins.Game.ApplicationComponents.Config.ConfigData newConfig )
 		{
 			base.OnConfigChanged (oldConfig, newConfig);
 			UpdateLocalizables( oldConfig, newConfig );

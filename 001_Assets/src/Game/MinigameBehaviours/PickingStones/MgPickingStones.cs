@@ -5,12 +5,9 @@ using System.Collections;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
-using GalsaNia.Game.Core.Audio.Content;
-using GalsaNia.Game.Core.Audio;
 
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.GameStates;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
 using GalsaNia.Game.Core;

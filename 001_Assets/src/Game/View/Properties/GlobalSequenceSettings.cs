@@ -1,4 +1,3 @@
-using GalsaNia.Game.Core.Assets.Sequence.Content;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.View.Properties

@@ -1,5 +1,3 @@
-using GalsaNia.Game.Core.Markup.Model;
-using GalsaNia.Game.Core.Sequences.Validators;
 using GalsaNia.Game.Core.Util.EventArguments;
 using UnityEngine;
 

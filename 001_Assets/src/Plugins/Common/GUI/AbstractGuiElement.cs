@@ -1,6 +1,4 @@
-using GalsaNia.Game.Core.Serialisation.Tag;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.Util.Logging;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Linq;
 using GalsaNia.UnityPlugins.Game.Notification;
 using GalsaNia.UnityPlugins.Game.InputProvider;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.Debugging;
 using GalsaNia.UnityPlugins.Game.View;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.Android {

@@ -1,15 +1,10 @@
 using System;
 using UnityEngine;
 
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.Debugging;
-using GalsaNia.UnityPlugins.Game.Data;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
 using GalsaNia.UnityPlugins.Game.InputProvider;
 using GalsaNia.UnityPlugins.Game.View;
-using GalsaNia.Game.Core.ExInterfaces;
-using GalsaNia.Game.Core.Math.Vectors;
-using GalsaNia.Game.Core.Util.File;
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.Consoles {
     [RequireApplicationComponent(typeof(GuiSystem))]
     public class ConsolesBusyView : BusyView {

@@ -1,5 +1,4 @@
 using GalsaNia.UnityPlugins.Game.GUI.Markup;
-using GalsaNia.UnityPlugins.Game.Localization;
 
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using System;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
-using GalsaNia.UnityPlugins.Game.GUI.Utilities;
+using static GalsaNia.UnityPlugins.Game.GUI.Utilities;
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
 using GalsaNia.UnityPlugins.Game.Notification;
 using UnityEngine;

@@ -6,7 +6,6 @@ using GalsaNia.Game.Core.Game;
 using GalsaNia.Game.Core.Util.EventArguments;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
-using GalsaNia.UnityPlugins.Game.System;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents

@@ -2,10 +2,9 @@ using System;
 using UnityEngine;
 using System.Linq;
 using GalsaNia.UnityPlugins.Game.GUI;
-using GalsaNia.UnityPlugins.Game.GUI.Container;
+using static GalsaNia.UnityPlugins.Game.GUI.Container;
 using GalsaNia.UnityPlugins.Game.GUI.Interaction;
 using System.Collections.Generic;
-using Margin = GalsaNia.UnityPlugins.Game.GUI.GuiDimensions.Margin;
 
 namespace GalsaNia.UnityPlugins.Game.PickingHelper
 {	

@@ -1,4 +1,3 @@
-using GalsaNia.UnityPlugins.Game.GuiSystem;
 using GalsaNia.UnityPlugins.Game.View;
 using System;
 

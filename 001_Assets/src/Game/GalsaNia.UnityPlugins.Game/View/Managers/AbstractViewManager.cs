@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 
 using GalsaNia.Game.Core.Game;
-using GalsaNia.UnityPlugins.Game.Config;
-using GalsaNia.UnityPlugins.Game.GuiSystem;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
 using GalsaNia.UnityPlugins.Game.View;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 

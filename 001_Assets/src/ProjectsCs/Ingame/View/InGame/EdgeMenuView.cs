@@ -1,11 +1,10 @@
 using System;
 using GalsaNia.Game.Core.Events;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Game.Core.SystemCore;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.View.InGame

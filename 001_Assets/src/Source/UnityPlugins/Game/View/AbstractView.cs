@@ -1,8 +1,7 @@
 using System;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.View.Bindings;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 using UnityEngine;

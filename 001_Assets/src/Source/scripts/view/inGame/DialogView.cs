@@ -7,7 +7,6 @@ using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Util.EventArguments;
 using GalsaNia.Game.Core.Events;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Game.Core.Localization;
 using GalsaNia.Game.Core.Util;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;

@@ -6,7 +6,6 @@ using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI;
-using GalsaNia.UnityPlugins.Game.Ingame.ContextConstraints;
 
 namespace GalsaNia.UnityPlugins.Game.View
 {

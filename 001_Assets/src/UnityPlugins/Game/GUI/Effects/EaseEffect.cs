@@ -1,4 +1,4 @@
-using GalsaNia.UnityPlugins.Game.Util.EaseUtil;
+using static GalsaNia.UnityPlugins.Game.Util.EaseUtil;
 
 namespace GalsaNia.UnityPlugins.Game.GUI.Effects
 {

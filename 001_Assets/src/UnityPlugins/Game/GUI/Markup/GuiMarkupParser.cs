@@ -3,7 +3,7 @@ using UnityEngine;
 using System;
 using System.Xml;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
-using GalsaNia.UnityPlugins.Game.Util.EaseUtil;
+using static GalsaNia.UnityPlugins.Game.Util.EaseUtil;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Image;
 

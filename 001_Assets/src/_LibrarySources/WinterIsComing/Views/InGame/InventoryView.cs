@@ -5,7 +5,7 @@ using GalsaNia.Game.Core.Events;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.Game.Core.Util.EventArguments;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
 using GalsaNia.UnityPlugins.Game.GUI.Interaction;

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using GalsaNia.Game.Core.ApplicationComponents;
 using GalsaNia.Game.Core.Util.EventArguments;
 using UnityEngine;
 using System;
@@ -8,7 +7,6 @@ using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using System.IO;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
-using GalsaNia.UnityPlugins.Game.View.Components;
 using GalsaNia.UnityPlugins.Game.Util;
 using GalsaNia.UnityPlugins.Game.InputProvider;
 using GalsaNia.UnityPlugins.Game.View.Properties;

@@ -1,6 +1,6 @@
 using System;
 using GalsaNia.Game.Core.Assets;
-using GalsaNia.UnityPlugins.Game.Util.EaseUtil;
+using static GalsaNia.UnityPlugins.Game.Util.EaseUtil;
 using GalsaNia.UnityPlugins.Game.View;
 using UnityEngine;
 

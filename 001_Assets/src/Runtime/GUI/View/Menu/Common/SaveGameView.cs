@@ -3,12 +3,9 @@ using GalsaNia.Game.Core.Assets;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Book;
-using GalsaNia.UnityPlugins.Game.Input.Axis;
 using GalsaNia.UnityPlugins.Game.Notification;
 using GalsaNia.UnityPlugins.Game.Savegame;
-using GalsaNia.UnityPlugins.Game.Savegame.SaveSelectors;
 using GalsaNia.UnityPlugins.Game.View.Properties;
-using GalsaNia.UnityPlugins.Game.View.SaveSelectorItemViews;
 
 namespace GalsaNia.UnityPlugins.Game.View.Menu.Common {
 	public class SaveGameView : AbstractLoadSaveGameView

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using GalsaNia.Common.Diagnostics;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Book;
-using GalsaNia.UnityPlugins.Game.Input.Devices;
 using GalsaNia.UnityPlugins.Game.Savegame;
 using UnityEngine;
 

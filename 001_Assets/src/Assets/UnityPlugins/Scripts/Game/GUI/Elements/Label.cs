@@ -5,10 +5,8 @@ using UnityEngine;
 using DrateVik.TextBox;
 
 using GalsaNia.UnityPlugins.Game.Image;
-using GalsaNia.UnityPlugins.Game.Localization;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 
-using Utf16ToUtf8;
 
 namespace GalsaNia.UnityPlugins.Game.GUI
 {

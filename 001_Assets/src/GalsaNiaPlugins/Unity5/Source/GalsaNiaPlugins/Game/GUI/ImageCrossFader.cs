@@ -1,8 +1,7 @@
 using UnityEngine;
 using GalsaNia.UnityPlugins.Game;
-using GalsaNia.Game.Components;
 using GalsaNia.UnityPlugins.Game.Util;
-using GalsaNia.UnityPlugins.Game.Util.EaseUtil;
+using static GalsaNia.UnityPlugins.Game.Util.EaseUtil;
 using System.Collections.Generic;
 
 

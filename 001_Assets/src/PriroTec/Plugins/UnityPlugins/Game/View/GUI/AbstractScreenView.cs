@@ -1,8 +1,6 @@
 using GalsaNia.UnityPlugins.Game.GUI.Markup;
-using GalsaNia.UnityPlugins.Game.View.Options;
 using UnityEngine;
 
-using LuaDataBinding;
 
 namespace GalsaNia.UnityPlugins.Game.View
 {

@@ -1,10 +1,8 @@
-using GalsaNia.Common.StateMachine;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Book;
 using UnityEngine;
-using Component = GalsaNia.UnityPlugins.Game.GUI.Component;
 using Label = GalsaNia.UnityPlugins.Game.GUI.Label;
 using Page = GalsaNia.UnityPlugins.Game.GUI.Book.Page;
 

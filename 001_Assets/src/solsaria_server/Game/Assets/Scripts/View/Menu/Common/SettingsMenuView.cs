@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.ScreenManager;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Book;
 using GalsaNia.UnityPlugins.Game.Image;

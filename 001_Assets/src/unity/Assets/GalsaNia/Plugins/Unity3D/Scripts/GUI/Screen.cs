@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using GalsaNia.Util.Geom2D;
 using GalsaNia.UnityPlugins.Game.Util;
 
 namespace GalsaNia.UnityPlugins.Game.GUI
