@@ -117,7 +117,7 @@ public class AutoAnimationMode : DebugMode {
 	private void DrawState(AutoAnimationState state, AbstractAutoAnimationController controller) {
 		GUILayout.BeginVertical();
 			if (GUILayout.Button(state.name, CreateFontStyle(14, FontStyle.Bold, controller.CurrentState == state ? FontColor.Green : FontColor.Normal, TextAnchor.MiddleLeft))) {
-				controller.SetVisualState(state.name);
+				controller.SetVisualState(state.name, false, null);
 			}
 
 			DrawAnimations<AutoAnimationItem>("[S]\t", state.Specials, controller);

@@ -55,15 +55,15 @@ namespace  GalsaNia.UnityPlugins.Game.Behaviours.Test
 		{
 			if ( _show )
 			{
-				if ( GUI.Button( new Rect( 10, 10, 300, 50 ), "Play Aimation!" ) ) Playback();
+				if ( UnityEngine.GUI.Button( new Rect( 10, 10, 300, 50 ), "Play Aimation!" ) ) Playback();
 
-				if ( GUI.Button( new Rect( 10, 70, 300, 50 ), "Time Scale: " + Time.timeScale ) )
+				if ( UnityEngine.GUI.Button( new Rect( 10, 70, 300, 50 ), "Time Scale: " + Time.timeScale ) )
 				{
 					if ( Time.timeScale <= 0.1f ) Time.timeScale = 1.0f;
 					else Time.timeScale -= 0.1f;
 				}
 
-				GUI.Label( new Rect( 10, 120, 300, 25 ), lastFps + " fps" );
+				UnityEngine.GUI.Label( new Rect( 10, 120, 300, 25 ), lastFps + " fps" );
 			}
 		}
 

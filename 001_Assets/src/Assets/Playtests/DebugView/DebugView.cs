@@ -74,18 +74,21 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
 		    var debugLevel = _application.GetDebugLevel();
 
             _modes.Add(new VersionDebugMode(this));
-		    if (debugLevel >= DebugLevel.Cheats)
+		    if (debugLevel >= DebugLevel.QA)
 		    {
                 _modes.Add(new ChapterDebugMode(this));
 
                 _modes.Add(new BenchmarkMode(this));
                 _modes.Add(new SequenceDebugMode(this));
                 _modes.Add(new SubObjectDebugMode(this));
+                _modes.Add(new SavegameDebugMode(this));
+                _modes.Add(new ConsolesSavegameDebugMode(this));
+                _modes.Add(new LogicMode(this));
             }
 
-		    if (debugLevel >= DebugLevel.Full)
+		    if (debugLevel >= DebugLevel.Development)
 		    {
-                _modes.Add(new CameraDebugMode(this));
+                _modes.Add(new UnityCameraDebugMode(this));
                 _modes.Add(new AutoAnimationMode(this));
                 _modes.Add(new SimpleAnimationDebugMode(this));
                 _modes.Add(new QualityDebugMode(this));
@@ -94,6 +97,15 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
                 _modes.Add(new EffectOverrideDebugMode(this));
                 _modes.Add(new GameObjectToggleDebugMode(this));
                 _modes.Add(new ApplicationSpeedDebugMode(this));
+                _modes.Add(new BenchmarkLoopMode(this));
+                _modes.Add(new MotionDebugMode(this));
+                _modes.Add(new SfxDebugMode(this));
+                _modes.Add(new BackgroundShaderDebugMode(this));
+                _modes.Add(new LazyAnimationMode(this));
+                _modes.Add(new PostFxDebugMode(this));
+                _modes.Add(new QualityTagDebugMode(this));
+                _modes.Add(new SafeAreaDebugMode(this));
+                _modes.Add(new MemoryDebugMode(this));
             }
 		}
 

@@ -113,7 +113,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
 			_tgtMatching.Clear();
 			if (_mecaWrapper.MotionState != MotionState.PlayAnimation)
 				_animationDriver.Clear();
-			_pathSteering.Start(path);
+			_pathSteering.Start(path, null);
 			_pathSteering.SetStopDistance(0, true);
 		}
 

@@ -8,7 +8,6 @@ using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.UnityPlugins.Game.Util;
-using GalsaNia.UnityPlugins.Game.Scripting;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras
 {

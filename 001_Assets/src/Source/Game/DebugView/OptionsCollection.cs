@@ -72,13 +72,13 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
         public virtual void Activate() { }
 
         protected void SetBackgroundColor(Color color) {
-            previousColor = GUI.contentColor;
-            GUI.contentColor = color;
+            previousColor = UnityEngine.GUI.contentColor;
+            UnityEngine.GUI.contentColor = color;
         }
 
         protected void RestoreBackgroundColor() {
             if (previousColor != null) {
-                GUI.contentColor = previousColor.Value;
+                UnityEngine.GUI.contentColor = previousColor.Value;
                 previousColor = null;
             }
         }

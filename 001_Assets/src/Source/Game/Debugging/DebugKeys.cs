@@ -256,9 +256,9 @@ namespace GalsaNia.UnityPlugins.Game.Util
 		{
 			if (_inputPending)
 			{
-				GUI.SetNextControlName("content");
-				_pendingContent = GUI.TextField(new Rect(Screen.width/2f - 300f, Screen.height/2f - 10f, 700f, 20f), _pendingContent);
-				GUI.FocusControl("content");
+				UnityEngine.GUI.SetNextControlName("content");
+				_pendingContent = UnityEngine.GUI.TextField(new Rect(Screen.width/2f - 300f, Screen.height/2f - 10f, 700f, 20f), _pendingContent);
+				UnityEngine.GUI.FocusControl("content");
 				
 				if (Event.current.keyCode == KeyCode.Return)
 				{

@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using GalsaNia.UnityPlugins.Game.Behaviours;
 using GalsaNia.UnityPlugins.Game.Behaviours.Character;
-using GalsaNia.UnityPlugins.Game.Col2D;
 using GalsaNia.UnityPlugins.Game.Util;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.IO;
 using System.Text;
+using Debug = UnityEngine.Debug;
 
 namespace GalsaNia.UnityPlugins.Game.Util
 {

@@ -1,10 +1,7 @@
-using GalsaNia.Game.Core.GameComponents.Model;
-using GalsaNia.Game.Core.Messaging.GUI;
 
 
 using UnityEngine;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
-using UnityEngine.EventSystems;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation.PlaybackProvider
 {

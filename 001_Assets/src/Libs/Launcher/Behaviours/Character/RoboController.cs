@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GalsaNia.UnityPlugins.Game.Behaviours.Character.RemoteControlls;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation;
-using GalsaNia.UnityPlugins.Game.Behaviours.Navigation;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Character 
 {

@@ -1,7 +1,6 @@
 using GalsaNia.UnityPlugins.Game.Behaviours;
 using UnityEngine;
 using System.Collections.Generic;
-using GalsaNia.UnityPlugins.Game.Localization;
 using GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation;
 using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
 using GalsaNia.UnityPlugins.Game.SceneChange;

@@ -1,4 +1,3 @@
-using GalsaNia.Game.Core.Assets.Logic;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Behaviours.Character;
 using GalsaNia.UnityPlugins.Game.SceneObjects;

@@ -1,10 +1,7 @@
 using System;
-using GalsaNia.Game.Core.Character;
 using GalsaNia.Game.Core.Game;
 using UnityEngine;
 using GalsaNia.UnityPlugins.Game.Util;
-using GalsaNia.Game.Core.Math;
-using GalsaNia.Geometry2D;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Character {
   public class ManualSteering : IMecaDriver {

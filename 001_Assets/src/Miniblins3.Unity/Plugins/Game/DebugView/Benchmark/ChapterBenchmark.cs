@@ -8,7 +8,6 @@ using System.Xml;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.DebugView.Benchmark;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.Gameplay;
 using GalsaNia.UnityPlugins.Game.Util;
 
 namespace GalsaNia.UnityPlugins.Game.DebugView.Benchmark

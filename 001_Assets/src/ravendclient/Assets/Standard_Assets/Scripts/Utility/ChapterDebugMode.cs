@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Util;
-using GalsaNia.UnityPlugins.Network;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.DebugView
@@ -109,7 +108,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
         private void SelectChapter(ChapterInfo chapter)
         {
             _selectedChapter = chapter;
-            if ((View.Application.GetDebugLevel() < DebugLevel.Advanced) || _selectedEpisode.Status == EpisodeStatus.Installing)
+            if ((View.Application.GetDebugLevel() < DebugLevel.Development) || _selectedEpisode.Status == EpisodeStatus.Installing)
             {
                 StartGame(chapter.StartScene, true);
             }

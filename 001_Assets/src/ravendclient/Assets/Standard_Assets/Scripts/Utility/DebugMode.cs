@@ -15,7 +15,8 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
             Normal,
             Black,
             Yellow,
-            Red
+            Red,
+            Green
         }
 
         private DebugView _view;
@@ -89,8 +90,8 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
         protected void SetGuiBackgroundColor(Color c)
         {
             if (!color.HasValue)
-                color = GUI.backgroundColor;
-            GUI.backgroundColor = c;
+                color = UnityEngine.GUI.backgroundColor;
+            UnityEngine.GUI.backgroundColor = c;
         }
 
         /// <summary>
@@ -100,7 +101,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
         {
             if (color.HasValue)
             {
-                GUI.backgroundColor = color.Value;
+                UnityEngine.GUI.backgroundColor = color.Value;
                 color = null;
             }
         }
@@ -146,6 +147,9 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
                     break;
                 case FontColor.Red:
                     myStyle.normal.textColor = Color.red;
+                    break;
+                case FontColor.Green:
+                    myStyle.normal.textColor = Color.green;
                     break;
                 default:
                     myStyle.normal.textColor = Color.white;

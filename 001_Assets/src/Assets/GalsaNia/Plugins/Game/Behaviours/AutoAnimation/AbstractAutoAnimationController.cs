@@ -1,8 +1,5 @@
-using Geometry2D;
-using GalsaNia.Game.Components;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Util;
-using GalsaNia.Game.XSD.Assets;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation.AnimationItems;
 using GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation.PlaybackProvider;

@@ -1,7 +1,6 @@
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras.FX
 {
     using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-    using GalsaNia.UnityPlugins.Game.View.Options;
     using UnityEngine;
 
     internal class AntiAlias : ImageEffectImplementation

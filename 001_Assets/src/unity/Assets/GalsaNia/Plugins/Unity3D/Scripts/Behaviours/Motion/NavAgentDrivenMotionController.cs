@@ -1,6 +1,3 @@
-using GalsaNia.UnityPlugins.Game.Behaviours.Logic;
-using GalsaNia.Game.Core.Motion;
-using GalsaNia.UnityPlugins.Game.FSM.Units;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Motion
