@@ -10,7 +10,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras.Overrides
     {
         public bool fog = false;
         public FogMode fogMode = FogMode.ExponentialSquared;
-        public Color fogColor = Color.gray;
+        public Color fogColor = Color.grey;
         public float fogDensity = 0.01f;
         public float fogStartDistance = 0f;
         public float fogEndDistance = 300f;
