@@ -65,7 +65,8 @@ namespace GalsaNia.UnityPlugins.Game
         Gui = 16,
         Inventory = 32,
         Minigame = 64,
-        Notification = 128
+        Notification = 128,
+        FullUiBlock = BlockingSequence | ActiveSequence | DialogSystem | Gui | Inventory | Notification
     }
 
     /// <summary>

@@ -1,20 +1,15 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using GalsaNia.UnityPlugins.Game.Behaviours.Backgrounds;
 using GalsaNia.UnityPlugins.Game.Behaviours.Cameras;
-using GalsaNia.UnityPlugins.Game.Behaviours.RenderSystem;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Book;
 using GalsaNia.UnityPlugins.Game.InputProvider;
 using GalsaNia.UnityPlugins.Game.Util;
-using GalsaNia.UnityPlugins.Game.View.Hud;
 
 using GalsaNia.UnityPlugins.Game.View.Menu.Main;
 using GalsaNia.UnityPlugins.Game.View.Menu.Main.Tablets;
 using GalsaNia.UnityPlugins.Game.View.InGame;
-using GalsaNia.UnityPlugins.Game.View.Menu.Data;
-using GalsaNia.UnityPlugins.Game.Behaviours.RoomObjects;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.IOS {
     public class IosInputManager : InputManager {
@@ -171,7 +166,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.IOS {
             {
                 if (!Context.SequencePlayer.IsBlocking)
                 {
-                    Context.SequencePlayer.AbortSequence();
+                    Context.SequencePlayer.AbortSequence(GalsaNia.Game.Core.Game.ActionSequencePlayer.MAIN_CHANNEL);
                     // Versuche erstmal den Seq zu Stoppen, wenn der Spieler gerade geredet will
                 }
                 else

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using GalsaNia.UnityPlugins.Game.Behaviours.Cameras.FX;
-using GalsaNia.Game.Core.Environment;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.UnityPlugins.Game.Behaviours.Cameras.PostFX;
-using GalsaNia.UnityPlugins.Game.Behaviours.Lighting;
-using GalsaNia.UnityPlugins.Game.Config;
-using GalsaNia.UnityPlugins.Game.ParticleStampSystem;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 using GalsaNia.UnityPlugins.Game.Util;
 using UnityEngine;

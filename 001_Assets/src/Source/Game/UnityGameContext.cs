@@ -2,16 +2,8 @@ using System;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Generated.Game.ActionIds;
-using GalsaNia.Generated.Game.BoolIds;
-using GalsaNia.Generated.Game.ItemIds;
-using GalsaNia.Generated.Game.SceneIds;
-using GalsaNia.Generated.Game.QuestIds;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.MultiCharacter;
 using GalsaNia.UnityPlugins.Game.Sequence;
-using GalsaNia.UnityPlugins.Game.Sequence.Actions;
-using GalsaNia.UnityPlugins.Game.View.MultiCharIcon;
 using GalsaNia.Game.Core.Util;
 
 namespace GalsaNia.UnityPlugins.Game

@@ -6,13 +6,13 @@ using GalsaNia.Game.Core.Game;
 using GalsaNia.Game.Core.Util;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using UnityEngine;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 using GalsaNia.UnityPlugins.Game.Behaviours;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 {
-    [RequireApplicationComponent(typeof(Config.Config))]
+    [RequireApplicationComponent(typeof(Config))]
     public class InputManager : AbstractApplicationComponent
     {
         public delegate bool InputActionHandler(InputAction type, InputState state, bool handled);
@@ -321,7 +321,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
             if (Context.SequencePlayer.IsActive)
             {
                 if (!Context.SequencePlayer.IsBlocking && !IsController()) // if blocking wait for sequence end
-                    Context.SequencePlayer.AbortSequence();
+                    Context.SequencePlayer.AbortSequence(ActionSequencePlayer.MAIN_CHANNEL);
                 else
                 {
                     Context.SequencePlayer.Skip();

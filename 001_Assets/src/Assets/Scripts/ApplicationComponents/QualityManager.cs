@@ -7,7 +7,6 @@ using GalsaNia.UnityPlugins.Game.Behaviours.Cameras.Overrides;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using UnityEngine;
-using Debug = GalsaNia.UnityPlugins.Game.Debug.Debug;
 using Object = UnityEngine.Object;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents {

@@ -1,6 +1,4 @@
-using GalsaNia.Game.Core.Assets.Scene;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-using GalsaNia.UnityPlugins.Game.Cameras;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.Behaviours.Trigger

@@ -195,7 +195,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
         {
             achievement.IsUnlocked = true;
             Debug.Log("[Achievement] *** Achievement '" + achievement.Id + "' has been unlocked! ***");
-            if (Application.GetDebugLevel() >= DebugLevel.Verbose && Application.DebugView != null)
+            if (Application.GetDebugLevel() >= DebugLevel.QA && Application.DebugView != null)
                 Application.DebugView.ShowMessage("*** Unlocked Achievement '" + achievement.Id + "' ***", 3);
 
         }

@@ -5,11 +5,11 @@ using System.Linq;
 
 using UnityEngine;
 
-using GalsaNia.UnityPlugins.Common;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.UnityPlugins.Game.Behaviours;
 using GalsaNia.UnityPlugins.Game.Behaviours.Character;
 using GalsaNia.UnityPlugins.Game.SceneObjects.Pathing;
+using Path = GalsaNia.UnityPlugins.Game.SceneObjects.Pathing.Path;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
 using GalsaNia.Game.Core.Assets;
@@ -226,7 +226,7 @@ namespace GalsaNia.UnityPlugins.Game.SceneObjects
             if (base.CanPlayAnimation(animationName) == true)
             {
                 if (_avatarCtrl != null)
-                    return _avatarCtrl.GetMotionState() == MotionState.Default || _avatarCtrl.GetMotionState() == MotionState.PlayAnimation;
+                    return _avatarCtrl.GetMotionState() == MotionState.Idle || _avatarCtrl.GetMotionState() == MotionState.PlayAnimation;
                 else
                     return true;
             }

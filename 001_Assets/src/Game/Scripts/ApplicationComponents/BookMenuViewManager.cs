@@ -1,5 +1,5 @@
 using System;
-using GalsaNia.UnityPlugins.Game.Config;
+using static GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
 using GalsaNia.UnityPlugins.Game.InputProvider;
 using GalsaNia.UnityPlugins.Game.View;
 using GalsaNia.UnityPlugins.Game.View.Menu.Common;

@@ -1,5 +1,4 @@
 using GalsaNia.UnityPlugins.Game.View.Menu.Main;
-using GalsaNia.UnityPlugins.Game.View.Menu.Main.Pc;
 using GalsaNia.UnityPlugins.Game.View.Menu.Main.Consoles;
 
 

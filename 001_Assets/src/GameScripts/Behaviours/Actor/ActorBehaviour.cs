@@ -1,6 +1,3 @@
-using GalsaNia.Game.Core.GameComponents.Actor;
-using GalsaNia.Game.Core.GameComponents.Sound;
-using GalsaNia.Game.Core.Sequences.Instructions;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Behaviours.AutoAnimation;
 using GalsaNia.UnityPlugins.Game.Behaviours.Character;

@@ -2,8 +2,6 @@ using UnityEngine;
 
 using GalsaNia.Game.Core;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Game.Core.GameComponents.Material;
-using GalsaNia.UnityPlugins.Game.Behaviours.Actor;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.UnityPlugins.Game.SceneObjects.Pathing;
 

@@ -14,7 +14,6 @@ using GalsaNia.UnityPlugins.Game.Media;
 using GalsaNia.UnityPlugins.Game.Util;
 using GalsaNia.UnityPlugins.Game.View;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using System.Xml;
 using GalsaNia.UnityPlugins.Game.ResourceData;
 using GalsaNia.Game.Core.Assets;
@@ -473,7 +472,7 @@ namespace GalsaNia.UnityPlugins.Game {
                 case GameCoreLogger.CoreLogLevel.Error:
                     Debug.LogError(logMsg);
                     return;
-                case GameCoreLogger.CoreLogLevel.Warning:
+                case GameCoreLogger.CoreLogLevel.Waning:
                     Debug.LogWarning(logMsg);
                     return;
                 default:
@@ -714,7 +713,7 @@ namespace GalsaNia.UnityPlugins.Game {
             var timer = new Stopwatch();
             timer.Start();
 
-            var assetLoader = ChapterLoader.LoadedChapter.Pools.AsyncStartAssets(_currentContext);
+            var assetLoader = ChapterLoader.LoadedChapter.Pools.AsyncStartAssets(_currentContext, null);
             while(assetLoader.MoveNext()) {
                 if(timer.ElapsedMilliseconds > FrameLoadDuration) {
                     yield return null;
@@ -942,7 +941,7 @@ namespace GalsaNia.UnityPlugins.Game {
                     foreach(var evt in completedEvents) {
                         receiver = PoolManager.Instance.GetAssetById(evt.ReceiverId);
                         if(receiver != null && receiver.GetLogic() != null)
-                            _currentContext.SendToLogic(receiver.GetLogic(), evt.Eventstring, evt.Eventdata);
+                            _currentContext.SendToLogic(receiver.GetLogic(), evt.Eventstring, evt.Eventdata, 0);
                     }
                 }
 
@@ -1145,7 +1144,7 @@ namespace GalsaNia.UnityPlugins.Game {
             }
                 
             EpisodeInfo info = ChapterLoader.GetEpisodeInfo(episodeName);
-            if(info != null && info.Status <= EpisodeInfo.State.Launched)
+            if(info != null && info.Status <= EpisodeStatus.Installing)
                 return Array.Exists(
                     info.Chapters,
                     chapterInfo => chapterInfo.ChapterName == chapter

@@ -10,12 +10,10 @@ using GalsaNia.Game.Core.Util;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 
-using GalsaNia.UnityPlugins.Game.LogicBehaviours;
 using GalsaNia.UnityPlugins.Game.Behaviours;
 using GalsaNia.UnityPlugins.Game.Behaviours.Cameras;
 using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
 using GalsaNia.UnityPlugins.Game.Util;
-using GalsaNia.UnityPlugins.Game.SceneManager;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 {

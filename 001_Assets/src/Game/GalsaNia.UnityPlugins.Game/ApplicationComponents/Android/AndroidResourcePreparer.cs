@@ -29,7 +29,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.Android
 
         private IEnumerator CopyTextFilesAsync()
         {
-            if(!Application.isEditor)
+            if(!UnityEngine.Application.isEditor)
             {       
                 string manifestFilePath = PathUtil.CombinePath(Application.GetPackedDataPath(true),"manifest.xml");
 

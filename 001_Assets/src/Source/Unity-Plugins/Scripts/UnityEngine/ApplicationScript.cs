@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using GalsaNia.Game.Core.Util.DataStorage;
 
 namespace GalsaNia.UnityPlugins.Game
 {

@@ -5,12 +5,8 @@ using GalsaNia.Game.Core.Game;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.Game.Core.Events;
-using GalsaNia.Game.Core.Events.GameEvents;
 using UnityEngine;
-using StateChartEngine;
 using GalsaNia.UnityPlugins.Game.SystemEventHandlers;
-using GalsaNia.Game.Core.Events.UserInputEvents;
-using GalsaNia.Game.Core.Input;
 
 namespace GalsaNia.UnityPlugins.Game.SystemEventHandlers
 {

@@ -13,7 +13,6 @@ using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Game.Core.Serialization;
 using GalsaNia.UnityPlugins.Game.Sequence;
 using GalsaNia.UnityPlugins.Game.Util;
 
@@ -21,9 +20,7 @@ using GalsaNia.Game;
 using GalsaNia.Game.Core.Scripting;
 using GalsaNia.StateChart.Engine;
 using GalsaNia.StateChart.Engine.LuaDataBinding;
-using GalsaNia.StateChart.Engine.Xml;
 using GalsaNia.Game.Core.Scripting.Lua;
-using GalsaNia.StateChart.Engine.Queues;
 using GalsaNia.UnityPlugins.Game.View;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
@@ -328,11 +325,11 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 			var actionFactory = new UnitySequenceActionFactory(Application);
 			actionFactory.Initialize(bindingFactory);
 
-			poolManger.AddPool(new ItemPool("items", CreateVisualisation, SerializeVisualisation));
+			poolManger.AddPool(new ItemPool("items", CreateVisualisation, SerializeVisualisation, "Unedited"));
 			poolManger.AddPool(new ScenePool("scenes", CreateVisualisation, SerializeVisualisation));
 			poolManger.AddPool(new LocationPool("positions"));
-			poolManger.AddPool(new CharacterPool("characters", CreateVisualisation, SerializeVisualisation));
-			poolManger.AddPool(new TextPool("texts"));
+			poolManger.AddPool(new CharacterPool("characters", CreateVisualisation, SerializeVisualisation, "Unedited"));
+			poolManger.AddPool(new TextPool("texts", "Unedited"));
 			poolManger.AddPool(new SpokenTextPool("spokentexts"));
 			poolManger.AddPool(new ActionSequencePool("sequences", actionFactory, bindingFactory));
 			poolManger.AddPool(new TopicPool("topics"));

@@ -6,7 +6,6 @@ using System.IO;
 
  using UnityEngine;
  using GalsaNia.Game.Core.Util;
- using GalsaNia.Logging;
 
 namespace GalsaNia.UnityPlugins.Game.Savegame {
     public class XmlSavegameItem : AbstractSavegameItem {

@@ -2,7 +2,6 @@ using System;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using UnityEngine;
 using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
-using GalsaNia.UnityPlugins.Game.Character;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Assets;

@@ -1,4 +1,3 @@
-using GalsaNia.UnityPlugins.Game.Debug;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.PS3

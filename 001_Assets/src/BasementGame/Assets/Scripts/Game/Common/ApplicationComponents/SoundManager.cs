@@ -6,9 +6,7 @@ using GalsaNia.UnityPlugins.Game.Audio;
 using GalsaNia.UnityPlugins.Game.Audio.EventSounds;
 using GalsaNia.UnityPlugins.Game.Behaviours.Audio;
 using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
-using GalsaNia.UnityPlugins.Game.Scene;
 using GalsaNia.UnityPlugins.Game.SceneObjects;
-using GalsaNia.UnityPlugins.Game.SceneObjects.Resources;
 using GalsaNia.UnityPlugins.Game.Util;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections;
-using GalsaNia.UnityPlugins.Game.Core;
 using GalsaNia.UnityPlugins.Game.Util;
 using GalsaNia.UnityPlugins.Game.View;
 

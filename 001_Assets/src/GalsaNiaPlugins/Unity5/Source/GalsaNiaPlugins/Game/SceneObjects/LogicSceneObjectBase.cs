@@ -1,5 +1,3 @@
-using GalsaNia.Game.Core.Assets.Locations;
-using GalsaNia.UnityPlugins.Core.Assets;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Audio;
 using GalsaNia.UnityPlugins.Game.Behaviours;

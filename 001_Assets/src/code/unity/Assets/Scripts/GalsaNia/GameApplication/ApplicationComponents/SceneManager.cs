@@ -3,11 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using GalsaNia.Game.Core.Application;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Game;
-using GalsaNia.Game.Core.Resources;
 using GalsaNia.Game.Core.Util;
 using GalsaNia.StateChart;
 using GalsaNia.UnityPlugins.Game.Behaviours;
@@ -19,8 +17,6 @@ using GalsaNia.UnityPlugins.Game.SceneObjects;
 using GalsaNia.UnityPlugins.Game.SceneObjects.Pathing;
 using GalsaNia.UnityPlugins.Game.Util;
 using GalsaNia.UnityPlugins.Game.View;
-using GalsaNia.UnityPlugins.Game.ViewModules;
-using LuaDataBinding;
 using UnityEngine;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents

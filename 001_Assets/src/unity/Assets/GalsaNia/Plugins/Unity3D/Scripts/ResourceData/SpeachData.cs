@@ -5,6 +5,7 @@ using GalsaNia.Game.Core.Assets;
 using LumenWorks.Framework.IO.Csv;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using TextAsset = UnityEngine.TextAsset;
 
 //! \file SpeachData.cs
 

@@ -1,0 +1,9 @@
+namespace GalsaNia.UnityPlugins.Game.Behaviours
+{
+	public enum CloudDocumentChangeType
+	{
+		Added,
+		Changed,
+		Removed
+	}
+}

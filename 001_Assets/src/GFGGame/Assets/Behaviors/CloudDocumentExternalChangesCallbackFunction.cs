@@ -1,0 +1,4 @@
+namespace GalsaNia.UnityPlugins.Game.Behaviours
+{
+	public delegate void CloudDocumentExternalChangesCallbackFunction(CloudDocumentExternalChange[] changes);
+}
