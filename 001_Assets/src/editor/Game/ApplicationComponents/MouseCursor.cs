@@ -7,6 +7,7 @@ using GalsaNia.Game.Core.Util.EventArguments;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
 using UnityEngine;
+using Screen = UnityEngine.Screen;
 
 namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 {
@@ -120,35 +121,35 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 		private Dictionary<InteractionMode, MouseCursorType> _cursorStyles = new Dictionary<InteractionMode, MouseCursorType>
 		{
 			{
-				InteractionMode.Default,
+				InteractionMode.MOVE_TO,
 				MouseCursorType.Default
 			},
 			{
-				InteractionMode.Examine,
+				InteractionMode.EXAMINE,
 				MouseCursorType.Examine
 			},
 			{
-				InteractionMode.Take,
+				InteractionMode.TAKE,
 				MouseCursorType.Take
 			},
 			{
-				InteractionMode.Use,
+				InteractionMode.USE,
 				MouseCursorType.Use
 			},
 			{
-				InteractionMode.UsedBy,
+				InteractionMode.USED_BY,
 				MouseCursorType.UsedBy
 			},
 			{
-				InteractionMode.Talk,
+				InteractionMode.TALK,
 				MouseCursorType.Talk
 			},
 			{
-				InteractionMode.Leave,
+				InteractionMode.LEAVE,
 				MouseCursorType.Leave
 			},
 			{
-				InteractionMode.None,
+				InteractionMode.NONE,
 				MouseCursorType.Default
 			}
 		};

@@ -29,7 +29,7 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.Poker
 			_background.ZDepth = GuiSystem.LayerToZDepth(GuiSystem.Layer.Ingame);
 
 			_rerollButton = _factory.CreatePropertyBound<LabelButton>("Minigames/Poker/RerollLbl", _background);
-			_rerollButton.ZDepth = GuiSystem.LayerToZDepth(GuiSystem.Layer.Button);
+			_rerollButton.ZDepth = GuiSystem.LayerToZDepth(GuiSystem.Layer.Menu);
 			_rerollButton.Visible = false;			
 			_rerollButton.OnClicked += OnButtonClicked;
 

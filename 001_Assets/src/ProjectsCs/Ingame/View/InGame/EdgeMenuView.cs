@@ -6,6 +6,7 @@ using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
 using static GalsaNia.UnityPlugins.Game.ApplicationComponents.Config;
 using UnityEngine;
+using Screen = UnityEngine.Screen;
 
 namespace GalsaNia.UnityPlugins.Game.View.InGame
 {

@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using TextAsset = GalsaNia.Game.Core.Assets.TextAsset;
 
 namespace GalsaNia.UnityPlugins.Game.View.InGame {
 	public class OnScreenTextView : AbstractScreenView, IGuiMarkupResourceProvider {

@@ -8,12 +8,14 @@ using GalsaNia.Game.Core.Util.EventArguments;
 using GalsaNia.Game.Core.Events;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.Game.Core.Util;
+using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
 using GalsaNia.UnityPlugins.Game.GUI.Markup;
 using GalsaNia.UnityPlugins.Game.Util;
 using GalsaNia.UnityPlugins.Game.View.Properties;
 using UnityEngine;
+using TextAsset = GalsaNia.Game.Core.Assets.TextAsset;
 
 namespace GalsaNia.UnityPlugins.Game.View.InGame
 {

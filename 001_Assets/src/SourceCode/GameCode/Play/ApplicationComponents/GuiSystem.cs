@@ -10,6 +10,7 @@ using GalsaNia.UnityPlugins.Game.PickingHelper;
 using GalsaNia.UnityPlugins.Game.SceneChange;
 using UnityEngine;
 using Camera = UnityEngine.Camera;
+using Screen = GalsaNia.UnityPlugins.Game.GUI.Screen;
 using ItemAsset = GalsaNia.Game.Core.Assets.ItemAsset;
 using Object = UnityEngine.Object;
 using Resolution = UnityEngine.Resolution;

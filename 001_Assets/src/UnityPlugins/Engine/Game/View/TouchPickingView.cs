@@ -73,12 +73,12 @@ namespace GalsaNia.UnityPlugins.Game.View
 
             _interactionIcons = new Dictionary<InteractionMode, Texture>();
 
-            _interactionIcons.Add(InteractionMode.Examine, Application.ResourceManager.GetGuiTexture("ControllerPicking/Examine"));
-            _interactionIcons.Add(InteractionMode.Take, Application.ResourceManager.GetGuiTexture("ControllerPicking/Take"));
-            _interactionIcons.Add(InteractionMode.UseWithHot, Application.ResourceManager.GetGuiTexture("ControllerPicking/Use"));
-            _interactionIcons.Add(InteractionMode.ActorTalk, Application.ResourceManager.GetGuiTexture("ControllerPicking/Talk"));
-            _interactionIcons.Add(InteractionMode.Leave, Application.ResourceManager.GetGuiTexture("ControllerPicking/Leave"));
-            _interactionIcons.Add(InteractionMode.UseWithItem, Application.ResourceManager.GetGuiTexture("ControllerPicking/Use"));
+            _interactionIcons.Add(InteractionMode.EXAMINE, Application.ResourceManager.GetGuiTexture("ControllerPicking/Examine"));
+            _interactionIcons.Add(InteractionMode.TAKE, Application.ResourceManager.GetGuiTexture("ControllerPicking/Take"));
+            _interactionIcons.Add(InteractionMode.USE, Application.ResourceManager.GetGuiTexture("ControllerPicking/Use"));
+            _interactionIcons.Add(InteractionMode.TALK, Application.ResourceManager.GetGuiTexture("ControllerPicking/Talk"));
+            _interactionIcons.Add(InteractionMode.LEAVE, Application.ResourceManager.GetGuiTexture("ControllerPicking/Leave"));
+            _interactionIcons.Add(InteractionMode.USED_BY, Application.ResourceManager.GetGuiTexture("ControllerPicking/Use"));
 
             base.Init();
         }
@@ -236,7 +236,7 @@ namespace GalsaNia.UnityPlugins.Game.View
         internal Texture GetInteractionIcon(InteractionMode interactionMode)
         {
             if (Context.HandItem != null)
-                return _interactionIcons[InteractionMode.UseWithItem];
+                return _interactionIcons[InteractionMode.USED_BY];
 
             return _interactionIcons[interactionMode];
         }

@@ -87,7 +87,7 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
 
         private bool OnNextActionHandler(InputAction type, InputManager.InputState state, bool handled)
         {
-            if (state == InputManager.InputState.Pressed)
+            if (state == InputManager.InputState.Activated)
             {
                 if (_content.HasMultiPages())
                 {
@@ -100,7 +100,7 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
 
         private bool OnPrevActionHandler(InputAction type, InputManager.InputState state, bool handled)
         {
-            if (state == InputManager.InputState.Pressed)
+            if (state == InputManager.InputState.Activated)
             {
                 if (_content.HasMultiPages())
                 {

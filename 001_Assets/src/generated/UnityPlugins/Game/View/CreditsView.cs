@@ -56,7 +56,7 @@ namespace GalsaNia.UnityPlugins.Game.View
 			_background.Saturation = 0.5f;
 			_background.Width = Application.GuiSystem.Screen.Width;
 			_background.Height = Application.GuiSystem.Screen.Height;
-			_background.ZDepth = GuiSystem.LayerToZDepth(GuiSystem.Layer.MsgBoxBackground);
+			_background.ZDepth = GuiSystem.LayerToZDepth(GuiSystem.Layer.Info);
 			_background.Color = Color.black;
 			_background.Parent = Application.GuiSystem.Screen;
 			_background.AddShowEffect(EffectFactory.AlphaFadeIn(0.5f, true, true));
@@ -137,13 +137,13 @@ namespace GalsaNia.UnityPlugins.Game.View
 								_y += _settings.NamePadding;
 								_y = CreateNameLabel(_y, _xml.Value);
 							} else {
-								AbstractGuiElement.HorizontalAlignment halign = AbstractGuiElement.HorizontalAlignment.Left;
+								Container.HorizontalAlignment halign = Container.HorizontalAlignment.Left;
 								if (_pos == 0)
 									_y += _settings.NamePadding;
 								else if (_pos == 1)
-									halign = AbstractGuiElement.HorizontalAlignment.Center;
+									halign = Container.HorizontalAlignment.Center;
 								else if (_pos == 2)
-									halign = AbstractGuiElement.HorizontalAlignment.Right;
+									halign = Container.HorizontalAlignment.Right;
 								_lasty = CreateNameLabel (_y, _xml.Value, "group", halign);
 								_pos++;
 								if (_pos == 3) {
@@ -163,10 +163,10 @@ namespace GalsaNia.UnityPlugins.Game.View
 		private void InitCreditsSprite()
 		{
 			_credits = Application.GuiElementFactory.Create<GuiSprite>("Credits/Content", _background);
-			_credits.HAnchor = AbstractGuiElement.HorizontalAlignment.Center;
-			_credits.HOrigin = AbstractGuiElement.HorizontalAlignment.Center;
-			_credits.VAnchor = AbstractGuiElement.VerticalAlignment.Top;
-			_credits.VOrigin = AbstractGuiElement.VerticalAlignment.Top;
+			_credits.HAnchor = Container.HorizontalAlignment.Center;
+			_credits.HOrigin = Container.HorizontalAlignment.Center;
+			_credits.VAnchor = Container.VerticalAlignment.Top;
+			_credits.VOrigin = Container.VerticalAlignment.Top;
 			_credits.Visible = false;
 			_credits.ZDepth = _background.ZDepth-1;
 			_credits.Parent = _background;
@@ -313,10 +313,10 @@ namespace GalsaNia.UnityPlugins.Game.View
 			string functionString = function;
 			
 			Label functionLabel = Application.GuiElementFactory.Create<Label>(string.Format("Credits/{0}", functionString), _credits);
-			functionLabel.HAnchor = AbstractGuiElement.HorizontalAlignment.Center;
-			functionLabel.HOrigin = AbstractGuiElement.HorizontalAlignment.Center;
-			functionLabel.VAnchor = AbstractGuiElement.VerticalAlignment.Top;
-			functionLabel.VOrigin = AbstractGuiElement.VerticalAlignment.Top;
+			functionLabel.HAnchor = Container.HorizontalAlignment.Center;
+			functionLabel.HOrigin = Container.HorizontalAlignment.Center;
+			functionLabel.VAnchor = Container.VerticalAlignment.Top;
+			functionLabel.VOrigin = Container.VerticalAlignment.Top;
 			functionLabel.Text = functionString;
 			functionLabel.ZDepth = _background.ZDepth-1;
 			functionLabel.FontName = _settings.FunctionFontName;
@@ -331,10 +331,10 @@ namespace GalsaNia.UnityPlugins.Game.View
 			string nameTitle = title;
 			
 			Label nameTitleLabel = Application.GuiElementFactory.Create<Label>(string.Format("Credits/{0}", nameTitle), _credits);
-			nameTitleLabel.HAnchor = AbstractGuiElement.HorizontalAlignment.Center;
-			nameTitleLabel.HOrigin = AbstractGuiElement.HorizontalAlignment.Center;
-			nameTitleLabel.VAnchor = AbstractGuiElement.VerticalAlignment.Top;
-			nameTitleLabel.VOrigin = AbstractGuiElement.VerticalAlignment.Top;
+			nameTitleLabel.HAnchor = Container.HorizontalAlignment.Center;
+			nameTitleLabel.HOrigin = Container.HorizontalAlignment.Center;
+			nameTitleLabel.VAnchor = Container.VerticalAlignment.Top;
+			nameTitleLabel.VOrigin = Container.VerticalAlignment.Top;
 			nameTitleLabel.ZDepth = _background.ZDepth-1;
 			nameTitleLabel.Text = title;
 			nameTitleLabel.FontName = _settings.TitleFontName;
@@ -345,7 +345,7 @@ namespace GalsaNia.UnityPlugins.Game.View
 			return y + nameTitleLabel.Height;
 		}
 		
-		private int CreateNameLabel(int y, string name, string parent = null, AbstractGuiElement.HorizontalAlignment hAlign = AbstractGuiElement.HorizontalAlignment.Center)
+		private int CreateNameLabel(int y, string name, string parent = null, Container.HorizontalAlignment hAlign = Container.HorizontalAlignment.Center)
 		{	
 			string nameString = name;
 			
@@ -354,8 +354,8 @@ namespace GalsaNia.UnityPlugins.Game.View
 				Label nameLabel = Application.GuiElementFactory.Create<Label>(string.Format("Credits/{0}", nameString), _credits);
 				nameLabel.HAnchor =  hAlign;
 				nameLabel.HOrigin = hAlign;
-				nameLabel.VAnchor = AbstractGuiElement.VerticalAlignment.Top;
-				nameLabel.VOrigin = AbstractGuiElement.VerticalAlignment.Top;
+				nameLabel.VAnchor = Container.VerticalAlignment.Top;
+				nameLabel.VOrigin = Container.VerticalAlignment.Top;
 				nameLabel.ZDepth = _background.ZDepth-1;
 				nameLabel.Text = name;
 				

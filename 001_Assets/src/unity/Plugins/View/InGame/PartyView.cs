@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using TextAsset = UnityEngine.TextAsset;
 
 namespace GalsaNia.UnityPlugins.Game.View.InGame
 {

@@ -132,7 +132,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
       {
         if (!context.SequencePlayer.IsBlocking)
         {
-          context.SequencePlayer.AbortSequence();
+          context.SequencePlayer.AbortSequence(GalsaNia.Game.Core.Game.ActionSequencePlayer.MAIN_CHANNEL);
         }
         else
         {
@@ -307,7 +307,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
         }
         _secondaryPickingSprite.X          = (int) _position.x;
         _secondaryPickingSprite.Y          = (int) _position.y;
-        _secondaryPickingSprite.TextureAtlas = _view.GetInteractionIcon(InteractionMode.examine);
+        _secondaryPickingSprite.TextureAtlas = _view.GetInteractionIcon(InteractionMode.EXAMINE);
         _secondaryPickingSprite.Visible      = true;
         _secondaryPickingSprite.Color        = Util.ColorUtil.ChangeAlpha(_secondaryPickingSprite.Color, 0);
 
@@ -361,7 +361,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
 
     private bool HasSecondaryExamine()
     {
-      return _item.InteractionMode != InteractionMode.examine && _item.CurrentState.GetInteractionSequenceId("examine") != "none";
+      return _item.InteractionMode != InteractionMode.EXAMINE && _item.CurrentState.GetInteractionSequenceId("examine") != "none";
     }
     
     //------------------------------------------------------------------------

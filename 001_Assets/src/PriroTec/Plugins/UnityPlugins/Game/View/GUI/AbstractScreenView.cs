@@ -5,7 +5,6 @@ using UnityEngine;
 namespace GalsaNia.UnityPlugins.Game.View
 {
     using GalsaNia.UnityPlugins.Game.ApplicationComponents;
-    using GalsaNia.UnityPlugins.Game.View.GUI.HUD;
 
     public abstract class AbstractScreenView : AbstractView
     {

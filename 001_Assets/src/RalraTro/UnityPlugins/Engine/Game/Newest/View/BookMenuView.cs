@@ -759,10 +759,10 @@ namespace GalsaNia.UnityPlugins.Game.View
             return null;
         }
 
-        private Book.Page GetPage(AbstractGuiElement element)
+        private GUI.Book.Page GetPage(AbstractGuiElement element)
         {
-            if (element.Parent != null && element.Parent is Book.Page)
-                return element.Parent as Book.Page;
+            if (element.Parent != null && element.Parent is GUI.Book.Page)
+                return element.Parent as GUI.Book.Page;
             else
                 return GetPage(element.Parent);
         }

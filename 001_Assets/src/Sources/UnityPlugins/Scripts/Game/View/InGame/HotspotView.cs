@@ -51,11 +51,11 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
 			_sceneManager = GuiSystem.Application.SceneManager;
 
 
-			_interactionIcons.Add(InteractionModeConstants.EXAMINE, GuiSystem.GetTexture("ControllerPicking/Examine"));
-			_interactionIcons.Add(InteractionModeConstants.TAKE, GuiSystem.GetTexture("ControllerPicking/Take"));
-			_interactionIcons.Add(InteractionModeConstants.USE, GuiSystem.GetTexture("ControllerPicking/Use"));
-			_interactionIcons.Add(InteractionModeConstants.TALK, GuiSystem.GetTexture("ControllerPicking/Talk"));
-			_interactionIcons.Add(InteractionModeConstants.LEAVE, GuiSystem.GetTexture("ControllerPicking/Leave"));
+			_interactionIcons.Add(InteractionMode.EXAMINE, GuiSystem.GetTexture("ControllerPicking/Examine"));
+			_interactionIcons.Add(InteractionMode.TAKE, GuiSystem.GetTexture("ControllerPicking/Take"));
+			_interactionIcons.Add(InteractionMode.USE, GuiSystem.GetTexture("ControllerPicking/Use"));
+			_interactionIcons.Add(InteractionMode.TALK, GuiSystem.GetTexture("ControllerPicking/Talk"));
+			_interactionIcons.Add(InteractionMode.LEAVE, GuiSystem.GetTexture("ControllerPicking/Leave"));
 		}
 
 

@@ -376,7 +376,7 @@ namespace GalsaNia.UnityPlugins.Game.PickingProvider
                     Parent.Context.MouseOverItem = item.Asset as ItemAsset;
 
                 if (_avatar != null && setAvatarFocus)
-                    _avatar.Focus(item, localFocus: false);
+                    _avatar.Focus(item, turn: false);
             }
             else
             {
