@@ -85,9 +85,9 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
 
 			string[] availableScenes = GetAvailableScenes(episodeId, chapterId);
 			
-			foreach (var _ in View.Application.StartChapterAsync(episodeId, chapterId, scene:availableScenes[0])) 
+			for (IEnumerator _ = View.Application.StartChapterAsync(episodeId, chapterId, targetScene:availableScenes[0]); _.MoveNext(); ) 
 			{
-				yield return _;
+				yield return _.Current;
 			}
 			var speaches = ((GenericAssetPool<SpokenTextAsset>) PoolManager.Instance.GetPool<SpokenTextPool>()).GetTypedAssets();
 			
@@ -141,9 +141,9 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
 		private IEnumerable StartScene(string scene)
 		{
 			SceneChangeRequest req = SceneChangeFactory.BuildBenchmarkSceneChange(scene);
-			foreach (var o in View.Application.SceneManager.ChangeSceneAsync(req))
+			for (IEnumerator o = View.Application.SceneManager.ChangeSceneAsync(req); o.MoveNext(); )
 			{
-				yield return o;
+				yield return o.Current;
 			}
 		}
 		#endregion

@@ -73,7 +73,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras.FX
 
                 DreamEffectTexture textureSelected = parameters.Texture;
 
-                if (textureSelected == DreamEffectTexture.NORMAL_WAVES)
+                if (textureSelected == DreamEffectTexture.WAVES)
                     distortion = Resources.Load<Texture2D>("Textures/normal_waves");
                 
                 _oldParameters = new DreamFXParameters();
