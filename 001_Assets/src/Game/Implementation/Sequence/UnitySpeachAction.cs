@@ -25,8 +25,8 @@ namespace GalsaNia.UnityPlugins.Game.Sequence
 			SpokenTextAsset text = Text.ReferencedAsset as SpokenTextAsset;
 
 			if (		mute
-					|| Show == ShowMode.Always
-					|| (Show == ShowMode.Text && !application.Config.Data.TextLang.Equals(Config.OFF_VALUE)))
+					|| Show == ShowMode.ForceShow
+					|| (Show == ShowMode.Default && !application.Config.Data.TextLang.Equals(Config.OFF_VALUE)))
 			{
 				if (this.ManualPalcement)
 					application.InGameViewManager.SpokenTextView.ShowSpokenText(text, X, Y);

@@ -52,7 +52,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
                         if (GUILayout.Button("Trigger Sequence"))
                         {
                             ActionSequence seq = PoolManager.Instance.GetPool<ActionSequencePool>().GetTypedAssetById(_triggeredSequenceId);
-                            if (seq != null) player.PlaySequence(seq);
+                            if (seq != null) player.PlaySequence(seq, ActionSequencePlayer.MAIN_CHANNEL);
                         }
                     }
                     else

@@ -17,7 +17,7 @@ namespace GalsaNia.UnityPlugins.Game.Sequence
 
 		protected override void Start ()
 		{
-			Color color = new Color(TargetColor.Red, TargetColor.Green, TargetColor.Blue, TargetColor.Alpha);
+			Color color = new Color((float)TargetColor.Red, (float)TargetColor.Green, (float)TargetColor.Blue, (float)TargetColor.Alpha);
 
 			_application.GuiSystem.Curtain.Fade(color, Time, (GUI.Curtain.FadeActionResult result) => Done = true);
 		}

@@ -75,7 +75,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
             var infos = SfxInfo.Infos;
             var keys = infos.Keys.ToArray();
 
-            foreach (SfxInfo info in keys.Reverse())
+            foreach (SfxInfo info in Enumerable.Reverse(keys))
             {
                 if (_ignore.Contains(info.Filename))
                     continue;

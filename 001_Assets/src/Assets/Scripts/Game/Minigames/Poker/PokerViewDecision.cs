@@ -38,12 +38,12 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.Poker
 			_background.Visible = false;
 
 			_yesButton = _factory.CreatePropertyBound<LabelButton>("Minigames/Poker/YesLbl", _background);
-			_yesButton.ZDepth = GuiSystem.LayerToZDepth(GuiSystem.Layer.UIMain);
+			_yesButton.ZDepth = GuiSystem.LayerToZDepth(GuiSystem.Layer.Menu);
 			_yesButton.Visible = false;
 			_yesButton.OnClicked += OnYesButtonClicked;
 
 			_noButton = _factory.CreatePropertyBound<LabelButton>("Minigames/Poker/NoLbl", _background);
-			_noButton.ZDepth = GuiSystem.LayerToZDepth(GuiSystem.Layer.UIMain);
+			_noButton.ZDepth = GuiSystem.LayerToZDepth(GuiSystem.Layer.Menu);
 			_noButton.Visible = false;
 			_noButton.OnClicked += OnNoButtonClicked;
 

@@ -90,7 +90,7 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.DrunkenPunch
 			_targetFX.Visible = false;
 			
 			_cursorSprite = Application.GuiElementFactory.CreatePropertyBound<GuiSprite>("Minigames/DrunkenPunch/Cursor", Application.GuiSystem.Screen);
-			_cursorSprite.ZDepth = GuiSystem.LayerToZDepth(GuiSystem.Layer.IngamePopup - 1);
+			_cursorSprite.ZDepth = GuiSystem.LayerToZDepth(GuiSystem.Layer.Menu - 1);
 			_cursorSprite.Visible = false;
 			
 			_cursorMotion.DeadZone = 10;
@@ -113,7 +113,7 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.DrunkenPunch
 			
 			Application.Cursor.Disable();
 			Application.Picking.Disable();
-			Application.GameControl.BlockInteraction(GameCoreLib.BlockOperations.Minigame);
+			Application.GameControl.BlockInteraction(BlockOperations.Minigame);
 		}
 		
 		bool OnClick(InputAction type, InputManager.InputState state, bool handled)
@@ -143,7 +143,7 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.DrunkenPunch
 			
 			Application.Cursor.Enable();
 			Application.Picking.Enable();
-			Application.GameControl.UnblockInteraction(GameCoreLib.BlockOperations.Minigame);
+			Application.GameControl.UnblockInteraction(BlockOperations.Minigame);
 			if(_hits == 5)
 				Application.Achievements.GrantSystemAchievement("mg_punch");
 		}

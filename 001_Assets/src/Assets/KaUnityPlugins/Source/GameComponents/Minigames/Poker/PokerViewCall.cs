@@ -56,7 +56,7 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.Poker
     private void CreateButton(PokerRollResult roll)
     {
       var lbl = _factory.CreatePropertyBound<GUI.LabelButton>("Minigames/Poker/Call" + roll.ToString() + "Lbl", _background);
-      lbl.ZDepth  = ApplicationComponents.GuiSystem.LayerToZDepth(ApplicationComponents.GuiSystem.Layer.GUI);
+      lbl.ZDepth  = ApplicationComponents.GuiSystem.LayerToZDepth(ApplicationComponents.GuiSystem.Layer.Menu);
       lbl.Visible = false;
       lbl.OnClicked += OnCallButtonClicked;
 
