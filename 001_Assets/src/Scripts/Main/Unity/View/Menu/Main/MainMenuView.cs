@@ -18,7 +18,6 @@ namespace GalsaNia.UnityPlugins.Game.View.Menu.Main
 
         protected override void InitPageLeft(Page page)
         {
-            InitCredits(page);
         }
 
         protected override void InitPageRight(Page page)
@@ -26,6 +25,7 @@ namespace GalsaNia.UnityPlugins.Game.View.Menu.Main
             InitContinueGame(page);
             InitNewGame(page);
             InitLoadGame(page);
+            InitCredits(page);
             InitSettings(page);
             InitQuitGame(page);
         }
