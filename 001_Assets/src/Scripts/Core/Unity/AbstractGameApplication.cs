@@ -440,6 +440,8 @@ namespace GalsaNia.UnityPlugins.Game {
             else
                 UnityEngine.Object.DontDestroyOnLoad(InAppPurchases);
             SystemEvents = CreateComponent<SystemEventManager>();
+            VideoPlayer = CreateComponent<AbstractVideoPlayer>();
+            BonusMaterialManager = CreateComponent<BonusMaterialManager>();
             GuiElementFactory = CreateComponent<GuiElementFactory>();
             GuiSystem = CreateComponent<GuiSystem>();
             InGameViewManager = CreateComponent<InGameViewManager>();
