@@ -16,6 +16,13 @@ namespace UnityEngine
 		public bool IsName(string name) { return name == _name || name == "Base Layer." + _name; }
 	}
 
+	public struct MatchTargetWeightMask
+	{
+		public MatchTargetWeightMask(Vector3 positionXYZWeight, float rotationWeight) { this.positionXYZWeight = positionXYZWeight; this.rotationWeight = rotationWeight; }
+		public Vector3 positionXYZWeight { get; set; }
+		public float rotationWeight { get; set; }
+	}
+
 	public class RuntimeAnimatorController : Object { }
 
 	public sealed class AnimatorOverrideController : RuntimeAnimatorController
