@@ -3,6 +3,7 @@ using System.Xml;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {
+    [ActionType("EmotionAction")]
     public class EmotionAction : InstantAction
     {
         public override string Type
