@@ -156,6 +156,7 @@ namespace UnityEngine.Hosting
 			RunCoroutines(0);
 			foreach (Behaviour b in all)
 				if (Runs(b) && b.m_Started) Send(b, "LateUpdate");
+			RenderCameras();
 			foreach (Behaviour b in all)
 				if (Runs(b) && b.m_Started) Send(b, "OnGUI");
 			RunCoroutines(2);
@@ -172,6 +173,29 @@ namespace UnityEngine.Hosting
 				SendAll("OnApplicationQuit");
 			}
 			InputFeed.EndFrame();
+		}
+
+		// rendering draws nothing: each live camera, by depth, hands its frame through the image effects on its object
+		static void RenderCameras()
+		{
+			foreach (Camera cam in Camera.allCameras)
+			{
+				List<Behaviour> fx = new List<Behaviour>();
+				foreach (Component c in cam.m_GameObject.m_Components)
+				{
+					Behaviour b = c as Behaviour;
+					if (b != null && Runs(b) && b.m_Started && FindMessage(b.GetType(), "OnRenderImage", 2) != null) fx.Add(b);
+				}
+				if (fx.Count == 0) continue;
+				RenderTexture src = RenderTexture.GetTemporary(cam.pixelWidth, cam.pixelHeight, 24);
+				for (int i = 0; i < fx.Count; i++)
+				{
+					RenderTexture dst = i == fx.Count - 1 ? cam.targetTexture : RenderTexture.GetTemporary(cam.pixelWidth, cam.pixelHeight, 24);
+					Send(fx[i], "OnRenderImage", src, dst);
+					RenderTexture.ReleaseTemporary(src);
+					src = dst;
+				}
+			}
 		}
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
