@@ -67,7 +67,7 @@ static class Program
 	static string FindRoot()
 	{
 		string dir = AppDomain.CurrentDomain.BaseDirectory;
-		while (dir != null && !Directory.Exists(Path.Combine(dir, "Data"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+		while (dir != null && !File.Exists(Path.Combine(dir, "Game.csproj"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
 		return dir ?? Directory.GetCurrentDirectory();
 	}
 }
