@@ -14,7 +14,7 @@ namespace GalsaNia.UnityPlugins.Game.Sequence
 
         protected override void Start()
         {
-            if (_application.EffectManager.IsEffectSupported<DreamEffect>())
+            if (_application.EffectManager.IsEffectSupportedByQuality<DreamEffect>(_application.QualityManager.CurrentQuality))
                 _application.EffectManager.PlayEffectAnimation<DreamEffect>(_dreamEffectParameters, TweenDuration, AnimationFinished);
             else
                 Done = true;
