@@ -14,6 +14,7 @@ namespace GalsaNia.UnityPlugins.Game.View
   {
     #region Fields and Properties
     private bool  _visible = false;
+    private bool  _pressed = false;
 
     private Label _text    = null;
     #endregion
@@ -61,6 +62,7 @@ namespace GalsaNia.UnityPlugins.Game.View
     private void Show()
     {
       _visible = true;
+      _pressed = false;
       _text.Show(false);
 
       Application.InputManager.RegisterAction(InputAction.MainAction, OnMainActionHandler, 50);
@@ -83,8 +85,9 @@ namespace GalsaNia.UnityPlugins.Game.View
     {
       if (!handled && _visible)
       {
-        // wait for the release, so the tap does not reach the opening book
-        if (state == InputManager.InputState.Deactivated) StartMainMenu();
+        // wait for the release of a tap made on this screen, so the tap does not reach the opening book
+        if (state == InputManager.InputState.Activated) _pressed = true;
+        else if (state == InputManager.InputState.Deactivated && _pressed) StartMainMenu();
         return true;
       }
       return false;

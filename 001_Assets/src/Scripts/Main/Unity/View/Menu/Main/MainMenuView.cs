@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI;
@@ -13,6 +14,7 @@ namespace GalsaNia.UnityPlugins.Game.View.Menu.Main
     {
         private LabelButton _continue = null;
         private LabelButton _load = null;
+        private readonly List<string> _entries = new List<string>();
 
         public MainMenuView(GuiElementFactory guiElementFactory, BookMenuViewManager owner) : base(guiElementFactory, owner) { }
 
@@ -33,6 +35,7 @@ namespace GalsaNia.UnityPlugins.Game.View.Menu.Main
         public override void Show()
         {
             base.Show();
+            UnityEngine.Debug.Log("Main menu: " + string.Join(", ", _entries.ToArray()));
 
             if (_continue != null)
                 SetEnabled(_continue, Owner.Application.SavegameManager.AutosaveItem != null);
@@ -93,6 +96,7 @@ namespace GalsaNia.UnityPlugins.Game.View.Menu.Main
             LabelButton entry = GuiElementFactory.CreatePropertyBound<LabelButton>(page.Name + "/" + name, page);
             entry.Colors = Owner.Book.Settings.TextColors;
             entry.OnClicked += onClicked;
+            _entries.Add(name);
             return entry;
         }
 
