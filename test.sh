@@ -8,9 +8,9 @@ runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.conso
 out=tests/bin/Release/net48
 mono "$runner" "$out/Tests.dll" -noshadow -parallel none | tee /tmp/test-output.txt
 rc=${PIPESTATUS[0]}
-total=$(grep -oE 'Total: [0-9]+' /tmp/test-output.txt | tail -1 | grep -oE '[0-9]+')
-failed=$(grep -oE 'Failed: [0-9]+' /tmp/test-output.txt | tail -1 | grep -oE '[0-9]+')
-skipped=$(grep -oE 'Skipped: [0-9]+' /tmp/test-output.txt | tail -1 | grep -oE '[0-9]+')
+total=$(grep -aoE 'Total: [0-9]+' /tmp/test-output.txt | tail -1 | grep -aoE '[0-9]+')
+failed=$(grep -aoE 'Failed: [0-9]+' /tmp/test-output.txt | tail -1 | grep -aoE '[0-9]+')
+skipped=$(grep -aoE 'Skipped: [0-9]+' /tmp/test-output.txt | tail -1 | grep -aoE '[0-9]+')
 [ -n "$total" ] || { echo "0 passed, 1 failed"; exit 1; }
 echo "$((total - failed - skipped)) passed, $failed failed"
 [ "$rc" -eq 0 ] && [ "$failed" -eq 0 ]

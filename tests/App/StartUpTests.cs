@@ -23,6 +23,7 @@ namespace Tests.App
 				app.Until(() => app.Application.ApplicationState != ApplicationState.Splash, "the start screen");
 			}
 			if (app.Application.ApplicationState == ApplicationState.Start) {
+				app.Frames(10);
 				app.Touch(640, 360);
 				app.Until(() => app.Application.ApplicationState == ApplicationState.MainMenu, "the main menu");
 			}

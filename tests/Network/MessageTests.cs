@@ -55,8 +55,8 @@ namespace Tests.Network
 				foreach (IMessageDispatcher d in dispatchers) d.Dispatch(msg);
 				Assert.Equal("sequences_intro", played);
 			} finally {
-				client.Kill();
-				server.Kill();
+				client.Reset();
+				server.Reset();
 			}
 		}
 	}

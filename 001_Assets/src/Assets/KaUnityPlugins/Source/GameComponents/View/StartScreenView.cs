@@ -83,11 +83,11 @@ namespace GalsaNia.UnityPlugins.Game.View
 
     private bool OnMainActionHandler(InputAction action, InputManager.InputState state, bool handled)
     {
+      if (_visible && state == InputManager.InputState.Activated) _pressed = true;
       if (!handled && _visible)
       {
         // wait for the release of a tap made on this screen, so the tap does not reach the opening book
-        if (state == InputManager.InputState.Activated) _pressed = true;
-        else if (state == InputManager.InputState.Deactivated && _pressed) StartMainMenu();
+        if (state == InputManager.InputState.Deactivated && _pressed) StartMainMenu();
         return true;
       }
       return false;
