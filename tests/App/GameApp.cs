@@ -1,8 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents.Android;
+using GalsaNia.UnityPlugins.Game.GUI;
+using GalsaNia.UnityPlugins.Game.View;
+using GalsaNia.UnityPlugins.Game.View.Menu.Main;
 using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
@@ -30,6 +35,7 @@ namespace Tests.App
 			if (!Directory.Exists(data))
 				Process.Start("ln", "-s \"" + Path.Combine(root, "Data") + "\" \"" + data + "\"").WaitForExit();
 			Engine.PersistentDataPath = UserPath;
+			PoolManager.Instance.Unload(); // the process-wide pools may hold what a core test left
 
 			GameObject start = new GameObject("start");
 			start.AddComponent<AndroidOBBInterface>();
@@ -58,6 +64,59 @@ namespace Tests.App
 		public void Touch(float x, float y) { InputFeed.Touch(x, y); Frames(2); }
 
 		public void Key(KeyCode key) { InputFeed.KeyDown(key); Frames(2); }
+
+		/// <summary>
+		/// Brings the app to the main menu from any state as a user would: touches through splash and start screen,
+		/// Escape in a chapter and the in-game menu's MainMenu entry; a sub page of the book is left by its Back entry.
+		/// </summary>
+		public void MainMenu()
+		{
+			for (int step = 0; step < 20; step++) {
+				ApplicationState state = Application.ApplicationState;
+				if (state == ApplicationState.MainMenu)
+					break;
+				if (state == ApplicationState.Splash || state == ApplicationState.Start) {
+					Frames(10);
+					Touch(640, 360);
+				}
+				else if (state == ApplicationState.Ingame)
+					Key(KeyCode.Escape);
+				else if (state == ApplicationState.IngameMenu && Application.BookView.CurrentView is IngameMenuView)
+					Click(Application.BookView.CurrentView, "MainMenu");
+				else
+					Frames(10);
+				Until(() => Application.ApplicationState != state || state == ApplicationState.IngameMenu, state + " to end", 30);
+			}
+			Until(() => Application.ApplicationState == ApplicationState.MainMenu, "the main menu");
+			Until(() => Application.BookView.CurrentView != null, "the main menu's page");
+			if (!(Application.BookView.CurrentView is MainMenuView))
+				Click(Application.BookView.CurrentView, "Back");
+			Until(() => Application.BookView.CurrentView is MainMenuView, "the main menu's first page");
+		}
+
+		/// <summary>From the main menu: NewGame, then the episode on the new-game page, until Ingame in its first scene.</summary>
+		public void NewGame(string episode = "episode_01")
+		{
+			MainMenu();
+			Click(Application.BookView.CurrentView, "NewGame");
+			Until(() => Application.BookView.CurrentView is NewGameView, "the new-game page");
+			Click(Application.BookView.CurrentView, episode);
+			Until(() => Application.ApplicationState == ApplicationState.Ingame, "Ingame", 120);
+		}
+
+		/// <summary>
+		/// Clicks the book page's entry of that name. The book's pages are picked through a ray on its 3D mesh, which the
+		/// stand-in lacks, so the entry's OnClicked handler is invoked as BookMenuView.Clicked does on the picked element.
+		/// </summary>
+		public void Click(AbstractBookView view, string entry)
+		{
+			Frames(35); // the book's page animations take a second
+			LabelButton button = view.PageLeft.Children.Concat(view.PageRight.Children).OfType<LabelButton>()
+				.First(b => b.Name.EndsWith("/" + entry));
+			Assert.True(button.IsClickable(), entry + " is not clickable");
+			button.OnClicked.Invoke(button, EventArgs.Empty);
+			Frames(2);
+		}
 	}
 
 	[CollectionDefinition("App")]

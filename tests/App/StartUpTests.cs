@@ -18,15 +18,7 @@ namespace Tests.App
 			foreach (AbstractApplicationComponent component in app.Application.Components)
 				Assert.True(component.IsInitialized, component.GetType().Name);
 
-			if (app.Application.ApplicationState == ApplicationState.Splash) {
-				app.Touch(640, 360);
-				app.Until(() => app.Application.ApplicationState != ApplicationState.Splash, "the start screen");
-			}
-			if (app.Application.ApplicationState == ApplicationState.Start) {
-				app.Frames(10);
-				app.Touch(640, 360);
-				app.Until(() => app.Application.ApplicationState == ApplicationState.MainMenu, "the main menu");
-			}
+			app.MainMenu(); // touches through splash and start screen (another test may have left a chapter running)
 			Assert.Equal(ApplicationState.MainMenu, app.Application.ApplicationState);
 		}
 	}

@@ -12,6 +12,8 @@ namespace GalsaNia.UnityPlugins.Game
 
         private AbstractGameApplication _application;
         private GameContext _context;
+        private ActionSequencePlayer _sequencePlayer;
+        private DialogSystem _dialogSystem;
         private BlockOperations _blocks = BlockOperations.None;
 
         /// <summary>
@@ -24,17 +26,20 @@ namespace GalsaNia.UnityPlugins.Game
         {
             _application = application;
             _context = context;
+            _sequencePlayer = context.SequencePlayer;
+            _dialogSystem = context.DialogSystem;
 
-            _context.SequencePlayer.ActiveChanged += OnSequencePlayerActiveChanged;
-            _context.SequencePlayer.BlockingChanged += OnSequencePlayerBlockingChanged;
-            _context.DialogSystem.ActiveChanged += OnDialogSystemActiveChanged;
+            _sequencePlayer.ActiveChanged += OnSequencePlayerActiveChanged;
+            _sequencePlayer.BlockingChanged += OnSequencePlayerBlockingChanged;
+            _dialogSystem.ActiveChanged += OnDialogSystemActiveChanged;
         }
 
         public void Destroy()
         {
-            _context.SequencePlayer.ActiveChanged -= OnSequencePlayerActiveChanged;
-            _context.SequencePlayer.BlockingChanged -= OnSequencePlayerBlockingChanged;
-            _context.DialogSystem.ActiveChanged -= OnDialogSystemActiveChanged;
+            // the application destroys the context (and its systems) before the control
+            _sequencePlayer.ActiveChanged -= OnSequencePlayerActiveChanged;
+            _sequencePlayer.BlockingChanged -= OnSequencePlayerBlockingChanged;
+            _dialogSystem.ActiveChanged -= OnDialogSystemActiveChanged;
             InteractableChanged.Clear();
         }
 
