@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents.Android;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.View;
@@ -102,6 +104,35 @@ namespace Tests.App
 			Until(() => Application.BookView.CurrentView is NewGameView, "the new-game page");
 			Click(Application.BookView.CurrentView, episode);
 			Until(() => Application.ApplicationState == ApplicationState.Ingame, "Ingame", 120);
+		}
+
+		/// <summary>Starts a chapter of the episode from the main menu as a loaded game does, until Ingame in it.</summary>
+		public void StartChapter(string chapter, string episode = "episode_01")
+		{
+			MainMenu();
+			ChapterInfo info = Application.ChapterLoader.GetEpisodeInfo(episode).Chapters.First(c => c.ChapterName == chapter);
+			Application.StartChapter(episode, chapter, null, info.StartScene);
+			Until(() => Application.ApplicationState == ApplicationState.Ingame, "Ingame in " + chapter, 120);
+		}
+
+		/// <summary>The drawables of the GUI's screen (the in-game views), shown or not.</summary>
+		public IEnumerable<Drawable> Gui()
+		{
+			return Elements(Application.GuiSystem.Screen).OfType<Drawable>();
+		}
+
+		static IEnumerable<AbstractGuiElement> Elements(AbstractGuiElement element)
+		{
+			return new[] { element }.Concat(element.Children.SelectMany(Elements));
+		}
+
+		/// <summary>Taps the middle of a GUI element at the screen coordinates a user would touch.</summary>
+		public void Tap(Drawable element)
+		{
+			Until(() => !Application.GuiSystem.IsBlocking(), "the GUI's effects"); // taps wait for running effects
+			Rect r = element.ScreenRect;
+			Vector3 at = Application.GuiSystem.Screen.ScreenToTarget(new Vector3(r.center.x, r.center.y, 0));
+			Touch(at.x, at.y);
 		}
 
 		/// <summary>

@@ -354,7 +354,8 @@ namespace GalsaNia.Game.Core.Assets
 
             foreach (SeqAction action in activeActions.ToArray())
             {
-                action.Update(milliseconds);
+                if (!action.Done) // an action done when it started is not updated
+                    action.Update(milliseconds);
                 if (action.Done)
                 {
                     activeActions.Remove(action);

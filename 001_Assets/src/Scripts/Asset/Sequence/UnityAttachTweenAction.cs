@@ -22,6 +22,8 @@ namespace GalsaNia.UnityPlugins.Game.Sequence
             {
                 obj.AttachTo(AttachmentId, TransitionDuration, delegate(ApplicationActionResult result) { Done = true; });
             }
+            else
+                Done = true;
         }
 
         public override void Update(int milliseconds)
