@@ -1,0 +1,143 @@
+using System;
+using System.IO;
+using System.Linq;
+using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.ApplicationComponents;
+using GalsaNia.UnityPlugins.Game.GUI;
+using GalsaNia.UnityPlugins.Game.Notification;
+using GalsaNia.UnityPlugins.Game.View;
+using GalsaNia.UnityPlugins.Game.View.Menu.Common;
+using GalsaNia.UnityPlugins.Game.View.Menu.Main;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.App
+{
+	/// <summary>Settings, credits and notifications from the main menu.</summary>
+	[Collection("App")]
+	public class MenuJobsTests
+	{
+		readonly GameApp app;
+
+		public MenuJobsTests(GameApp app) { this.app = app; }
+
+		[Fact]
+		public void SettingChangedAndAppliedIsSavedAndReadBackAfterARestart()
+		{
+			MainMenu();
+			Click(app.Application.BookView.CurrentView, "Settings");
+			app.Until(() => app.Application.BookView.CurrentView is SettingsMenuView, "the settings page");
+			Config config = app.Application.Config;
+			float music = config.Data.MusicVolume;
+
+			Click(app.Application.BookView.CurrentView, "MusicVolume");
+			Click(app.Application.BookView.CurrentView, "Apply");
+			app.Until(() => app.Application.BookView.CurrentView is MainMenuView, "the main menu after Apply");
+			float changed = config.Data.MusicVolume;
+			Assert.NotEqual(music, changed);
+			app.Frames(15);
+			Assert.Equal(changed, GameObject.Find("music_source").GetComponent<AudioSource>().volume, 3);
+			Assert.Contains("<music>" + changed + "</music>", File.ReadAllText(Path.Combine(app.UserPath, "config.xml")));
+
+			Config restarted = (Config)Activator.CreateInstance(config.GetType(), app.Application);
+			restarted.Init();
+			Assert.Equal(changed, restarted.Data.MusicVolume);
+		}
+
+		[Fact]
+		public void CreditsFromTheMainMenuScrollToTheirEndAndReturn()
+		{
+			MainMenu();
+			Click(app.Application.BookView.CurrentView, "Credits");
+			app.Until(() => app.Application.ApplicationState == ApplicationState.Credits, "the credits");
+			app.Until(() => Find(app.Application.GuiSystem.Screen, "Credits/The Bout2 team") != null, "the credits' last name");
+			app.Until(() => app.Application.ApplicationState == ApplicationState.MainMenu, "the credits' end");
+		}
+
+		[Fact]
+		public void NotificationOptionTouchedCallsItsCallback()
+		{
+			MainMenu();
+			string chosen = null;
+			INotificationData notification = null;
+			notification = NotificationFactory.Create("notification_test", "notification_ok", "notification_cancel",
+				delegate { chosen = "ok"; app.Application.Notifications.RemoveNotification(notification); },
+				delegate { chosen = "cancel"; app.Application.Notifications.RemoveNotification(notification); });
+			app.Application.Notifications.AddNotification(notification);
+			app.Frames(15);
+
+			TouchGuiElement("NotificationView/Option(notification_ok)");
+			Assert.Equal("ok", chosen);
+			Assert.False(app.Application.NotificationView.IsActive());
+		}
+
+		[Fact]
+		public void NotificationsQueueByPriorityAndBackCancels()
+		{
+			MainMenu();
+			string closed = "";
+			INotificationData info = null, warning = null;
+			info = NotificationFactory.Create("notification_info", "notification_ok", "notification_cancel", null,
+				delegate { closed += "info "; app.Application.Notifications.RemoveNotification(info); });
+			warning = NotificationFactory.Create("notification_warning", "notification_ok", "notification_cancel", null,
+				delegate { closed += "warning "; app.Application.Notifications.RemoveNotification(warning); },
+				NotificationFactory.BaseNotificatonData.Priority.Warning);
+			app.Application.Notifications.AddNotification(info);
+			app.Application.Notifications.AddNotification(warning);
+			app.Frames(15);
+			Assert.Equal("notification_warning", Message());
+
+			app.Key(KeyCode.Escape);
+			app.Frames(15);
+			Assert.Equal("notification_info", Message());
+			app.Key(KeyCode.Escape);
+			app.Frames(15);
+			Assert.Equal("warning info ", closed);
+			Assert.False(app.Application.NotificationView.IsActive());
+		}
+
+		string Message()
+		{
+			return Find(app.Application.GuiSystem.Screen, "NotificationView/Message").LocaKey;
+		}
+
+		/// <summary>A touch on the screen where the GUI element of that name lies.</summary>
+		void TouchGuiElement(string name)
+		{
+			Rect rect = Find(app.Application.GuiSystem.Screen, name).ScreenRect;
+			Vector3 target = app.Application.GuiSystem.Screen.ScreenToTarget(rect.center);
+			app.Touch(target.x, target.y);
+			app.Frames(2);
+		}
+
+		static Label Find(AbstractGuiElement root, string name)
+		{
+			if (root.Name == name)
+				return (Label)root;
+			return root.Children.Select(c => Find(c, name)).FirstOrDefault(e => e != null);
+		}
+
+		// ---- until GameApp.MainMenu()/Click() land on main ----
+
+		void MainMenu()
+		{
+			for (int step = 0; step < 20 && app.Application.ApplicationState != ApplicationState.MainMenu; step++) {
+				app.Frames(10);
+				app.Touch(640, 360);
+			}
+			app.Until(() => app.Application.ApplicationState == ApplicationState.MainMenu, "the main menu");
+			app.Until(() => app.Application.BookView.CurrentView != null, "the main menu's page");
+			if (!(app.Application.BookView.CurrentView is MainMenuView))
+				Click(app.Application.BookView.CurrentView, "Back");
+			app.Until(() => app.Application.BookView.CurrentView is MainMenuView, "the main menu's first page");
+		}
+
+		void Click(AbstractBookView view, string entry)
+		{
+			app.Frames(35);
+			Drawable button = view.PageLeft.Children.Concat(view.PageRight.Children).OfType<Drawable>().First(b => b.Name.EndsWith("/" + entry));
+			button.OnClicked.Invoke(button, EventArgs.Empty);
+			app.Frames(2);
+		}
+	}
+}
