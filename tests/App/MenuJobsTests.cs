@@ -24,14 +24,14 @@ namespace Tests.App
 		[Fact]
 		public void SettingChangedAndAppliedIsSavedAndReadBackAfterARestart()
 		{
-			MainMenu();
-			Click(app.Application.BookView.CurrentView, "Settings");
+			app.MainMenu();
+			app.Click(app.Application.BookView.CurrentView, "Settings");
 			app.Until(() => app.Application.BookView.CurrentView is SettingsMenuView, "the settings page");
 			Config config = app.Application.Config;
 			float music = config.Data.MusicVolume;
 
-			Click(app.Application.BookView.CurrentView, "MusicVolume");
-			Click(app.Application.BookView.CurrentView, "Apply");
+			Pick(app.Application.BookView.CurrentView.PageLeft, "MusicVolume");
+			app.Click(app.Application.BookView.CurrentView, "Apply");
 			app.Until(() => app.Application.BookView.CurrentView is MainMenuView, "the main menu after Apply");
 			float changed = config.Data.MusicVolume;
 			Assert.NotEqual(music, changed);
@@ -47,17 +47,44 @@ namespace Tests.App
 		[Fact]
 		public void CreditsFromTheMainMenuScrollToTheirEndAndReturn()
 		{
-			MainMenu();
-			Click(app.Application.BookView.CurrentView, "Credits");
+			app.MainMenu();
+			app.Click(app.Application.BookView.CurrentView, "Credits");
 			app.Until(() => app.Application.ApplicationState == ApplicationState.Credits, "the credits");
 			app.Until(() => Find(app.Application.GuiSystem.Screen, "Credits/The Bout2 team") != null, "the credits' last name");
 			app.Until(() => app.Application.ApplicationState == ApplicationState.MainMenu, "the credits' end");
 		}
 
 		[Fact]
+		public void SettingsFromTheInGameMenuGoBackToItAndCreditsCancelOnATouch()
+		{
+			app.NewGame();
+			app.Key(KeyCode.Escape);
+			app.Until(() => app.Application.BookView.CurrentView is IngameMenuView, "the in-game menu");
+			app.Click(app.Application.BookView.CurrentView, "Settings");
+			app.Until(() => app.Application.BookView.CurrentView is SettingsMenuView, "the settings page");
+			app.Click(app.Application.BookView.CurrentView, "Back");
+			app.Until(() => app.Application.BookView.CurrentView is IngameMenuView, "the in-game menu again");
+
+			app.MainMenu();
+			app.Click(app.Application.BookView.CurrentView, "Credits");
+			app.Until(() => app.Application.CreditsView.IsActive(), "the credits");
+			app.Touch(640, 360);
+			app.Until(() => app.Application.ApplicationState == ApplicationState.MainMenu, "the main menu");
+			Assert.False(app.Application.CreditsView.IsActive());
+		}
+
+		/// <summary>The book's own path for a touched page element: picked, then clicked.</summary>
+		void Pick(AbstractGuiElement page, string name)
+		{
+			app.Frames(35);
+			app.Application.BookView.PickDrawable(page.Children.OfType<Drawable>().First(e => e.Name.EndsWith("/" + name)));
+			Assert.True(app.Application.BookView.Clicked());
+		}
+
+		[Fact]
 		public void NotificationOptionTouchedCallsItsCallback()
 		{
-			MainMenu();
+			app.MainMenu();
 			string chosen = null;
 			INotificationData notification = null;
 			notification = NotificationFactory.Create("notification_test", "notification_ok", "notification_cancel",
@@ -66,7 +93,7 @@ namespace Tests.App
 			app.Application.Notifications.AddNotification(notification);
 			app.Frames(15);
 
-			TouchGuiElement("NotificationView/Option(notification_ok)");
+			TouchGuiElement(app, "NotificationView/Option(notification_ok)");
 			Assert.Equal("ok", chosen);
 			Assert.False(app.Application.NotificationView.IsActive());
 		}
@@ -74,7 +101,7 @@ namespace Tests.App
 		[Fact]
 		public void NotificationsQueueByPriorityAndBackCancels()
 		{
-			MainMenu();
+			app.MainMenu();
 			string closed = "";
 			INotificationData info = null, warning = null;
 			info = NotificationFactory.Create("notification_info", "notification_ok", "notification_cancel", null,
@@ -102,8 +129,9 @@ namespace Tests.App
 		}
 
 		/// <summary>A touch on the screen where the GUI element of that name lies.</summary>
-		void TouchGuiElement(string name)
+		internal static void TouchGuiElement(GameApp app, string name)
 		{
+			app.Until(() => !app.Application.GuiSystem.IsBlocking(), "the GUI's effects");
 			Rect rect = Find(app.Application.GuiSystem.Screen, name).ScreenRect;
 			Vector3 target = app.Application.GuiSystem.Screen.ScreenToTarget(rect.center);
 			app.Touch(target.x, target.y);
@@ -115,29 +143,6 @@ namespace Tests.App
 			if (root.Name == name)
 				return (Label)root;
 			return root.Children.Select(c => Find(c, name)).FirstOrDefault(e => e != null);
-		}
-
-		// ---- until GameApp.MainMenu()/Click() land on main ----
-
-		void MainMenu()
-		{
-			for (int step = 0; step < 20 && app.Application.ApplicationState != ApplicationState.MainMenu; step++) {
-				app.Frames(10);
-				app.Touch(640, 360);
-			}
-			app.Until(() => app.Application.ApplicationState == ApplicationState.MainMenu, "the main menu");
-			app.Until(() => app.Application.BookView.CurrentView != null, "the main menu's page");
-			if (!(app.Application.BookView.CurrentView is MainMenuView))
-				Click(app.Application.BookView.CurrentView, "Back");
-			app.Until(() => app.Application.BookView.CurrentView is MainMenuView, "the main menu's first page");
-		}
-
-		void Click(AbstractBookView view, string entry)
-		{
-			app.Frames(35);
-			Drawable button = view.PageLeft.Children.Concat(view.PageRight.Children).OfType<Drawable>().First(b => b.Name.EndsWith("/" + entry));
-			button.OnClicked.Invoke(button, EventArgs.Empty);
-			app.Frames(2);
 		}
 	}
 }
