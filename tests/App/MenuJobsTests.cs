@@ -55,16 +55,23 @@ namespace Tests.App
 		}
 
 		[Fact]
-		public void SettingsFromTheInGameMenuGoBackToItAndCreditsCancelOnATouch()
+		public void SettingsFromTheInGameMenuAreTouchedOnTheBookAndGoBackToIt()
 		{
 			app.NewGame();
 			app.Key(KeyCode.Escape);
 			app.Until(() => app.Application.BookView.CurrentView is IngameMenuView, "the in-game menu");
-			app.Click(app.Application.BookView.CurrentView, "Settings");
+			app.Frames(35);
+			app.Touch(810, 245); // Settings on the right page
 			app.Until(() => app.Application.BookView.CurrentView is SettingsMenuView, "the settings page");
-			app.Click(app.Application.BookView.CurrentView, "Back");
+			app.Frames(35);
+			app.Touch(130, 624); // Back on the left page
 			app.Until(() => app.Application.BookView.CurrentView is IngameMenuView, "the in-game menu again");
+			app.MainMenu();
+		}
 
+		[Fact]
+		public void CreditsCancelOnATouch()
+		{
 			app.MainMenu();
 			app.Click(app.Application.BookView.CurrentView, "Credits");
 			app.Until(() => app.Application.CreditsView.IsActive(), "the credits");

@@ -127,6 +127,8 @@ namespace UnityEngine
 
 		public static RenderTexture active { get; set; }
 
+		public new int width { get { return _width; } set { _width = value; } }
+		public new int height { get { return _height; } set { _height = value; } }
 		public int depth { get; set; }
 		public RenderTextureFormat format { get; set; }
 		public bool useMipMap { get; set; }
