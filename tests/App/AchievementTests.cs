@@ -38,14 +38,13 @@ namespace Tests.App
 			app.MainMenu();
 			app.Application.StartChapter("episode_01", "e01c02");
 			app.Until(() => app.Application.ApplicationState == ApplicationState.Ingame, "the last chapter");
-			List<string> granted = Granted(() => {
-				// as the chapter's logic does when the minigame is won
-				app.Application.ChapterLoader.LoadedChapter.ExportedFunctions.PlaySequence("tasks_mg_nim", "won");
-				app.Until(() => app.Application.CreditsView.IsActive(), "the credits");
-				app.Until(() => app.Application.ApplicationState == ApplicationState.MainMenu, "the main menu after the credits");
-			});
-			Assert.Contains("complete_credits", granted);
-			Assert.Contains("complete_e01c02", granted);
+			// as the chapter's logic does when the minigame is won
+			app.Application.ChapterLoader.LoadedChapter.ExportedFunctions.PlaySequence("tasks_mg_nim", "won");
+			app.Until(() => app.Application.CreditsView.IsActive(), "the credits");
+			app.Until(() => app.Application.ApplicationState == ApplicationState.MainMenu, "the main menu after the credits");
+			// (granted once per run of the program: another test may have been first)
+			Assert.True(app.Application.Achievements.GetAchievementState("complete_credits"));
+			Assert.True(app.Application.Achievements.GetAchievementState("complete_e01c02"));
 		}
 
 		[Fact]

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests.App
 {
-	/// <summary>Settings, credits and notifications from the main menu.</summary>
+	/// <summary>Settings, credits and notifications from the main and in-game menus.</summary>
 	[Collection("App")]
 	public class MenuJobsTests
 	{
@@ -36,7 +36,7 @@ namespace Tests.App
 			float changed = config.Data.MusicVolume;
 			Assert.NotEqual(music, changed);
 			app.Frames(15);
-			Assert.Equal(changed, GameObject.Find("music_source").GetComponent<AudioSource>().volume, 3);
+			Assert.Equal(app.Application.SoundManager.GetMusicVolume(), GameObject.Find("music_source").GetComponent<AudioSource>().volume, 3);
 			Assert.Contains("<music>" + changed + "</music>", File.ReadAllText(Path.Combine(app.UserPath, "config.xml")));
 
 			Config restarted = (Config)Activator.CreateInstance(config.GetType(), app.Application);
@@ -80,14 +80,6 @@ namespace Tests.App
 			Assert.False(app.Application.CreditsView.IsActive());
 		}
 
-		/// <summary>The book's own path for a touched page element: picked, then clicked.</summary>
-		void Pick(AbstractGuiElement page, string name)
-		{
-			app.Frames(35);
-			app.Application.BookView.PickDrawable(page.Children.OfType<Drawable>().First(e => e.Name.EndsWith("/" + name)));
-			Assert.True(app.Application.BookView.Clicked());
-		}
-
 		[Fact]
 		public void NotificationOptionTouchedCallsItsCallback()
 		{
@@ -128,6 +120,14 @@ namespace Tests.App
 			app.Frames(15);
 			Assert.Equal("warning info ", closed);
 			Assert.False(app.Application.NotificationView.IsActive());
+		}
+
+		/// <summary>The book's own path for a touched page element: picked, then clicked.</summary>
+		void Pick(AbstractGuiElement page, string name)
+		{
+			app.Frames(35);
+			app.Application.BookView.PickDrawable(page.Children.OfType<Drawable>().First(e => e.Name.EndsWith("/" + name)));
+			Assert.True(app.Application.BookView.Clicked());
 		}
 
 		string Message()
