@@ -58,14 +58,22 @@ namespace Tests.App
 		public void SettingsFromTheInGameMenuAreTouchedOnTheBookAndGoBackToIt()
 		{
 			app.NewGame();
+			float music = app.Application.Config.Data.MusicVolume;
 			app.Key(KeyCode.Escape);
 			app.Until(() => app.Application.BookView.CurrentView is IngameMenuView, "the in-game menu");
-			app.Frames(35);
-			app.Touch(810, 245); // Settings on the right page
-			app.Until(() => app.Application.BookView.CurrentView is SettingsMenuView, "the settings page");
-			app.Frames(35);
-			app.Touch(130, 624); // Back on the left page
-			app.Until(() => app.Application.BookView.CurrentView is IngameMenuView, "the in-game menu again");
+			TouchBook(810, 245); // Settings on the right page
+			Assert.IsType<SettingsMenuView>(app.Application.BookView.CurrentView);
+			TouchBook(400, 211); // the music volume on the left page
+			TouchBook(780, 174); // Apply
+			Assert.IsAssignableFrom<IngameMenuView>(app.Application.BookView.CurrentView);
+			Assert.NotEqual(music, app.Application.Config.Data.MusicVolume);
+
+			music = app.Application.Config.Data.MusicVolume;
+			TouchBook(810, 245);
+			TouchBook(400, 211);
+			TouchBook(130, 624); // Back on the left page
+			Assert.IsAssignableFrom<IngameMenuView>(app.Application.BookView.CurrentView);
+			Assert.Equal(music, app.Application.Config.Data.MusicVolume);
 			app.MainMenu();
 		}
 
@@ -128,6 +136,14 @@ namespace Tests.App
 			app.Frames(35);
 			app.Application.BookView.PickDrawable(page.Children.OfType<Drawable>().First(e => e.Name.EndsWith("/" + name)));
 			Assert.True(app.Application.BookView.Clicked());
+		}
+
+		/// <summary>A touch on the book at screen coordinates, once its pages have turned.</summary>
+		void TouchBook(float x, float y)
+		{
+			app.Frames(35);
+			app.Touch(x, y);
+			app.Frames(2);
 		}
 
 		string Message()
