@@ -16,7 +16,7 @@ namespace Tests.App
 		public AchievementTests(GameApp app) { this.app = app; }
 
 		[Fact]
-		public void AchievementCountedToItsTotalWithItsFlagsIsGrantedOnce()
+		public void AchievementCountedToItsTotalWithItsFlagsIsGrantedOnceAndOneWithoutConditionsAtOnce()
 		{
 			app.NewGame();
 			List<string> granted = Granted(() => {
@@ -29,6 +29,9 @@ namespace Tests.App
 			});
 			Assert.Equal(new[] { "showcase_steps" }, granted);
 			Assert.True(app.Application.Achievements.GetAchievementState("showcase_steps"));
+
+			app.Application.ChapterLoader.LoadedChapter.ExportedFunctions.GrantAchievement("showcase");
+			Assert.True(app.Application.Achievements.GetAchievementState("showcase"));
 			app.MainMenu();
 		}
 
