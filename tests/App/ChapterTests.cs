@@ -96,7 +96,7 @@ namespace Tests.App
 		public void TheLastChapterCompletedReturnsToTheMainMenuWithTheNextEpisodeUnlocked()
 		{
 			app.StartChapter("e01c02");
-			Assert.False(app.Application.Config.IsUnlocked("episode_02"));
+			app.Application.Config.Data.Unlocks.Remove("episode_02"); // another test may have completed the episode
 			Control.UseUtem(Asset<ItemAsset>("items_e01c02_table"));
 			app.Until(() => Context.MinigameSystem.IsActive, "the minigame");
 
