@@ -68,8 +68,8 @@ namespace Tests.App
 		public void Key(KeyCode key) { InputFeed.KeyDown(key); Frames(2); }
 
 		/// <summary>
-		/// Brings the app to the main menu from any state as a user would: touches through splash and start screen,
-		/// Escape in a chapter and the in-game menu's MainMenu entry; a sub page of the book is left by its Back entry.
+		/// Brings the app to the main menu from any state as a user would: touches through splash, start screen and
+		/// credits, Escape in a chapter and the in-game menu's MainMenu entry; a sub page of the book is left by its Back.
 		/// </summary>
 		public void MainMenu()
 		{
@@ -77,14 +77,14 @@ namespace Tests.App
 				ApplicationState state = Application.ApplicationState;
 				if (state == ApplicationState.MainMenu)
 					break;
-				if (state == ApplicationState.Splash || state == ApplicationState.Start) {
+				if (state == ApplicationState.Splash || state == ApplicationState.Start || state == ApplicationState.Credits) {
 					Frames(10);
 					Touch(640, 360);
 				}
 				else if (state == ApplicationState.Ingame)
 					Key(KeyCode.Escape);
-				else if (state == ApplicationState.IngameMenu && Application.BookView.CurrentView is IngameMenuView)
-					Click(Application.BookView.CurrentView, "MainMenu");
+				else if (state == ApplicationState.IngameMenu && Application.BookView.CurrentView != null)
+					Click(Application.BookView.CurrentView, Application.BookView.CurrentView is IngameMenuView ? "MainMenu" : "Back");
 				else
 					Frames(10);
 				Until(() => Application.ApplicationState != state || state == ApplicationState.IngameMenu, state + " to end", 30);
