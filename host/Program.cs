@@ -2,12 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
-using GalsaNia.UnityPlugins.Game;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.Android;
 using UnityEngine;
 using UnityEngine.Hosting;
 
-// Does Unity's part and no more: the start scene's GameObject with the start class, then the player loop until the
+// Does Unity's part and no more: loads the start scene (the object with the start class, and its camera), then the player loop until the
 // application quits (or for the number of frames given on the command line). What a user types on standard input goes
 // to the stand-in's Input, one command a line:
 //   key <KeyCode>       a key pressed this frame (e.g. key Escape, key Return)
@@ -32,10 +30,8 @@ static class Program
 		reader.IsBackground = true;
 		reader.Start();
 
-		// the start scene: the device's OBB plug-in (a stand-in) and the start script
-		GameObject start = new GameObject("start");
-		start.AddComponent<AndroidOBBInterface>();
-		start.AddComponent<StartScript>();
+		// the start scene (Data/Levels/start.unity.xml): the device's OBB plug-in (a stand-in), the start script, the camera
+		Application.LoadLevel("start");
 		int wait = 0;
 		int pace = Environment.GetEnvironmentVariable("BOUT2_FAST") != null ? 0 : (int)(FrameTime * 1000);
 		for (int frame = 0; frame < maxFrames && !Engine.QuitRequested; frame++) {

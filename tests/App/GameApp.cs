@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.UnityPlugins.Game;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents.Android;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.View;
 using GalsaNia.UnityPlugins.Game.View.Menu.Main;
@@ -15,7 +14,7 @@ using Xunit;
 namespace Tests.App
 {
 	/// <summary>
-	/// The program as the host starts it: the start scene's object with the OBB plug-in stand-in and the start script,
+	/// The program as the host starts it: the start scene (the OBB plug-in stand-in, the start script, the camera),
 	/// then the stand-in's player loop. One application per test run (the application is a static singleton); the user
 	/// folder is a temporary one holding a link to the game's Data.
 	/// </summary>
@@ -37,9 +36,7 @@ namespace Tests.App
 			Engine.PersistentDataPath = UserPath;
 			PoolManager.Instance.Unload(); // the process-wide pools may hold what a core test left
 
-			GameObject start = new GameObject("start");
-			start.AddComponent<AndroidOBBInterface>();
-			start.AddComponent<StartScript>();
+			UnityEngine.Application.LoadLevel("start");
 			Until(() => Application != null && Application.ApplicationState == ApplicationState.Splash, "splash");
 		}
 

@@ -65,6 +65,10 @@ namespace GalsaNia.UnityPlugins.Game.View
       _pressed = false;
       _text.Show(false);
 
+      // the book is seen through the start level's default shot (no scene change has identified the shots yet)
+      Application.CameraManager.IdentifyShots();
+      Application.CameraManager.SwitchShot("default", false, null, false);
+
       Application.InputManager.RegisterAction(InputAction.MainAction, OnMainActionHandler, 50);
     }
 
