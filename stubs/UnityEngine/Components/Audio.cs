@@ -18,12 +18,12 @@ namespace UnityEngine
 	public sealed class AudioSource : Behaviour
 	{
 		AudioClip _clip;
-		float _time, _stamp, _pitch = 1f;
+		float _time, _stamp, _pitch = 1f, _volume = 1f;
 		bool _playing, _paused;
 
 		public AudioClip clip { get { return _clip; } set { Advance(); _clip = value; } }
 		public bool loop { get; set; }
-		public float volume { get; set; } = 1f;
+		public float volume { get { return _volume; } set { _volume = Mathf.Clamp01(value); } }
 		public float pan { get; set; }
 		public float panLevel { get; set; } = 1f;
 		public int priority { get; set; } = 128;

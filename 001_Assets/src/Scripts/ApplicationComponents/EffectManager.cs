@@ -113,6 +113,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
                     target.enabled = target.IsInterestedInEffects(imageEffects.Values);
                 }
             }
+            Debug.Log(string.Format("Image effects at quality {0}: {1} of {2} supported", quality, _supportedEffects, imageEffects.Count));
         }
 
         internal void RegisterTarget(ImageEffects target)

@@ -71,6 +71,17 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.Android
         private static List<string> FindEntries( string archive, Predicate<string> match )
         {
             List<string> result = new List<string>();
+            // an unpacked package: a folder holding the content of its "assets" entry
+            if( Directory.Exists( archive ) )
+            {
+                foreach( string file in Directory.GetFiles( archive, "*", SearchOption.AllDirectories ) )
+                {
+                    string entryName = "assets/" + file.Substring( archive.Length ).TrimStart( '/' ).Replace( '\\', '/' );
+                    if( match( entryName ) )
+                        result.Add( entryName );
+                }
+                return result;
+            }
             if( !File.Exists( archive ) )
                 return result;
 
