@@ -25,24 +25,28 @@ namespace Tests.App
 		[Fact]
 		public void TheQualitySettingReachesTheImageEffects()
 		{
-			// the camera of the menu book's in-game view, registered with the effect manager by the book view
-			ImageEffects book = app.Application.GeneratedGameObject.transform.Find("Special_Menu_Book(Clone)/IngameView/Camera").GetComponent<ImageEffects>();
+			// a shot's camera with image effects, handed the effect manager as the scene manager does after a level load
+			GameObject shot = new GameObject("shot");
+			shot.AddComponent<Camera>();
+			ImageEffects camera = shot.AddComponent<ImageEffects>();
 			EffectManager effects = app.Application.EffectManager;
+			camera.SetComponent(effects);
 			Quality old = app.Application.Config.Data.Quality;
 			try {
 				Assert.True(effects.IsEffectSupported<DreamEffect>());
 				SetQuality(Quality.Low);
 				Assert.Equal(Quality.Low, app.Application.QualityManager.CurrentQuality);
 				Assert.Equal(0, QualitySettings.GetQualityLevel());
-				Assert.False(book.enabled);
+				Assert.False(camera.enabled);
 
 				SetQuality(Quality.Medium);
 				Assert.Equal(Quality.Medium, app.Application.QualityManager.CurrentQuality);
 				Assert.Equal(1, QualitySettings.GetQualityLevel());
-				Assert.True(book.enabled);
+				Assert.True(camera.enabled);
 			}
 			finally {
 				SetQuality(old);
+				Object.Destroy(shot);
 			}
 		}
 

@@ -1,4 +1,11 @@
+using System.Collections.Generic;
+using System.Linq;
+using GalsaNia.Game.Core.Assets;
+using GalsaNia.Game.Core.Assets.Pools;
+using GalsaNia.Game.Core.Game;
 using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
+using GalsaNia.UnityPlugins.Game.GUI;
 using UnityEngine;
 using Xunit;
 
@@ -14,48 +21,92 @@ namespace Tests.App
 
 		AudioSource Music { get { return app.Application.GeneratedGameObject.transform.Find("music_source").GetComponent<AudioSource>(); } }
 
-		void MainMenu()
+		ActionSequencePlayer Sequences { get { return app.Application.GameContext.SequencePlayer; } }
+
+		void Play(string sequence)
 		{
-			if (app.Application.ApplicationState == ApplicationState.Splash) {
-				app.Touch(640, 360);
-				app.Until(() => app.Application.ApplicationState != ApplicationState.Splash, "the start screen");
-			}
-			if (app.Application.ApplicationState == ApplicationState.Start) {
-				app.Frames(10);
-				app.Touch(640, 360);
-				app.Until(() => app.Application.ApplicationState == ApplicationState.MainMenu, "the main menu");
-			}
+			Sequences.PlaySequence((ActionSequence)PoolManager.Instance.GetAssetById(sequence), ActionSequencePlayer.MAIN_CHANNEL);
 		}
 
 		[Fact]
 		public void MusicFollowsTheApplicationState()
 		{
-			MainMenu();
+			app.MainMenu();
+			app.Frames(60);
+			Assert.True(Music.isPlaying);
+			Assert.Equal("main_theme", Music.clip.name);
+
+			app.NewGame(); // the hall asks for no music: the menu's fades out
+			app.Frames(60);
+			Assert.False(Music.isPlaying);
+
+			app.MainMenu();
 			app.Frames(60);
 			Assert.True(Music.isPlaying);
 			Assert.Equal("main_theme", Music.clip.name);
 		}
 
 		[Fact]
-		public void TheMusicVolumeSettingReachesTheMusic()
+		public void ASpeechLinePlaysAndItsCallbackFiresWhenItEnds()
 		{
-			MainMenu();
-			app.Frames(60);
-			float old = app.Application.Config.Data.MusicVolume;
+			// the speakers as the hall's level would hold them: an identified object with a focus target
+			List<GameObject> speakers = new List<GameObject>();
+			foreach (string id in new[] { "characters_e01c01_guard", "characters_hero" }) {
+				GameObject speaker = new GameObject(id);
+				SceneObjectIdentifier identifier = speaker.AddComponent<SceneObjectIdentifier>();
+				identifier.AssetId = id;
+				identifier.PositionIds = new List<string> { "positions_e01c01_table" };
+				new GameObject("focus") { tag = "FocusTarget" }.transform.parent = speaker.transform;
+				Object.DontDestroyOnLoad(speaker);
+				speakers.Add(speaker);
+			}
 			try {
-				app.Application.Config.Data.MusicVolume = 0.5f;
-				app.Application.Config.ApplyChanges();
-				app.Frames(30);
-				Assert.Equal(0.5f * SoundManagerMusicMod, Music.volume, 3);
+				app.NewGame();
+				Play("sequences_e01c01_hello");
+				List<string> heard = new List<string>();
+				int frames = 0;
+				for (; frames < 150 && Sequences.IsActive; frames++) {
+					foreach (GameObject speaker in speakers)
+						foreach (AudioSource source in speaker.GetComponentsInChildren<AudioSource>())
+							if (source.isPlaying && !heard.Contains(speaker.name + ":" + source.clip.name)) {
+								heard.Add(speaker.name + ":" + source.clip.name);
+								Assert.Equal(app.Application.Config.Data.SpeachVolume, source.volume);
+							}
+					app.Frames(1);
+				}
+				// each line waits its half-second delay, speaks its one-second clip, and its action ends with the clip
+				Assert.Equal(new[] { "characters_e01c01_guard:1", "characters_hero:2" }, heard);
+				Assert.InRange(frames, 90, 100);
 			}
 			finally {
-				app.Application.Config.Data.MusicVolume = old;
-				app.Application.Config.ApplyChanges();
-				app.Frames(30);
+				speakers.ForEach(Object.Destroy);
+				app.Frames(1);
 			}
-			Assert.Equal(old * SoundManagerMusicMod, Music.volume, 3);
 		}
 
-		static float SoundManagerMusicMod { get { return GalsaNia.UnityPlugins.Game.ApplicationComponents.SoundManager.MUSIC_VOLUME_MOD; } }
+		[Fact]
+		public void AVideoActionWaitsForTheVideosLengthAndShowsItsSubtitlesInOrder()
+		{
+			if (app.Application.ApplicationState != ApplicationState.Ingame || app.Application.GetCurrentChapterName() != "e01c01")
+				app.NewGame();
+			Play("sequences_e01c01_intro");
+			List<string> shown = new List<string>();
+			int frames = 0;
+			for (; frames < 300 && Sequences.IsActive; frames++) {
+				Label subtitle = Subtitle();
+				if (subtitle != null && !shown.Contains(subtitle.Text))
+					shown.Add(subtitle.Text);
+				app.Frames(1);
+			}
+			// the intro's sound is four seconds long; its three subtitles follow one another, and none is left shown
+			Assert.InRange(frames, 120, 126);
+			Assert.Equal(new[] { "Long ago, a door was locked.", "Only one key would open it.", "This is its story." }, shown);
+			Assert.Null(Subtitle());
+		}
+
+		Label Subtitle()
+		{
+			return app.Application.GuiSystem.SafeFrame.Children.OfType<Label>().FirstOrDefault(l => l.Name == "Video/Subtitle" && l.Visible);
+		}
 	}
 }

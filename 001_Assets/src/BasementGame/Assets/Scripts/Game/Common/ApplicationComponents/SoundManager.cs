@@ -248,7 +248,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
             else if (newState == ApplicationState.Ingame)
             {
                 if (!RequestSceneMusic())
-                    _music.Stop(1);
+                    _music.StopAll(1);
                 FadeAllEffects(1, 1);
             }
             else if (newState == ApplicationState.Credits)
