@@ -111,6 +111,7 @@ namespace GalsaNia.UnityPlugins.Game.Audio
                 _source.volume = _manager.GetSpeechVolume(IsBackgroundSpeech);
                 _source.Play();
                 _started = true;
+                Debug.Log("Speaking '" + _text.Id + "' (" + _clip.name + ", " + _clip.length + " s)");
             }
             else if (_source.isPlaying)
             {

@@ -107,6 +107,7 @@ namespace GalsaNia.UnityPlugins.Game.Media
 
 			_label.Text = subtitle.Text;
 			_label.Visible = true;
+			Debug.Log("Subtitle: " + subtitle.Text);
 		}
 
 		private static float ParseTime(string time)

@@ -122,6 +122,7 @@ namespace GalsaNia.UnityPlugins.Game.Audio
         {
             _source = source;
             _maxVolume = _volume * _sndManager.GetMusicVolume();
+            Debug.Log("Music '" + _musicId + "' plays");
 
             if (delay > 0)
             {
@@ -153,6 +154,7 @@ namespace GalsaNia.UnityPlugins.Game.Audio
 
         public void Stop(float fadeTime)
         {
+            Debug.Log("Music '" + _musicId + "' fades out");
             _state = MusicState.Canceled;
             _currentDelay = fadeTime;
         }
