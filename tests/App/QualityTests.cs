@@ -1,3 +1,7 @@
+using GalsaNia.Game.Core.Assets;
+using GalsaNia.Game.Core.Assets.Pools;
+using GalsaNia.Game.Core.Game;
+using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.Behaviours.Cameras.FX;
 using GalsaNia.UnityPlugins.Game.Behaviours.Cameras.PostFX;
@@ -22,15 +26,22 @@ namespace Tests.App
 			app.Frames(2);
 		}
 
-		[Fact]
-		public void TheQualitySettingReachesTheImageEffects()
+		/// <summary>A shot's camera with image effects, handed the effect manager as the scene manager does after a level load.</summary>
+		ImageEffects ShotCamera()
 		{
-			// a shot's camera with image effects, handed the effect manager as the scene manager does after a level load
 			GameObject shot = new GameObject("shot");
 			shot.AddComponent<Camera>();
 			ImageEffects camera = shot.AddComponent<ImageEffects>();
+			camera.SetComponent(app.Application.EffectManager);
+			app.Frames(1);
+			return camera;
+		}
+
+		[Fact]
+		public void TheQualitySettingReachesTheImageEffects()
+		{
+			ImageEffects camera = ShotCamera();
 			EffectManager effects = app.Application.EffectManager;
-			camera.SetComponent(effects);
 			Quality old = app.Application.Config.Data.Quality;
 			try {
 				Assert.True(effects.IsEffectSupported<DreamEffect>());
@@ -46,8 +57,39 @@ namespace Tests.App
 			}
 			finally {
 				SetQuality(old);
-				Object.Destroy(shot);
+				Object.Destroy(camera.gameObject);
 			}
+		}
+
+		[Fact]
+		public void TheDreamEffectPlaysOnTheShotFromMediumQualityAndTheSequenceWaitsForIt()
+		{
+			if (app.Application.ApplicationState != ApplicationState.Ingame || app.Application.GetCurrentChapterName() != "e01c01")
+				app.NewGame();
+			ImageEffects camera = ShotCamera();
+			Quality old = app.Application.Config.Data.Quality;
+			try {
+				// the dream effect tweens for a second while the camera renders it; depth of field needs High
+				SetQuality(Quality.Medium);
+				Assert.InRange(PlayToItsEnd("sequences_e01c01_dream"), 29, 35);
+				// at Low neither effect is supported: the actions end at once
+				SetQuality(Quality.Low);
+				Assert.InRange(PlayToItsEnd("sequences_e01c01_dream"), 0, 5);
+			}
+			finally {
+				SetQuality(old);
+				Object.Destroy(camera.gameObject);
+			}
+		}
+
+		int PlayToItsEnd(string sequence)
+		{
+			ActionSequencePlayer player = app.Application.GameContext.SequencePlayer;
+			player.PlaySequence((ActionSequence)PoolManager.Instance.GetAssetById(sequence), ActionSequencePlayer.MAIN_CHANNEL);
+			int frames = 0;
+			for (; frames < 300 && player.IsActive; frames++)
+				app.Frames(1);
+			return frames;
 		}
 
 		[Fact]
