@@ -46,10 +46,9 @@ namespace Tests.App
 			Assert.Equal("main_theme", Music.clip.name);
 		}
 
-		[Fact]
-		public void ASpeechLinePlaysAndItsCallbackFiresWhenItEnds()
+		/// <summary>The hall's speakers as its level would hold them (an identified object with a focus target), in a new game.</summary>
+		List<GameObject> NewGameWithSpeakers()
 		{
-			// the speakers as the hall's level would hold them: an identified object with a focus target
 			List<GameObject> speakers = new List<GameObject>();
 			foreach (string id in new[] { "characters_e01c01_guard", "characters_hero" }) {
 				GameObject speaker = new GameObject(id);
@@ -60,8 +59,15 @@ namespace Tests.App
 				Object.DontDestroyOnLoad(speaker);
 				speakers.Add(speaker);
 			}
+			app.NewGame();
+			return speakers;
+		}
+
+		[Fact]
+		public void ASpeechLinePlaysAndItsCallbackFiresWhenItEnds()
+		{
+			List<GameObject> speakers = NewGameWithSpeakers();
 			try {
-				app.NewGame();
 				Play("sequences_e01c01_hello");
 				List<string> heard = new List<string>();
 				int frames = 0;
@@ -77,6 +83,34 @@ namespace Tests.App
 				// each line waits its half-second delay, speaks its one-second clip, and its action ends with the clip
 				Assert.Equal(new[] { "characters_e01c01_guard:1", "characters_hero:2" }, heard);
 				Assert.InRange(frames, 90, 100);
+			}
+			finally {
+				speakers.ForEach(Object.Destroy);
+				app.Frames(1);
+			}
+		}
+
+		[Fact]
+		public void SpeechPausesInTheInGameMenuAndGoesOnAfterIt()
+		{
+			List<GameObject> speakers = NewGameWithSpeakers();
+			try {
+				Play("sequences_e01c01_hello");
+				app.Until(() => speakers[0].GetComponentInChildren<AudioSource>() != null && speakers[0].GetComponentInChildren<AudioSource>().isPlaying, "the guard's line");
+				AudioSource guard = speakers[0].GetComponentInChildren<AudioSource>();
+				app.Key(KeyCode.Escape);
+				app.Until(() => app.Application.ApplicationState == ApplicationState.IngameMenu, "the in-game menu");
+				float at = guard.time;
+				app.Frames(60);
+				Assert.False(guard.isPlaying);
+				Assert.Equal(at, guard.time);
+				Assert.True(Sequences.IsActive, "the dialog waits");
+
+				// back in the chapter, once the book has zoomed out, the line goes on where it stopped
+				app.Key(KeyCode.Escape);
+				app.Until(() => guard.isPlaying, "the guard's line again");
+				Assert.InRange(guard.time, at, at + 0.1f);
+				app.Until(() => !Sequences.IsActive, "the end of the dialog");
 			}
 			finally {
 				speakers.ForEach(Object.Destroy);
