@@ -4,6 +4,7 @@ using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.Behaviours.Audio;
 using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
 using GalsaNia.UnityPlugins.Game.GUI;
 using UnityEngine;
@@ -59,6 +60,11 @@ namespace Tests.App
 				Object.DontDestroyOnLoad(speaker);
 				speakers.Add(speaker);
 			}
+			// and its event sounds
+			GameObject sfx = new GameObject("sfx");
+			sfx.AddComponent<SfxCollection>().SfxClips = new[] { new SfxCollection.Sfx { Name = "menu_book", Clip = Resources.Load<AudioClip>("Sfx/menu_book") } };
+			Object.DontDestroyOnLoad(sfx);
+			speakers.Add(sfx);
 			app.NewGame();
 			return speakers;
 		}
@@ -86,6 +92,29 @@ namespace Tests.App
 			}
 			finally {
 				speakers.ForEach(Object.Destroy);
+				app.Frames(1);
+			}
+		}
+
+		[Fact]
+		public void SequencesPlayMusicAndEventSoundsAndPitchTheMusicDown()
+		{
+			List<GameObject> scene = NewGameWithSpeakers();
+			try {
+				Play("sequences_e01c01_sounds");
+				bool musicPlayed = false, pitchedDown = false, soundAtTheGuard = false;
+				for (int frames = 0; frames < 150 && Sequences.IsActive; frames++) {
+					musicPlayed |= Music.isPlaying && Music.clip.name == "main_theme";
+					pitchedDown |= Music.isPlaying && Music.pitch < 0.5f;
+					soundAtTheGuard |= scene[0].GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying && s.clip.name == "menu_book");
+					app.Frames(1);
+				}
+				app.Frames(2);
+				Assert.True(musicPlayed && soundAtTheGuard && pitchedDown);
+				Assert.False(Music.isPlaying);
+			}
+			finally {
+				scene.ForEach(Object.Destroy);
 				app.Frames(1);
 			}
 		}
