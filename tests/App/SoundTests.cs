@@ -1,0 +1,175 @@
+using System.Collections.Generic;
+using System.Linq;
+using GalsaNia.Game.Core.Assets;
+using GalsaNia.Game.Core.Assets.Pools;
+using GalsaNia.Game.Core.Game;
+using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.Behaviours.Audio;
+using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
+using GalsaNia.UnityPlugins.Game.GUI;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.App
+{
+	/// <summary>Music, speech and video as the program joins them (issue 9).</summary>
+	[Collection("App")]
+	public class SoundTests
+	{
+		readonly GameApp app;
+
+		public SoundTests(GameApp app) { this.app = app; }
+
+		AudioSource Music { get { return app.Application.GeneratedGameObject.transform.Find("music_source").GetComponent<AudioSource>(); } }
+
+		ActionSequencePlayer Sequences { get { return app.Application.GameContext.SequencePlayer; } }
+
+		void Play(string sequence)
+		{
+			Sequences.PlaySequence((ActionSequence)PoolManager.Instance.GetAssetById(sequence), ActionSequencePlayer.MAIN_CHANNEL);
+		}
+
+		[Fact]
+		public void MusicFollowsTheApplicationState()
+		{
+			app.MainMenu();
+			app.Frames(60);
+			Assert.True(Music.isPlaying);
+			Assert.Equal("main_theme", Music.clip.name);
+
+			app.NewGame(); // the hall asks for no music: the menu's fades out
+			app.Frames(60);
+			Assert.False(Music.isPlaying);
+
+			app.MainMenu();
+			app.Frames(60);
+			Assert.True(Music.isPlaying);
+			Assert.Equal("main_theme", Music.clip.name);
+		}
+
+		/// <summary>The hall's speakers as its level would hold them (an identified object with a focus target), in a new game.</summary>
+		List<GameObject> NewGameWithSpeakers()
+		{
+			List<GameObject> speakers = new List<GameObject>();
+			foreach (string id in new[] { "characters_e01c01_guard", "characters_hero" }) {
+				GameObject speaker = new GameObject(id);
+				SceneObjectIdentifier identifier = speaker.AddComponent<SceneObjectIdentifier>();
+				identifier.AssetId = id;
+				identifier.PositionIds = new List<string> { "positions_e01c01_table" };
+				new GameObject("focus") { tag = "FocusTarget" }.transform.parent = speaker.transform;
+				Object.DontDestroyOnLoad(speaker);
+				speakers.Add(speaker);
+			}
+			// and its event sounds
+			GameObject sfx = new GameObject("sfx");
+			sfx.AddComponent<SfxCollection>().SfxClips = new[] { new SfxCollection.Sfx { Name = "menu_book", Clip = Resources.Load<AudioClip>("Sfx/menu_book") } };
+			Object.DontDestroyOnLoad(sfx);
+			speakers.Add(sfx);
+			app.NewGame();
+			return speakers;
+		}
+
+		[Fact]
+		public void ASpeechLinePlaysAndItsCallbackFiresWhenItEnds()
+		{
+			List<GameObject> speakers = NewGameWithSpeakers();
+			try {
+				Play("sequences_e01c01_hello");
+				List<string> heard = new List<string>();
+				int frames = 0;
+				for (; frames < 150 && Sequences.IsActive; frames++) {
+					foreach (GameObject speaker in speakers)
+						foreach (AudioSource source in speaker.GetComponentsInChildren<AudioSource>())
+							if (source.isPlaying && !heard.Contains(speaker.name + ":" + source.clip.name)) {
+								heard.Add(speaker.name + ":" + source.clip.name);
+								Assert.Equal(app.Application.Config.Data.SpeachVolume, source.volume);
+							}
+					app.Frames(1);
+				}
+				// each line waits its half-second delay, speaks its one-second clip, and its action ends with the clip
+				Assert.Equal(new[] { "characters_e01c01_guard:1", "characters_hero:2" }, heard);
+				Assert.InRange(frames, 90, 100);
+			}
+			finally {
+				speakers.ForEach(Object.Destroy);
+				app.Frames(1);
+			}
+		}
+
+		[Fact]
+		public void SequencesPlayMusicAndEventSoundsAndPitchTheMusicDown()
+		{
+			List<GameObject> scene = NewGameWithSpeakers();
+			try {
+				Play("sequences_e01c01_sounds");
+				bool musicPlayed = false, pitchedDown = false, soundAtTheGuard = false;
+				for (int frames = 0; frames < 150 && Sequences.IsActive; frames++) {
+					musicPlayed |= Music.isPlaying && Music.clip.name == "main_theme";
+					pitchedDown |= Music.isPlaying && Music.pitch < 0.5f;
+					soundAtTheGuard |= scene[0].GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying && s.clip.name == "menu_book");
+					app.Frames(1);
+				}
+				app.Frames(2);
+				Assert.True(musicPlayed && soundAtTheGuard && pitchedDown);
+				Assert.False(Music.isPlaying);
+			}
+			finally {
+				scene.ForEach(Object.Destroy);
+				app.Frames(1);
+			}
+		}
+
+		[Fact]
+		public void SpeechPausesInTheInGameMenuAndGoesOnAfterIt()
+		{
+			List<GameObject> speakers = NewGameWithSpeakers();
+			try {
+				Play("sequences_e01c01_hello");
+				app.Until(() => speakers[0].GetComponentInChildren<AudioSource>() != null && speakers[0].GetComponentInChildren<AudioSource>().isPlaying, "the guard's line");
+				AudioSource guard = speakers[0].GetComponentInChildren<AudioSource>();
+				app.Key(KeyCode.Escape);
+				app.Until(() => app.Application.ApplicationState == ApplicationState.IngameMenu, "the in-game menu");
+				float at = guard.time;
+				app.Frames(60);
+				Assert.False(guard.isPlaying);
+				Assert.Equal(at, guard.time);
+				Assert.True(Sequences.IsActive, "the dialog waits");
+
+				// back in the chapter, once the book has zoomed out, the line goes on where it stopped
+				app.Key(KeyCode.Escape);
+				app.Until(() => guard.isPlaying, "the guard's line again");
+				Assert.InRange(guard.time, at, at + 0.1f);
+				app.Until(() => !Sequences.IsActive, "the end of the dialog");
+			}
+			finally {
+				speakers.ForEach(Object.Destroy);
+				app.Frames(1);
+			}
+		}
+
+		[Fact]
+		public void AVideoActionWaitsForTheVideosLengthAndShowsItsSubtitlesInOrder()
+		{
+			if (app.Application.ApplicationState != ApplicationState.Ingame || app.Application.GetCurrentChapterName() != "e01c01")
+				app.NewGame();
+			Play("sequences_e01c01_intro");
+			List<string> shown = new List<string>();
+			int frames = 0;
+			for (; frames < 300 && Sequences.IsActive; frames++) {
+				Label subtitle = Subtitle();
+				if (subtitle != null && !shown.Contains(subtitle.Text))
+					shown.Add(subtitle.Text);
+				app.Frames(1);
+			}
+			// the intro's sound is four seconds long; its three subtitles follow one another, and none is left shown
+			Assert.InRange(frames, 120, 126);
+			Assert.Equal(new[] { "Long ago, a door was locked.", "Only one key would open it.", "This is its story." }, shown);
+			Assert.Null(Subtitle());
+		}
+
+		Label Subtitle()
+		{
+			return app.Application.GuiSystem.SafeFrame.Children.OfType<Label>().FirstOrDefault(l => l.Name == "Video/Subtitle" && l.Visible);
+		}
+	}
+}
