@@ -220,8 +220,8 @@ namespace GalsaNia.Network
 			if (stream != null) {
 				lock(stream) {
 					if (stream != null) {
-						try { writeThread.Abort(); } catch (Exception) { }
-						try { readThread.Abort(); } catch (Exception) { }
+						try { if (writeThread != Thread.CurrentThread) writeThread.Abort(); } catch (Exception) { }
+						try { if (readThread != Thread.CurrentThread) readThread.Abort(); } catch (Exception) { }
 						stream.Close();
 						stream = null;
 

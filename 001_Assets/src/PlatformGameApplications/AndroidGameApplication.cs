@@ -4,6 +4,7 @@ using GalsaNia.UnityPlugins.Game.ApplicationComponents.IOS;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents.Tablets;
 using GalsaNia.UnityPlugins.Game.DebugView;
 using GalsaNia.UnityPlugins.Game.Media;
+using GalsaNia.UnityPlugins.Game.Network;
 using GalsaNia.UnityPlugins.Game.Util;
 using UnityEngine;
 using GalsaNia.UnityPlugins.Game.View;
@@ -67,6 +68,10 @@ namespace GalsaNia.UnityPlugins.Game.GameApplications
 		        debugViewObject.transform.localRotation = Quaternion.identity;
 		        DebugView = debugViewObject.AddComponent<DebugView.DebugView>();
 		        DebugView.SetApplication(this);
+
+		        var networkObject = (GameObject)Object.Instantiate(Resources.Load("prefabs/Network"));
+		        networkObject.transform.parent = GeneratedGameObject.transform;
+		        Network.SetNetworkSource(networkObject.GetComponent<NetworkProvider>());
 		    }
 
 		    Caching.maximumAvailableDiskSpace = 1024 * 1024 * 1024; // 1GB cache
