@@ -119,7 +119,7 @@ namespace GalsaNia.UnityPlugins.Game.GameApplications
 
 		public override DebugLevel GetDebugLevel ()
 		{
-			return DebugLevel.None;
+			return DebugLevel.Development;
 		}
 
 		public override void OnUpdate ()

@@ -235,7 +235,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
 
         internal void DumpDataCsv(string sceneName, string loadtime, string filename)
         {
-            StreamWriter sw = new StreamWriter(File.Open(filename, FileMode.CreateNew, FileAccess.Write));
+            StreamWriter sw = new StreamWriter(File.Open(filename, FileMode.Append, FileAccess.Write));
             sw.Write(sceneName + ";");
             sw.Write(loadtime + ";");
 
