@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using GalsaNia.UnityPlugins.Game;
 using UnityEngine;
 using UnityEngine.Hosting;
@@ -46,6 +47,18 @@ namespace Tests.App
 			} finally {
 				Close(1);
 			}
+		}
+
+		[Fact]
+		public void TheSnapshotKeyWritesASnapshotOnceItsTextFieldIsConfirmed()
+		{
+			app.NewGame();
+			app.Key(KeyCode.F11);
+			app.Until(() => app.Application.Paused, "the snapshot's text field");
+			app.Key(KeyCode.Return);
+			app.Until(() => !app.Application.Paused, "the snapshot");
+			string snapshot = Directory.GetDirectories(Path.Combine(app.UserPath, "snapshots")).OrderBy(d => d).Last();
+			Assert.Contains("<chapter>e01c01</chapter>", File.ReadAllText(Path.Combine(snapshot, "snapshot.xml")));
 		}
 
 		[Fact]

@@ -112,6 +112,8 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.IOS {
                     }
                 }
             }
+
+            DebugKeys.Update(Application);
         }
 
         private static void UpdateInputHandler(KeyValuePair<InputAction, List<InputEntity>> handlers,
