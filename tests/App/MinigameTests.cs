@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GalsaNia.UnityPlugins.Game.GUI;
+using GalsaNia.Game.Core.Assets;
+using GalsaNia.Game.Core.Assets.Pools;
+using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.ApplicationComponents;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.App
+{
+	[Collection("App")]
+	public class MinigameTests
+	{
+		readonly GameApp app;
+
+		public MinigameTests(GameApp app) { this.app = app; }
+
+		void NewGame()
+		{
+			if (app.Application.ApplicationState == ApplicationState.Splash) {
+				app.Touch(640, 360);
+				app.Until(() => app.Application.ApplicationState != ApplicationState.Splash, "the start screen");
+			}
+			if (app.Application.ApplicationState == ApplicationState.Start) {
+				app.Frames(10);
+				app.Touch(640, 360);
+				app.Until(() => app.Application.ApplicationState == ApplicationState.MainMenu, "the main menu");
+			}
+			app.Application.StartEpisode("episode_01");
+			app.Until(() => app.Application.ApplicationState == ApplicationState.Ingame, "Ingame", 120);
+		}
+
+		ItemAsset Use(string item)
+		{
+			ItemAsset asset = PoolManager.Instance.GetPool<ItemPool>().GetTypedAssetById(item);
+			app.Application.GameControl.SetMouseOverItem(asset);
+			app.Application.GameControl.UseCurrentItem();
+			app.Frames(5);
+			return asset;
+		}
+
+		static IEnumerable<AbstractGuiElement> Tree(AbstractGuiElement e)
+		{
+			return new[] { e }.Concat(e.Children.SelectMany(Tree));
+		}
+
+		T Find<T>(string name) where T : AbstractGuiElement
+		{
+			return Tree(app.Application.GuiSystem.Screen).OfType<T>().Last(e => e.Name == name);
+		}
+
+		/// <summary>A tap on the element's middle: GUI coordinates (top left origin, the GUI's own size) to the device's.</summary>
+		void Tap(AbstractGuiElement e)
+		{
+			Rect r = e.ScreenRect;
+			GalsaNia.UnityPlugins.Game.GUI.Screen gui = app.Application.GuiSystem.Screen;
+			app.Touch(r.center.x * UnityEngine.Screen.width / gui.Width, UnityEngine.Screen.height * (1 - r.center.y / gui.Height));
+			app.Frames(2); // the finger lifted: the touch ends
+		}
+
+		/// <summary>Picking stones: on the player's turn, taps so many stones of the row and the ready button.</summary>
+		void Take(int row, int count)
+		{
+			GuiMarble any = Tree(app.Application.GuiSystem.Screen).OfType<GuiMarble>().Last();
+			app.Until(() => any.Pickable && !app.Application.GuiSystem.IsBlocking(), "the player's turn");
+			GuiMarble[] stones = Tree(app.Application.GuiSystem.Screen).OfType<GuiMarble>().Where(m => m.Row == row && m.Visible).ToArray();
+			foreach (GuiMarble stone in stones.Take(count))
+				Tap(stone);
+			Tap(Find<Button>("Minigames/PickingStones/ReadyBtn"));
+		}
+
+		[Fact]
+		public void PickingStonesIsLostByTakingTheLastStoneAndWonByLeavingItToTheAi()
+		{
+			NewGame();
+			AssetLogic nim = PoolManager.Instance.GetAssetById("tasks_mg_nim").GetLogic();
+			Use("items_e01c01_stones");
+			Assert.True(nim.InState("playing"));
+			foreach (int[] move in new[] { new[] { 0, 1 }, new[] { 1, 1 }, new[] { 2, 1 }, new[] { 2, 1 }, new[] { 2, 1 }, new[] { 2, 1 }, new[] { 2, 1 } })
+				Take(move[0], move[1]);
+			app.Until(() => nim.InState("idle"), "lost");
+			Assert.False(app.Application.GameContext.MinigameSystem.IsActive);
+
+			Use("items_e01c01_stones");
+			foreach (int[] move in new[] { new[] { 0, 1 }, new[] { 1, 3 }, new[] { 3, 1 }, new[] { 3, 1 }, new[] { 3, 1 }, new[] { 3, 2 } })
+				Take(move[0], move[1]);
+			app.Until(() => nim.InState("won"), "won");
+			Assert.False(app.Application.GameContext.MinigameSystem.IsActive);
+		}
+
+		/// <summary>Trap dodge: one arrow key per step (N, S, W, E).</summary>
+		void Steps(string steps)
+		{
+			foreach (char step in steps)
+				app.Key(step == 'N' ? KeyCode.UpArrow : step == 'S' ? KeyCode.DownArrow : step == 'W' ? KeyCode.LeftArrow : KeyCode.RightArrow);
+			app.Frames(5);
+		}
+
+		[Fact]
+		public void TrapDodgeIsLostUnderTheGolemAndWonAtTheTreasure()
+		{
+			NewGame();
+			ItemAsset trapdoor = Use("items_e01c01_trapdoor");
+			Assert.True(trapdoor.Logic.InState("playing"));
+			Steps("NN");
+			Assert.True(trapdoor.Logic.InState("idle"));
+			Assert.False(app.Application.GameContext.MinigameSystem.IsActive);
+
+			Use("items_e01c01_trapdoor");
+			Steps("ENNWNNNEE");
+			Assert.True(trapdoor.Logic.InState("won"));
+			Assert.False(app.Application.GameContext.MinigameSystem.IsActive);
+		}
+
+		/// <summary>
+		/// Dice poker as a player plays it: keeps the dice, makes the lowest call allowed and doubts every call of the
+		/// pirate, one game after the other until it was won once and lost once (the dice decide).
+		/// </summary>
+		void PlayPoker(string item)
+		{
+			ItemAsset dice = Use(item);
+			bool won = false, lost = false;
+			for (int game = 0; game < 30 && !(won && lost); game++) {
+				if (!dice.Logic.InState("playing"))
+					Use(item);
+				Assert.True(dice.Logic.InState("playing"));
+				app.Until(() => {
+					LabelButton button = new[] { "NoLbl", "RerollLbl", "CallPairLbl", "CallTwoPairLbl", "CallThreeOfAKindLbl", "CallStreetLbl", "CallFullHouseLbl", "CallFourOfAKindLbl", "CallFiveOfAKindLbl" }
+						.Select(name => Find<LabelButton>("Minigames/Poker/" + name)).FirstOrDefault(b => b.Visible && b.Clickable && b.Pickable);
+					if (button != null && !app.Application.GuiSystem.IsBlocking())
+						Tap(button);
+					return !dice.Logic.InState("playing");
+				}, "the game's end");
+				won |= dice.Logic.InState("won");
+				lost |= dice.Logic.InState("idle");
+				Assert.False(app.Application.GameContext.MinigameSystem.IsActive);
+			}
+			Assert.True(won && lost);
+		}
+
+		[Fact]
+		public void DicePokerIsWonOrLostByDoubtingThePiratesCall()
+		{
+			NewGame();
+			PlayPoker("items_e01c01_dice");
+		}
+
+		[Fact]
+		public void ThePokerTutorialExplainsTheFirstRoundAndIsThenWonOrLost()
+		{
+			NewGame();
+			PlayPoker("items_e01c01_rules");
+		}
+	}
+}
