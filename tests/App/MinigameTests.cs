@@ -18,21 +18,6 @@ namespace Tests.App
 
 		public MinigameTests(GameApp app) { this.app = app; }
 
-		void NewGame()
-		{
-			if (app.Application.ApplicationState == ApplicationState.Splash) {
-				app.Touch(640, 360);
-				app.Until(() => app.Application.ApplicationState != ApplicationState.Splash, "the start screen");
-			}
-			if (app.Application.ApplicationState == ApplicationState.Start) {
-				app.Frames(10);
-				app.Touch(640, 360);
-				app.Until(() => app.Application.ApplicationState == ApplicationState.MainMenu, "the main menu");
-			}
-			app.Application.StartEpisode("episode_01");
-			app.Until(() => app.Application.ApplicationState == ApplicationState.Ingame, "Ingame", 120);
-		}
-
 		ItemAsset Use(string item)
 		{
 			ItemAsset asset = PoolManager.Instance.GetPool<ItemPool>().GetTypedAssetById(item);
@@ -75,7 +60,7 @@ namespace Tests.App
 		[Fact]
 		public void PickingStonesIsLostByTakingTheLastStoneAndWonByLeavingItToTheAi()
 		{
-			NewGame();
+			app.NewGame();
 			AssetLogic nim = PoolManager.Instance.GetAssetById("tasks_mg_nim").GetLogic();
 			Use("items_e01c01_stones");
 			Assert.True(nim.InState("playing"));
@@ -102,7 +87,7 @@ namespace Tests.App
 		[Fact]
 		public void TrapDodgeIsLostUnderTheGolemAndWonAtTheTreasure()
 		{
-			NewGame();
+			app.NewGame();
 			ItemAsset trapdoor = Use("items_e01c01_trapdoor");
 			Assert.True(trapdoor.Logic.InState("playing"));
 			Steps("NN");
@@ -144,14 +129,14 @@ namespace Tests.App
 		[Fact]
 		public void DicePokerIsWonOrLostByDoubtingThePiratesCall()
 		{
-			NewGame();
+			app.NewGame();
 			PlayPoker("items_e01c01_dice");
 		}
 
 		[Fact]
 		public void ThePokerTutorialExplainsTheFirstRoundAndIsThenWonOrLost()
 		{
-			NewGame();
+			app.NewGame();
 			PlayPoker("items_e01c01_rules");
 		}
 	}
