@@ -139,5 +139,28 @@ namespace Tests.App
 			app.NewGame();
 			PlayPoker("items_e01c01_rules");
 		}
+
+		[Fact]
+		public void DrunkenPunchIsLostWhenEveryTargetGetsAwayAndWonByPunchingEachOne()
+		{
+			app.NewGame();
+			ItemAsset drunk = Use("items_e01c01_drunk");
+			Assert.True(drunk.Logic.InState("playing"));
+			app.Until(() => !drunk.Logic.InState("playing"), "every target to get away");
+			Assert.True(drunk.Logic.InState("idle"));
+			Assert.Equal(0f, drunk.Logic.GetProperty("Hits"));
+			Assert.False(app.Application.GameContext.MinigameSystem.IsActive);
+
+			Use("items_e01c01_drunk");
+			GuiSprite target = Find<GuiSprite>("Minigames/DrunkenPunch/Target");
+			app.Until(() => {
+				if (target.Visible)
+					Tap(target);
+				return !drunk.Logic.InState("playing");
+			}, "the punches");
+			Assert.True(drunk.Logic.InState("won"));
+			Assert.Equal(4f, drunk.Logic.GetProperty("Hits"));
+			Assert.False(app.Application.GameContext.MinigameSystem.IsActive);
+		}
 	}
 }
