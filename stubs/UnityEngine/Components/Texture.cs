@@ -24,7 +24,7 @@ namespace UnityEngine
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
 
-		public IntPtr GetNativeTexturePtr() { return IntPtr.Zero; }
+		public IntPtr GetNativeTexturePtr() { return new IntPtr(GetInstanceID()); } // a live texture has a handle
 	}
 
 	public sealed class Texture2D : Texture

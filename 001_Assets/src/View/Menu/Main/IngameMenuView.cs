@@ -34,7 +34,7 @@ namespace GalsaNia.UnityPlugins.Game.View.Menu.Main
 
         protected void InitContinueGame(Page page)
         {
-            CreateEntry(page, "Continue", delegate { Owner.Application.SetApplicationState(ApplicationState.Ingame); });
+            CreateEntry(page, "Continue", delegate { Owner.Application.SavegameManager.LoadAutosave(); });
         }
 
         protected void InitSaveGame(Page page)

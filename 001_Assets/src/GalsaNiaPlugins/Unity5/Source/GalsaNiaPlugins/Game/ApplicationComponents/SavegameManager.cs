@@ -228,6 +228,15 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
                 onComplete(this, new SavegameLoadOperationEventArgs(result));
         }
 
+        /// <summary>
+        /// Continue: loads the latest autosave, if there is one.
+        /// </summary>
+        public void LoadAutosave()
+        {
+            if (AutosaveItem != null)
+                Load(AutosaveItem);
+        }
+
         #endregion
 
         #region time played

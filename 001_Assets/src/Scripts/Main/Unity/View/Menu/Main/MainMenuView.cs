@@ -56,11 +56,7 @@ namespace GalsaNia.UnityPlugins.Game.View.Menu.Main
 
         protected void InitContinueGame(Page page)
         {
-            _continue = CreateEntry(page, "Continue", delegate {
-                var autosave = Owner.Application.SavegameManager.AutosaveItem;
-                if (autosave != null)
-                    Owner.Application.SavegameManager.Load(autosave);
-            });
+            _continue = CreateEntry(page, "Continue", delegate { Owner.Application.SavegameManager.LoadAutosave(); });
         }
 
         protected void InitNewGame(Page page)
