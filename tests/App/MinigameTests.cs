@@ -101,7 +101,7 @@ namespace Tests.App
 		}
 
 		/// <summary>
-		/// Dice poker as a player plays it: keeps the dice, makes the lowest call allowed and doubts every call of the
+		/// Dice poker as a player plays it: rerolls the last die (when shown), makes the lowest call allowed and doubts every call of the
 		/// pirate, one game after the other until it was won once and lost once (the dice decide).
 		/// </summary>
 		void PlayPoker(string item)
@@ -115,8 +115,9 @@ namespace Tests.App
 				app.Until(() => {
 					LabelButton button = new[] { "NoLbl", "RerollLbl", "CallPairLbl", "CallTwoPairLbl", "CallThreeOfAKindLbl", "CallStreetLbl", "CallFullHouseLbl", "CallFourOfAKindLbl", "CallFiveOfAKindLbl" }
 						.Select(name => Find<LabelButton>("Minigames/Poker/" + name)).FirstOrDefault(b => b.Visible && b.Clickable && b.Pickable);
+					Button die = Find<Button>("Minigames/Poker/DieBtn");
 					if (button != null && !app.Application.GuiSystem.IsBlocking())
-						Tap(button);
+						Tap(button.Name.EndsWith("RerollLbl") && die.Visible && !die.Selected ? (AbstractGuiElement)die : button);
 					return !dice.Logic.InState("playing");
 				}, "the game's end");
 				won |= dice.Logic.InState("won");
