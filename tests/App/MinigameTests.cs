@@ -1,11 +1,7 @@
-using System;
-using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
-using GalsaNia.UnityPlugins.Game;
-using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using UnityEngine;
 using Xunit;
 
@@ -27,31 +23,26 @@ namespace Tests.App
 			return asset;
 		}
 
-		static IEnumerable<AbstractGuiElement> Tree(AbstractGuiElement e)
+		T Find<T>(string name) where T : Drawable
 		{
-			return new[] { e }.Concat(e.Children.SelectMany(Tree));
+			return app.Gui().OfType<T>().Last(e => e.Name == name);
 		}
 
-		T Find<T>(string name) where T : AbstractGuiElement
+		/// <summary>A tap in the middle of the element, then the finger lifted (a tap right after a tap is taken as a drag).</summary>
+		void Tap(Drawable element)
 		{
-			return Tree(app.Application.GuiSystem.Screen).OfType<T>().Last(e => e.Name == name);
-		}
-
-		/// <summary>A tap on the element's middle: GUI coordinates (top left origin, the GUI's own size) to the device's.</summary>
-		void Tap(AbstractGuiElement e)
-		{
-			Rect r = e.ScreenRect;
-			GalsaNia.UnityPlugins.Game.GUI.Screen gui = app.Application.GuiSystem.Screen;
-			app.Touch(r.center.x * UnityEngine.Screen.width / gui.Width, UnityEngine.Screen.height * (1 - r.center.y / gui.Height));
-			app.Frames(2); // the finger lifted: the touch ends
+			Rect r = element.ScreenRect;
+			Vector3 at = app.Application.GuiSystem.Screen.ScreenToTarget(new Vector3(r.center.x, r.center.y, 0));
+			app.Touch(at.x, at.y);
+			app.Frames(2);
 		}
 
 		/// <summary>Picking stones: on the player's turn, taps so many stones of the row and the ready button.</summary>
 		void Take(int row, int count)
 		{
-			GuiMarble any = Tree(app.Application.GuiSystem.Screen).OfType<GuiMarble>().Last();
+			GuiMarble any = app.Gui().OfType<GuiMarble>().Last();
 			app.Until(() => any.Pickable && !app.Application.GuiSystem.IsBlocking(), "the player's turn");
-			GuiMarble[] stones = Tree(app.Application.GuiSystem.Screen).OfType<GuiMarble>().Where(m => m.Row == row && m.Visible).ToArray();
+			GuiMarble[] stones = app.Gui().OfType<GuiMarble>().Where(m => m.Row == row && m.Visible).ToArray();
 			foreach (GuiMarble stone in stones.Take(count))
 				Tap(stone);
 			Tap(Find<Button>("Minigames/PickingStones/ReadyBtn"));
@@ -117,7 +108,7 @@ namespace Tests.App
 						.Select(name => Find<LabelButton>("Minigames/Poker/" + name)).FirstOrDefault(b => b.Visible && b.Clickable && b.Pickable);
 					Button die = Find<Button>("Minigames/Poker/DieBtn");
 					if (button != null && !app.Application.GuiSystem.IsBlocking())
-						Tap(button.Name.EndsWith("RerollLbl") && die.Visible && !die.Selected ? (AbstractGuiElement)die : button);
+						Tap(button.Name.EndsWith("RerollLbl") && die.Visible && !die.Selected ? (Drawable)die : button);
 					return !dice.Logic.InState("playing");
 				}, "the game's end");
 				won |= dice.Logic.InState("won");
