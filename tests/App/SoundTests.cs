@@ -69,6 +69,13 @@ namespace Tests.App
 			return speakers;
 		}
 
+		/// <summary>Takes the placed objects away and leaves the chapter, so no scene object or speaker refers to them.</summary>
+		void Leave(List<GameObject> placed)
+		{
+			placed.ForEach(Object.Destroy);
+			app.MainMenu();
+		}
+
 		[Fact]
 		public void ASpeechLinePlaysAndItsCallbackFiresWhenItEnds()
 		{
@@ -91,8 +98,7 @@ namespace Tests.App
 				Assert.InRange(frames, 90, 100);
 			}
 			finally {
-				speakers.ForEach(Object.Destroy);
-				app.Frames(1);
+				Leave(speakers);
 			}
 		}
 
@@ -114,8 +120,7 @@ namespace Tests.App
 				Assert.False(Music.isPlaying);
 			}
 			finally {
-				scene.ForEach(Object.Destroy);
-				app.Frames(1);
+				Leave(scene);
 			}
 		}
 
@@ -142,8 +147,7 @@ namespace Tests.App
 				app.Until(() => !Sequences.IsActive, "the end of the dialog");
 			}
 			finally {
-				speakers.ForEach(Object.Destroy);
-				app.Frames(1);
+				Leave(speakers);
 			}
 		}
 
