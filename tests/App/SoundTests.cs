@@ -4,6 +4,7 @@ using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.Audio;
 using GalsaNia.UnityPlugins.Game.Behaviours.Audio;
 using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
 using GalsaNia.UnityPlugins.Game.GUI;
@@ -34,21 +35,47 @@ namespace Tests.App
 		{
 			app.MainMenu();
 			app.Frames(60);
-			Assert.True(Music.isPlaying);
-			Assert.Equal("main_theme", Music.clip.name);
+			Assert.Equal("main_theme", Playing());
 
-			app.NewGame(); // the hall asks for no music: the menu's fades out
+			// the hall's music request; the in-game menu plays the menu's music, and the hall's comes back after it
+			List<GameObject> hall = NewGameInTheHall();
+			try {
+				app.Frames(60);
+				Assert.Equal("hall", Playing());
+				app.Key(KeyCode.Escape);
+				app.Until(() => app.Application.ApplicationState == ApplicationState.IngameMenu, "the in-game menu");
+				app.Frames(60);
+				Assert.Equal("main_theme", Playing());
+				app.Key(KeyCode.Escape);
+				app.Until(() => app.Application.ApplicationState == ApplicationState.Ingame, "the chapter again");
+				app.Frames(60);
+				Assert.Equal("hall", Playing());
+			}
+			finally {
+				Leave(hall);
+			}
 			app.Frames(60);
-			Assert.False(Music.isPlaying);
-
-			app.MainMenu();
-			app.Frames(60);
-			Assert.True(Music.isPlaying);
-			Assert.Equal("main_theme", Music.clip.name);
+			Assert.Equal("main_theme", Playing());
 		}
 
-		/// <summary>The hall's speakers as its level would hold them (an identified object with a focus target), in a new game.</summary>
-		List<GameObject> NewGameWithSpeakers()
+		[Fact]
+		public void WithoutSceneMusicTheMenuMusicStopsInTheChapter()
+		{
+			app.NewGame();
+			app.Frames(60);
+			Assert.Null(Playing());
+		}
+
+		string Playing()
+		{
+			return Music.isPlaying ? Music.clip.name : null;
+		}
+
+		/// <summary>
+		/// A new game in the hall with what its level would hold for sound: the speakers (an identified object with a focus
+		/// target), its event sounds and its music request.
+		/// </summary>
+		List<GameObject> NewGameInTheHall()
 		{
 			List<GameObject> speakers = new List<GameObject>();
 			foreach (string id in new[] { "characters_e01c01_guard", "characters_hero" }) {
@@ -65,6 +92,12 @@ namespace Tests.App
 			sfx.AddComponent<SfxCollection>().SfxClips = new[] { new SfxCollection.Sfx { Name = "menu_book", Clip = Resources.Load<AudioClip>("Sfx/menu_book") } };
 			Object.DontDestroyOnLoad(sfx);
 			speakers.Add(sfx);
+			GameObject music = new GameObject("music");
+			MusicRequest request = music.AddComponent<MusicRequest>();
+			request.musicId = "hall";
+			request.playMode = MusicItem.MusicPlayMode.Loop;
+			Object.DontDestroyOnLoad(music);
+			speakers.Add(music);
 			app.NewGame();
 			return speakers;
 		}
@@ -79,7 +112,7 @@ namespace Tests.App
 		[Fact]
 		public void ASpeechLinePlaysAndItsCallbackFiresWhenItEnds()
 		{
-			List<GameObject> speakers = NewGameWithSpeakers();
+			List<GameObject> speakers = NewGameInTheHall();
 			try {
 				Play("sequences_e01c01_hello");
 				List<string> heard = new List<string>();
@@ -105,7 +138,7 @@ namespace Tests.App
 		[Fact]
 		public void SequencesPlayMusicAndEventSoundsAndPitchTheMusicDown()
 		{
-			List<GameObject> scene = NewGameWithSpeakers();
+			List<GameObject> scene = NewGameInTheHall();
 			try {
 				Play("sequences_e01c01_sounds");
 				bool musicPlayed = false, pitchedDown = false, soundAtTheGuard = false;
@@ -127,7 +160,7 @@ namespace Tests.App
 		[Fact]
 		public void SpeechPausesInTheInGameMenuAndGoesOnAfterIt()
 		{
-			List<GameObject> speakers = NewGameWithSpeakers();
+			List<GameObject> speakers = NewGameInTheHall();
 			try {
 				Play("sequences_e01c01_hello");
 				app.Until(() => speakers[0].GetComponentInChildren<AudioSource>() != null && speakers[0].GetComponentInChildren<AudioSource>().isPlaying, "the guard's line");
