@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net;
+using System.Net.Sockets;
 using GalsaNia.Network;
 using GalsaNia.Network.Messages;
 using GalsaNia.UnityPlugins.Game.Network;
@@ -34,6 +35,13 @@ namespace Tests.App
 		{
 			app.NewGame();
 			NetworkProvider provider = UnityEngine.Object.FindObjectOfType<NetworkProvider>();
+			// the prefab's port is the program's; several test runs may go at once, so this one listens on a free port
+			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			provider.enabled = false;
+			provider.Port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			provider.enabled = true;
 			MessageQueue client = new MessageQueue { IP = IPAddress.Parse(provider.Address), Port = provider.Port };
 			List<ProtoMessage> seen = new List<ProtoMessage>();
 			try {

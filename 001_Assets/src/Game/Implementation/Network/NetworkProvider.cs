@@ -9,30 +9,34 @@ using GalsaNia.Network.Messages;
 namespace GalsaNia.UnityPlugins.Game.Network
 {
 	/// <summary>
-	/// The game's end of the link to the remote sequence editor: listens on the address and port set on it (its prefab
-	/// holds the setting), hands each message that arrives to its handlers in the frame loop and sends the game's
-	/// messages while an editor is connected.
+	/// The game's end of the link to the remote sequence editor: while enabled, listens on the address and port set on
+	/// it (its prefab holds the setting), hands each message that arrives to its handlers in the frame loop and sends the
+	/// game's messages while an editor is connected.
 	/// </summary>
 	public class NetworkProvider : MonoBehaviour, INetworkProvider
 	{
 		public string Address;
 		public int Port;
 
-		private MessageQueue _queue = new MessageQueue();
+		private MessageQueue _queue;
 		private List<IMessageDispatcher> _dispatchers = new List<IMessageDispatcher>();
 		private bool _listening;
 
 		public bool IsConnected
 		{
-			get { return _queue.IsConnected; }
+			get { return _queue != null && _queue.IsConnected; }
 		}
 
-		public void Start()
+		public void OnEnable()
 		{
-			_queue.IP = IPAddress.Parse(Address);
-			_queue.Port = Port;
-			_queue.Logger = msg => Debug.Log("[Network] " + msg);
+			_queue = new MessageQueue { IP = IPAddress.Parse(Address), Port = Port, Logger = msg => Debug.Log("[Network] " + msg) };
 			Listen();
+		}
+
+		public void OnDisable()
+		{
+			_listening = false;
+			_queue.Reset();
 		}
 
 		private void Listen()
