@@ -7,6 +7,7 @@ using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using GalsaNia.UnityPlugins.Game.GUI;
+using GUI = GalsaNia.UnityPlugins.Game.GUI;
 using GalsaNia.UnityPlugins.Game.View;
 using GalsaNia.UnityPlugins.Game.View.Menu.Main;
 using UnityEngine;
@@ -72,6 +73,7 @@ namespace Tests.App
 		{
 			for (int step = 0; step < 20; step++) {
 				ApplicationState state = Application.ApplicationState;
+				AbstractBookView view = Application.BookView.CurrentView;
 				if (state == ApplicationState.MainMenu)
 					break;
 				if (state == ApplicationState.Splash || state == ApplicationState.Start || state == ApplicationState.Credits) {
@@ -84,7 +86,7 @@ namespace Tests.App
 					Click(Application.BookView.CurrentView, Application.BookView.CurrentView is IngameMenuView ? "MainMenu" : "Back");
 				else
 					Frames(10);
-				Until(() => Application.ApplicationState != state || state == ApplicationState.IngameMenu, state + " to end", 30);
+				Until(() => Application.ApplicationState != state || Application.BookView.CurrentView != view, state + " to end", 30);
 			}
 			Until(() => Application.ApplicationState == ApplicationState.MainMenu, "the main menu");
 			Until(() => Application.BookView.CurrentView != null, "the main menu's page");
@@ -133,17 +135,31 @@ namespace Tests.App
 		}
 
 		/// <summary>
-		/// Clicks the book page's entry of that name. The book's pages are picked through a ray on its 3D mesh, which the
-		/// stand-in lacks, so the entry's OnClicked handler is invoked as BookMenuView.Clicked does on the picked element.
+		/// Touches the book page's entry of that name where the screen shows it. The book picks a touch by a ray from its
+		/// camera onto its pages' quad and the hit's place on the page; that mapping is probed at two screen points and
+		/// inverted for the middle of the entry.
 		/// </summary>
 		public void Click(AbstractBookView view, string entry)
 		{
 			Frames(35); // the book's page animations take a second
+			Until(() => !Application.GuiSystem.IsBlocking(), "the GUI's effects"); // a touch is taken by the GUI while they run
 			LabelButton button = view.PageLeft.Children.Concat(view.PageRight.Children).OfType<LabelButton>()
 				.First(b => b.Name.EndsWith("/" + entry));
 			Assert.True(button.IsClickable(), entry + " is not clickable");
-			button.OnClicked.Invoke(button, EventArgs.Empty);
-			Frames(2);
+			GUI.Screen page = (GUI.Screen)button.Parent.Parent;
+			Vector2 a = PagePoint(page, new Vector2(200, 200)), b = PagePoint(page, new Vector2(1000, 600)), c = button.ScreenRect.center;
+			Touch(200 + (c.x - a.x) * 800 / (b.x - a.x), 200 + (c.y - a.y) * 400 / (b.y - a.y));
+		}
+
+		/// <summary>Where a touch at the screen point lies on the book's page, as BookMenuView picks it.</summary>
+		Vector2 PagePoint(GUI.Screen page, Vector2 at)
+		{
+			Camera camera = Application.ApplicationState == ApplicationState.IngameMenu
+				? UnityEngine.Object.FindObjectsOfType<Camera>().First(c => c.transform.parent != null && c.transform.parent.name == "IngameView")
+				: Application.CameraManager.CurrentCamera.Camera;
+			RaycastHit hit;
+			Assert.True(Physics.Raycast(camera.ScreenPointToRay(at), out hit, 10, 1 << LayerMask.NameToLayer("Gui")), "the book at " + at);
+			return page.UVToScreen(hit.textureCoord);
 		}
 	}
 
