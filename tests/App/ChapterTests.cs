@@ -1,16 +1,23 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Game;
 using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.Behaviours.Cameras;
+using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
 using GalsaNia.UnityPlugins.Game.GUI;
+using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Tests.App
 {
 	/// <summary>
-	/// A new game and the play of its chapters. The scene objects a finger picks (items, characters) are held by the
-	/// levels, which are not written, so the tests call the game control as the input manager does for a picked one.
+	/// A new game and the play of its chapters. The chapters' levels are not written: where a finger picks a scene object,
+	/// the test places the hall's camera and objects as its level would hold them; elsewhere it calls the game control
+	/// as the input manager does for a picked object.
 	/// </summary>
 	[Collection("App")]
 	public class ChapterTests
@@ -37,43 +44,101 @@ namespace Tests.App
 		[Fact]
 		public void AnItemTakenGoesToTheInventoryAndIsUsedOnAnother()
 		{
-			app.NewGame();
-			ItemAsset key = Asset<ItemAsset>("items_e01c01_key"), door = Asset<ItemAsset>("items_e01c01_door");
-			Control.UseUtem(key);
-			app.Until(() => Context.Inventory.Contains(key) && Control.MayInteract(), "the key in the inventory");
+			using (Hall hall = new Hall(app)) {
+				ItemAsset key = Asset<ItemAsset>("items_e01c01_key"), door = Asset<ItemAsset>("items_e01c01_door");
+				hall.Touch("items_e01c01_key");
+				app.Until(() => Context.Inventory.Contains(key) && Control.MayInteract(), "the key in the inventory");
 
-			app.Tap(app.Gui().Single(d => d.Name == "EdgeMenuView/InventoryButton"));
-			app.Until(() => app.Application.InGameViewManager.InventoryView.IsActive, "the inventory");
-			Assert.True(app.Gui().OfType<ItemAssetButton>().Single(slot => slot.ItemAsset == key).Visible);
-			app.Tap(app.Gui().Single(d => d.Name == "EdgeMenuView/InventoryButton"));
-			app.Until(() => !app.Application.InGameViewManager.InventoryView.IsActive, "the inventory closed");
+				app.Tap(app.Gui().Single(d => d.Name == "EdgeMenuView/InventoryButton"));
+				app.Until(() => app.Application.InGameViewManager.InventoryView.IsActive, "the inventory");
+				Assert.True(app.Gui().OfType<ItemAssetButton>().Single(slot => slot.ItemAsset == key).Visible);
+				app.Tap(app.Gui().Single(d => d.Name == "InventoryView/CloseButton"));
+				app.Until(() => !app.Application.InGameViewManager.InventoryView.IsActive, "the inventory closed");
 
-			Control.SetHandItem(key);
-			Control.UseUtem(door);
-			app.Until(() => door.Logic.InState("open"), "the door open");
-			Assert.False(Context.Inventory.Contains(key));
-			Assert.Null(Context.HandItem);
-			app.Until(() => app.Application.ApplicationState == ApplicationState.Ingame && app.Application.GetCurrentChapterName() == "e01c02", "the next chapter");
+				Control.SetHandItem(key); // as the inventory's drag does
+				hall.Touch("items_e01c01_door");
+				app.Until(() => door.Logic.InState("open"), "the door open");
+				Assert.False(Context.Inventory.Contains(key));
+				Assert.Null(Context.HandItem);
+				app.Until(() => app.Application.ApplicationState == ApplicationState.Ingame && app.Application.GetCurrentChapterName() == "e01c02", "the next chapter");
+			}
 		}
 
 		[Fact]
 		public void ADialogOptionChosenRunsItsSequence()
 		{
-			app.NewGame();
-			ActionSequence hello = Asset<ActionSequence>("sequences_e01c01_hello");
-			Control.UseUtem(Asset<Character>("characters_e01c01_guard"));
-			app.Until(() => Options().Length == 2, "the dialog's options");
+			using (Hall hall = new Hall(app)) {
+				ActionSequence hello = Asset<ActionSequence>("sequences_e01c01_hello");
+				hall.Touch("characters_e01c01_guard");
+				app.Until(() => Options().Length == 2, "the dialog's options");
 
-			app.Tap(Options()[0]);
-			app.Until(() => hello.GetActions().All(a => a.Done) && !Context.SequencePlayer.IsActive, "the topic's sequence");
-			app.Until(() => Options().Length == 2, "the options again");
-			app.Tap(Options()[1]);
-			app.Until(() => !Context.DialogSystem.IsActive, "the dialog's end");
+				app.Tap(Options()[0]);
+				app.Until(() => hello.GetActions().All(a => a.Done) && !Context.SequencePlayer.IsActive, "the topic's sequence");
+
+				app.Until(() => Options().Length == 2, "the options again");
+				app.Tap(Options()[1]);
+				app.Until(() => !Context.DialogSystem.IsActive, "the dialog's end");
+			}
 		}
 
 		Drawable[] Options()
 		{
 			return app.Gui().Where(d => d.Name == "DialogView/Option" && d.Visible).OrderBy(d => d.ScreenRect.y).ToArray();
+		}
+
+		/// <summary>
+		/// A new game in the hall with the camera of its default shot and its key, guard and door as its level would hold
+		/// them (an identified object with a collider on the picking layer); disposed, they are taken away in the main menu.
+		/// </summary>
+		sealed class Hall : IDisposable
+		{
+			readonly GameApp app;
+			readonly List<GameObject> placed = new List<GameObject>();
+
+			public Hall(GameApp app)
+			{
+				this.app = app;
+				ShotIdentifier shot = Keep(new GameObject("shot_default")).AddComponent<ShotIdentifier>();
+				shot.gameObject.AddComponent<Camera>();
+				shot.shotName = "default";
+				shot.transitions = new List<ShotIdentifier.ShotTransition>();
+				shot.specialCaseTags = new List<string>();
+				Place("items_e01c01_key", "positions_e01c01_table", -2);
+				Place("characters_e01c01_guard", "positions_e01c01_table", 0);
+				Place("items_e01c01_door", "positions_e01c01_door", 2);
+				app.NewGame();
+			}
+
+			GameObject Keep(GameObject placedObject)
+			{
+				Object.DontDestroyOnLoad(placedObject);
+				placed.Add(placedObject);
+				return placedObject;
+			}
+
+			void Place(string id, string position, float x)
+			{
+				GameObject item = Keep(new GameObject(id) { layer = LayerMask.NameToLayer("Asset Picking") });
+				item.transform.position = new Vector3(x, 0, 10);
+				item.AddComponent<BoxCollider>();
+				SceneObjectIdentifier identifier = item.AddComponent<SceneObjectIdentifier>();
+				identifier.AssetId = id;
+				identifier.PositionIds = new List<string> { position };
+			}
+
+			/// <summary>A touch where the current shot shows the object, once the GUI's effects have run.</summary>
+			public void Touch(string id)
+			{
+				app.Until(() => !app.Application.GuiSystem.IsBlocking(), "the GUI's effects");
+				Vector3 at = app.Application.CameraManager.CurrentCamera.Camera.WorldToScreenPoint(placed.Single(o => o.name == id).transform.position);
+				app.Touch(at.x, at.y);
+			}
+
+			public void Dispose()
+			{
+				placed.ForEach(Object.Destroy);
+				app.MainMenu();
+			}
 		}
 
 		[Fact]

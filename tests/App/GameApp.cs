@@ -103,6 +103,13 @@ namespace Tests.App
 			Until(() => Application.BookView.CurrentView is NewGameView, "the new-game page");
 			Click(Application.BookView.CurrentView, episode);
 			Until(() => Application.ApplicationState == ApplicationState.Ingame, "Ingame", 120);
+			Settled();
+		}
+
+		/// <summary>Waits for the busy indicator of the chapter's autosave to be gone (its fade takes the GUI's touches).</summary>
+		void Settled()
+		{
+			Until(() => !Gui().Any(d => d.Name == "BusyView/Scroll" && d.Visible) && !Application.GuiSystem.IsBlocking(), "the busy indicator gone");
 		}
 
 		/// <summary>Starts a chapter of the episode from the main menu as a loaded game does, until Ingame in it.</summary>
@@ -112,6 +119,7 @@ namespace Tests.App
 			ChapterInfo info = Application.ChapterLoader.GetEpisodeInfo(episode).Chapters.First(c => c.ChapterName == chapter);
 			Application.StartChapter(episode, chapter, null, info.StartScene);
 			Until(() => Application.ApplicationState == ApplicationState.Ingame, "Ingame in " + chapter, 120);
+			Settled();
 		}
 
 		/// <summary>The drawables of the GUI's screen (the in-game views), shown or not.</summary>
