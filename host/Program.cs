@@ -11,6 +11,7 @@ using UnityEngine.Hosting;
 //   key <KeyCode>       a key pressed this frame (e.g. key Escape, key Return)
 //   click <x> <y>       a mouse click at screen coordinates
 //   touch <x> <y>       a touch at screen coordinates
+//   down <x> <y>        a finger put down at screen coordinates and held; move <x> <y> moves it, up lifts it (a drag)
 //   wait <frames>       let that many frames pass before the next command
 //   quit                Application.Quit
 static class Program
@@ -53,6 +54,9 @@ static class Program
 			case "key": InputFeed.KeyDown((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); break;
 			case "click": InputFeed.Click(float.Parse(words[1]), float.Parse(words[2])); break;
 			case "touch": InputFeed.Touch(float.Parse(words[1]), float.Parse(words[2])); break;
+			case "down": InputFeed.TouchDown(float.Parse(words[1]), float.Parse(words[2])); break;
+			case "move": InputFeed.TouchMove(float.Parse(words[1]), float.Parse(words[2])); break;
+			case "up": InputFeed.TouchUp(); break;
 			case "wait": return int.Parse(words[1]);
 			case "quit": Application.Quit(); break;
 			default: Console.WriteLine("unknown command: " + words[0]); break;

@@ -50,13 +50,11 @@ namespace Tests.App
 				app.Until(() => Context.Inventory.Contains(key) && Control.MayInteract(), "the key in the inventory");
 
 				app.Tap(app.Gui().Single(d => d.Name == "EdgeMenuView/InventoryButton"));
-				app.Until(() => app.Application.InGameViewManager.InventoryView.IsActive, "the inventory");
-				Assert.True(app.Gui().OfType<ItemAssetButton>().Single(slot => slot.ItemAsset == key).Visible);
-				app.Tap(app.Gui().Single(d => d.Name == "InventoryView/CloseButton"));
-				app.Until(() => !app.Application.InGameViewManager.InventoryView.IsActive, "the inventory closed");
+				app.Until(() => app.Application.InGameViewManager.InventoryView.IsActive && !app.Application.GuiSystem.IsBlocking(), "the inventory");
+				ItemAssetButton slot = app.Gui().OfType<ItemAssetButton>().Single(s => s.ItemAsset == key);
+				Assert.True(slot.Visible);
 
-				Control.SetHandItem(key); // as the inventory's drag does
-				hall.Touch("items_e01c01_door");
+				app.Drag(app.At(slot), hall.At("items_e01c01_door")); // the key taken into the hand, let go on the door
 				app.Until(() => door.Logic.InState("open"), "the door open");
 				Assert.False(Context.Inventory.Contains(key));
 				Assert.Null(Context.HandItem);
@@ -130,8 +128,13 @@ namespace Tests.App
 			public void Touch(string id)
 			{
 				app.Until(() => !app.Application.GuiSystem.IsBlocking(), "the GUI's effects");
-				Vector3 at = app.Application.CameraManager.CurrentCamera.Camera.WorldToScreenPoint(placed.Single(o => o.name == id).transform.position);
+				Vector2 at = At(id);
 				app.Touch(at.x, at.y);
+			}
+
+			public Vector2 At(string id)
+			{
+				return app.Application.CameraManager.CurrentCamera.Camera.WorldToScreenPoint(placed.Single(o => o.name == id).transform.position);
 			}
 
 			public void Dispose()

@@ -65,6 +65,19 @@ namespace Tests.App
 
 		public void Key(KeyCode key) { InputFeed.KeyDown(key); Frames(2); }
 
+		/// <summary>A finger put down, moved in steps to the other point and lifted there.</summary>
+		public void Drag(Vector2 from, Vector2 to)
+		{
+			InputFeed.TouchDown(from.x, from.y);
+			Frames(2);
+			for (int step = 1; step <= 10; step++) {
+				InputFeed.TouchMove(from.x + (to.x - from.x) * step / 10, from.y + (to.y - from.y) * step / 10);
+				Frames(2);
+			}
+			InputFeed.TouchUp();
+			Frames(2);
+		}
+
 		/// <summary>
 		/// Brings the app to the main menu from any state as a user would: touches through splash, start screen and
 		/// credits, Escape in a chapter and the in-game menu's MainMenu entry; a sub page of the book is left by its Back.
@@ -137,9 +150,14 @@ namespace Tests.App
 		public void Tap(Drawable element)
 		{
 			Until(() => !Application.GuiSystem.IsBlocking(), "the GUI's effects"); // taps wait for running effects
-			Rect r = element.ScreenRect;
-			Vector3 at = Application.GuiSystem.Screen.ScreenToTarget(new Vector3(r.center.x, r.center.y, 0));
+			Vector2 at = At(element);
 			Touch(at.x, at.y);
+		}
+
+		/// <summary>The screen point of a GUI element's middle.</summary>
+		public Vector2 At(Drawable element)
+		{
+			return Application.GuiSystem.Screen.ScreenToTarget(element.ScreenRect.center);
 		}
 
 		/// <summary>
