@@ -106,6 +106,33 @@ namespace Tests.App
 		}
 
 		[Fact]
+		public void AutosavesAfterASequenceWhenAskedForAndAtTheEpisodesEnd()
+		{
+			NewGame();
+			DateTime entered = App.SavegameManager.AutosaveItem.CreationDateTime;
+			App.ActionAutosave = true;
+			try {
+				App.GameControl.UseUtem(Item("items_e01c01_door"));
+				app.Until(() => App.GameContext.SequencePlayer.IsActive, "the door's sequence");
+				app.Until(() => !App.GameContext.SequencePlayer.IsActive, "the sequence's end");
+			}
+			finally {
+				App.ActionAutosave = false;
+			}
+			app.Until(() => App.SavegameManager.AutosaveItem.CreationDateTime > entered, "the autosave after the sequence", 10);
+
+			app.StartChapter("e01c02");
+			App.GameControl.UseUtem(Item("items_e01c02_table"));
+			app.Until(() => App.GameContext.MinigameSystem.IsActive, "the minigame");
+			App.Minigames.SendEvent("win");
+			app.Until(() => App.ApplicationState == ApplicationState.MainMenu, "the main menu");
+			AbstractSavegameItem autosave = App.SavegameManager.AutosaveItem;
+			Assert.True(autosave.EpisodeCompleteSavegame);
+			Assert.Equal("episode_02", autosave.TargetedEpisode);
+			Assert.Equal("e01c02", autosave.Chapter);
+		}
+
+		[Fact]
 		public void TheLoadPagesListTheSavedGamesNewestFirst()
 		{
 			NewGame();

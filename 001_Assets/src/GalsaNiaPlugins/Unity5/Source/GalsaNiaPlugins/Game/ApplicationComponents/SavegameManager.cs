@@ -25,6 +25,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
         private List<AbstractSavegameItem> _savegames = new List<AbstractSavegameItem>();
         private TimeSpan _timePlayed = TimeSpan.Zero;
         private bool _loading = false;
+        private bool _autosavePending = false;
 
         public AbstractSavegameItem AutosaveItem { get; private set; }
 
@@ -250,6 +251,12 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
         {
             if (Application.ApplicationState == ApplicationState.Ingame)
                 _timePlayed += TimeSpan.FromSeconds(Time.deltaTime);
+
+            if (_autosavePending && CanSave())
+            {
+                _autosavePending = false;
+                Autosave();
+            }
         }
 
         public override void OnApplicationStateChanged(ApplicationState oldState, ApplicationState newState)
@@ -271,6 +278,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
                 oldContext.SequencePlayer.ActiveChanged -= OnSequencePlayerActiveChanged;
 
             base.OnGameContextChanged(oldContext, newContext, oldControl, newControl);
+            _autosavePending = false;
 
             if (newContext != null)
                 newContext.SequencePlayer.ActiveChanged += OnSequencePlayerActiveChanged;
@@ -284,8 +292,9 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 
         private void OnSequencePlayerActiveChanged(object sender, SequencePlayerActiveChangedEventArgs e)
         {
-            if (!e.Active && Application.ActionAutosave && CanSave())
-                Autosave();
+            // the sequence's blocks are lifted after this event: the autosave waits until the player may interact
+            if (!e.Active && Application.ActionAutosave)
+                _autosavePending = true;
         }
 
         #endregion
