@@ -99,7 +99,7 @@ namespace Tests.App
 		{
 			ItemAsset dice = Use(item);
 			bool won = false, lost = false;
-			for (int game = 0; game < 30 && !(won && lost); game++) {
+			for (int game = 0; game < 100 && !(won && lost); game++) {
 				if (!dice.Logic.InState("playing"))
 					Use(item);
 				Assert.True(dice.Logic.InState("playing"));
