@@ -143,6 +143,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 
                 WriteSavegame(item);
                 AddSavegame(item);
+                Debug.Log("[Savegame] saved '" + name + "' (" + type + ") to " + item.Filename);
                 return SaveOperationResult.Success;
             }
             catch (Exception e)
@@ -200,6 +201,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
         {
             LoadOperationResult result = LoadOperationResult.Failure;
             XmlElement gamestate = item.Gamestate;
+            Debug.Log("[Savegame] loading '" + item.Name + "' (" + item.Episode + ", " + item.Chapter + ")");
 
             if (gamestate != null)
             {
