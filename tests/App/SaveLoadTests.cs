@@ -112,9 +112,14 @@ namespace Tests.App
 			DateTime entered = App.SavegameManager.AutosaveItem.CreationDateTime;
 			App.ActionAutosave = true;
 			try {
-				App.GameControl.UseUtem(Item("items_e01c01_door"));
-				app.Until(() => App.GameContext.SequencePlayer.IsActive, "the door's sequence");
-				app.Until(() => !App.GameContext.SequencePlayer.IsActive, "the sequence's end");
+				App.GameControl.UseUtem((ItemAsset)PoolManager.Instance.GetAssetById("characters_e01c01_guard"));
+				app.Until(() => DialogOptions().Length == 2, "the guard's topics");
+				app.Tap(DialogOptions()[0]);
+				app.Until(() => App.GameContext.SequencePlayer.IsActive, "the topic's sequence");
+				app.Until(() => DialogOptions().Length == 2, "the topics again");
+				Assert.Equal(entered, App.SavegameManager.AutosaveItem.CreationDateTime); // not while the dialog blocks
+				app.Tap(DialogOptions()[1]);
+				app.Until(() => !App.GameContext.DialogSystem.IsActive, "the dialog's end");
 			}
 			finally {
 				App.ActionAutosave = false;
@@ -175,6 +180,11 @@ namespace Tests.App
 		}
 
 		#region helpers
+
+		Drawable[] DialogOptions()
+		{
+			return app.Gui().Where(d => d.Name == "DialogView/Option" && d.Visible).OrderBy(d => d.ScreenRect.y).ToArray();
+		}
 
 		ItemAsset TakeKey()
 		{
