@@ -60,6 +60,20 @@ namespace Tests.App
 		}
 
 		[Fact]
+		public void EscapeOpensTheIngameMenuOnlyInAChapter()
+		{
+			app.MainMenu();
+			App.StartEpisode("episode_01"); // as the new-game page does
+			app.Until(() => App.ApplicationState != ApplicationState.Loading || !App.BookView.Active, "the book to close while loading");
+			Assert.Equal(ApplicationState.Loading, App.ApplicationState); // the load waits a second of real time
+			app.Key(KeyCode.Escape);
+			Assert.Equal(ApplicationState.Loading, App.ApplicationState);
+			app.Until(() => App.ApplicationState == ApplicationState.Ingame && !App.SceneManager.IsLoading, "the chapter");
+			OpenIngameMenu();
+			CloseIngameMenu();
+		}
+
+		[Fact]
 		public void AGameSavedAndLoadedAgainHasTheSameSceneInventoryLogicStatesAndFlags()
 		{
 			NewGame();

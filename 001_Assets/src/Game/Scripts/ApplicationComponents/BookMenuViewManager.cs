@@ -165,7 +165,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 			{
 				if (_mode == Mode.Invalid) 
 				{
-					if( !_book.Active )
+					if( !_book.Active && Application.ApplicationState == ApplicationState.Ingame )
 						Application.SetApplicationState (ApplicationState.IngameMenu);
 					return true;
 				}
