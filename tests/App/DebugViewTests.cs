@@ -64,9 +64,18 @@ namespace Tests.App
 		[Fact]
 		public void ABenchmarkRunWritesItsReport()
 		{
+			bool rated = app.Application.AppRater.Done;
 			InMode(2);
+			Choose(0);	// Run Benchmark
+			Close(2);
 			try {
-				Choose(0);	// Run Benchmark
+				// the app rater asks in the library scene; its question pauses the game, and the benchmark's clock, until answered
+				app.Until(() => Engine.QuitRequested || app.Application.NotificationView.IsActive(), "the benchmark", 300);
+				if (!Engine.QuitRequested) {
+					MenuJobsTests.TouchGuiElement(app, "NotificationView/Option(AppRaterNotification_dontLike)");
+					app.Frames(15);
+					MenuJobsTests.TouchGuiElement(app, "NotificationView/Option(AppRaterNotification_noFeedback)");
+				}
 				app.Until(() => Engine.QuitRequested, "the benchmark", 300);
 			} finally {
 				// the benchmark ends by quitting the application; the other tests go on with it as it was
@@ -74,12 +83,12 @@ namespace Tests.App
 				app.Application.SceneManager.SendLogicEnter = true;
 				app.Application.SceneManager.ClearScenesBeforeChange = false;
 				app.Application.SceneManager.ShowBusyViewOnLoad = false;
-				Close(2);
+				app.Application.AppRater.Done = rated;
 			}
 			string report = Path.Combine(app.UserPath, "test");
 			Assert.Contains("href=\"episode_01.html#e01c02\"", File.ReadAllText(Path.Combine(report, "index.html")));
 			string episode = File.ReadAllText(Path.Combine(report, "episode_01.html"));
-			foreach (string data in new[] { "<a name=\"e01c01\">", "<a name=\"scenes_e01c01_hall\">", "Loading Time:", "mono used:", "Fps", "scenes_e01c01_hall_meshdata" })
+			foreach (string data in new[] { "<a name=\"e01c01\">", "<a name=\"scenes_e01c01_hall\">", "Loading Time:", "mono used:", "Fps", "<td>well</td><td>well_mesh</td><td>4</td>", "well_stone" })
 				Assert.Contains(data, episode);
 			app.MainMenu();
 		}
