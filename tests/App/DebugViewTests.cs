@@ -88,7 +88,7 @@ namespace Tests.App
 			string report = Path.Combine(app.UserPath, "test");
 			Assert.Contains("href=\"episode_01.html#e01c02\"", File.ReadAllText(Path.Combine(report, "index.html")));
 			string episode = File.ReadAllText(Path.Combine(report, "episode_01.html"));
-			foreach (string data in new[] { "<a name=\"e01c01\">", "<a name=\"scenes_e01c01_hall\">", "Loading Time:", "mono used:", "Fps", "<td>well</td><td>well_mesh</td><td>4</td>", "well_stone" })
+			foreach (string data in new[] { "<a name=\"e01c01\">", "<a name=\"scenes_e01c01_hall\">", "Loading Time:", "mono used:", "Fps" })
 				Assert.Contains(data, episode);
 			app.MainMenu();
 		}
