@@ -1,14 +1,16 @@
 using System.IO;
 using System.Linq;
 using GalsaNia.UnityPlugins.Game;
+using GalsaNia.UnityPlugins.Game.DebugView;
 using UnityEngine;
 using UnityEngine.Hosting;
 using Xunit;
 
 namespace Tests.App
 {
-	/// <summary>The debug overlay the Android application creates, driven by its keys: F12 opens it, PageUp/PageDown
-	/// change the mode, the arrow keys and Return choose a mode's option.</summary>
+	/// <summary>The debug modes' own code. At the Android application's debug level (None) the overlay holds only its
+	/// Versions mode and F12 does nothing, so a test makes the mode the overlay adds at QA level and gives it the keys
+	/// its options read (the arrow keys and Return choose an option).</summary>
 	[Collection("App")]
 	public class DebugViewTests
 	{
@@ -16,58 +18,45 @@ namespace Tests.App
 
 		public DebugViewTests(GameApp app) { this.app = app; }
 
-		void InMode(int mode)
+		void Choose(DebugMode mode, params int[] options)
 		{
-			if (!app.Application.DebugView.Enabled) app.Key(KeyCode.F12);
-			for (int i = 0; i < mode; i++) app.Key(KeyCode.PageUp);
+			foreach (int option in options) {
+				for (int i = 0; i < option; i++) Press(mode, KeyCode.DownArrow);
+				Press(mode, KeyCode.Return);
+			}
 		}
 
-		void Close(int mode)
+		void Press(DebugMode mode, KeyCode key)
 		{
-			for (int i = 0; i < mode; i++) app.Key(KeyCode.PageDown);
-			app.Key(KeyCode.F12);
-		}
-
-		void Choose(int option)
-		{
-			for (int i = 0; i < option; i++) app.Key(KeyCode.DownArrow);
-			app.Key(KeyCode.Return);
+			InputFeed.KeyDown(key);
+			mode.Update();
+			app.Frames(2);
 		}
 
 		[Fact]
 		public void TheChapterModeStartsTheChosenChapter()
 		{
 			app.NewGame();
-			InMode(1);
-			try {
-				Choose(2);	// episode_01
-				Choose(3);	// e01c02
-				Choose(2);	// its start scene
-				app.Until(() => app.Application.ApplicationState == ApplicationState.Ingame && app.Application.GetCurrentChapterName() == "e01c02", "chapter e01c02");
-			} finally {
-				Close(1);
-			}
+			Choose(new ChapterDebugMode(app.Application.DebugView), 2, 3);	// episode_01, e01c02 (below Development: at its start scene)
+			app.Until(() => app.Application.ApplicationState == ApplicationState.Ingame && app.Application.GetCurrentChapterName() == "e01c02", "chapter e01c02");
 		}
 
 		[Fact]
-		public void TheSnapshotKeyWritesASnapshotOnceItsTextFieldIsConfirmed()
+		public void CtrlAltSWritesASnapshot()
 		{
 			app.NewGame();
-			app.Key(KeyCode.F11);
-			app.Until(() => app.Application.Paused, "the snapshot's text field");
-			app.Key(KeyCode.Return);
-			app.Until(() => !app.Application.Paused, "the snapshot");
+			InputFeed.KeyDown(KeyCode.LeftControl);
+			InputFeed.KeyDown(KeyCode.LeftAlt);
+			app.Key(KeyCode.S);
 			string snapshot = Directory.GetDirectories(Path.Combine(app.UserPath, "snapshots")).OrderBy(d => d).Last();
-			Assert.Contains("<chapter>e01c01</chapter>", File.ReadAllText(Path.Combine(snapshot, "snapshot.xml")));
+			Assert.Contains("episode_01:", File.ReadAllText(Path.Combine(snapshot, "version.log")));
 		}
 
 		[Fact]
 		public void ABenchmarkRunWritesItsReport()
 		{
 			bool rated = app.Application.AppRater.Done;
-			InMode(2);
-			Choose(0);	// Run Benchmark
-			Close(2);
+			Press(new BenchmarkMode(app.Application.DebugView), KeyCode.Return);	// Run Benchmark
 			try {
 				// the app rater asks in the library scene; its question pauses the game, and the benchmark's clock, until answered
 				app.Until(() => Engine.QuitRequested || app.Application.NotificationView.IsActive(), "the benchmark", 300);

@@ -119,7 +119,7 @@ namespace GalsaNia.UnityPlugins.Game.GameApplications
 
 		public override DebugLevel GetDebugLevel ()
 		{
-			return DebugLevel.Development;
+			return DebugLevel.None;
 		}
 
 		public override void OnUpdate ()
