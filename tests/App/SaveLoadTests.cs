@@ -106,6 +106,38 @@ namespace Tests.App
 		}
 
 		[Fact]
+		public void AutosavesAfterASequenceWhenAskedForAndAtTheEpisodesEnd()
+		{
+			NewGame();
+			DateTime entered = App.SavegameManager.AutosaveItem.CreationDateTime;
+			App.ActionAutosave = true;
+			try {
+				App.GameControl.UseUtem((ItemAsset)PoolManager.Instance.GetAssetById("characters_e01c01_guard"));
+				app.Until(() => DialogOptions().Length == 2, "the guard's topics");
+				app.Tap(DialogOptions()[0]);
+				app.Until(() => App.GameContext.SequencePlayer.IsActive, "the topic's sequence");
+				app.Until(() => DialogOptions().Length == 2, "the topics again");
+				Assert.Equal(entered, App.SavegameManager.AutosaveItem.CreationDateTime); // not while the dialog blocks
+				app.Tap(DialogOptions()[1]);
+				app.Until(() => !App.GameContext.DialogSystem.IsActive, "the dialog's end");
+			}
+			finally {
+				App.ActionAutosave = false;
+			}
+			app.Until(() => App.SavegameManager.AutosaveItem.CreationDateTime > entered, "the autosave after the sequence", 10);
+
+			app.StartChapter("e01c02");
+			App.GameControl.UseUtem(Item("items_e01c02_table"));
+			app.Until(() => App.GameContext.MinigameSystem.IsActive, "the minigame");
+			App.Minigames.SendEvent("win");
+			app.Until(() => App.ApplicationState == ApplicationState.MainMenu, "the main menu");
+			AbstractSavegameItem autosave = App.SavegameManager.AutosaveItem;
+			Assert.True(autosave.EpisodeCompleteSavegame);
+			Assert.Equal("episode_02", autosave.TargetedEpisode);
+			Assert.Equal("e01c02", autosave.Chapter);
+		}
+
+		[Fact]
 		public void TheLoadPagesListTheSavedGamesNewestFirst()
 		{
 			NewGame();
@@ -148,6 +180,11 @@ namespace Tests.App
 		}
 
 		#region helpers
+
+		Drawable[] DialogOptions()
+		{
+			return app.Gui().Where(d => d.Name == "DialogView/Option" && d.Visible).OrderBy(d => d.ScreenRect.y).ToArray();
+		}
 
 		ItemAsset TakeKey()
 		{
