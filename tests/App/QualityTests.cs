@@ -69,12 +69,13 @@ namespace Tests.App
 			ImageEffects camera = ShotCamera();
 			Quality old = app.Application.Config.Data.Quality;
 			try {
-				// the dream effect tweens for a second while the camera renders it; depth of field needs High
-				SetQuality(Quality.Medium);
-				Assert.InRange(PlayToItsEnd("sequences_e01c01_dream"), 29, 35);
 				// at Low neither effect is supported: the actions end at once
 				SetQuality(Quality.Low);
 				Assert.InRange(PlayToItsEnd("sequences_e01c01_dream"), 0, 5);
+				// from Medium the dream effect tweens for a second as the camera renders it (the camera has the quality
+				// the quality manager broadcast); depth of field needs High
+				SetQuality(Quality.Medium);
+				Assert.InRange(PlayToItsEnd("sequences_e01c01_dream"), 29, 35);
 			}
 			finally {
 				SetQuality(old);
