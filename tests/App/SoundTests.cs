@@ -77,7 +77,7 @@ namespace Tests.App
 		/// </summary>
 		List<GameObject> NewGameInTheHall()
 		{
-			List<GameObject> speakers = new List<GameObject>();
+			List<GameObject> placed = new List<GameObject>();
 			foreach (string id in new[] { "characters_e01c01_guard", "characters_hero" }) {
 				GameObject speaker = new GameObject(id);
 				SceneObjectIdentifier identifier = speaker.AddComponent<SceneObjectIdentifier>();
@@ -85,21 +85,20 @@ namespace Tests.App
 				identifier.PositionIds = new List<string> { "positions_e01c01_table" };
 				new GameObject("focus") { tag = "FocusTarget" }.transform.parent = speaker.transform;
 				Object.DontDestroyOnLoad(speaker);
-				speakers.Add(speaker);
+				placed.Add(speaker);
 			}
-			// and its event sounds
 			GameObject sfx = new GameObject("sfx");
 			sfx.AddComponent<SfxCollection>().SfxClips = new[] { new SfxCollection.Sfx { Name = "menu_book", Clip = Resources.Load<AudioClip>("Sfx/menu_book") } };
 			Object.DontDestroyOnLoad(sfx);
-			speakers.Add(sfx);
+			placed.Add(sfx);
 			GameObject music = new GameObject("music");
 			MusicRequest request = music.AddComponent<MusicRequest>();
 			request.musicId = "hall";
 			request.playMode = MusicItem.MusicPlayMode.Loop;
 			Object.DontDestroyOnLoad(music);
-			speakers.Add(music);
+			placed.Add(music);
 			app.NewGame();
-			return speakers;
+			return placed;
 		}
 
 		/// <summary>Takes the placed objects away and leaves the chapter, so no scene object or speaker refers to them.</summary>
@@ -112,13 +111,13 @@ namespace Tests.App
 		[Fact]
 		public void ASpeechLinePlaysAndItsCallbackFiresWhenItEnds()
 		{
-			List<GameObject> speakers = NewGameInTheHall();
+			List<GameObject> hall = NewGameInTheHall();
 			try {
 				Play("sequences_e01c01_hello");
 				List<string> heard = new List<string>();
 				int frames = 0;
 				for (; frames < 150 && Sequences.IsActive; frames++) {
-					foreach (GameObject speaker in speakers)
+					foreach (GameObject speaker in hall)
 						foreach (AudioSource source in speaker.GetComponentsInChildren<AudioSource>())
 							if (source.isPlaying && !heard.Contains(speaker.name + ":" + source.clip.name)) {
 								heard.Add(speaker.name + ":" + source.clip.name);
@@ -131,21 +130,21 @@ namespace Tests.App
 				Assert.InRange(frames, 90, 100);
 			}
 			finally {
-				Leave(speakers);
+				Leave(hall);
 			}
 		}
 
 		[Fact]
 		public void SequencesPlayMusicAndEventSoundsAndPitchTheMusicDown()
 		{
-			List<GameObject> scene = NewGameInTheHall();
+			List<GameObject> hall = NewGameInTheHall();
 			try {
 				Play("sequences_e01c01_sounds");
 				bool musicPlayed = false, pitchedDown = false, soundAtTheGuard = false;
 				for (int frames = 0; frames < 150 && Sequences.IsActive; frames++) {
 					musicPlayed |= Music.isPlaying && Music.clip.name == "main_theme";
 					pitchedDown |= Music.isPlaying && Music.pitch < 0.5f;
-					soundAtTheGuard |= scene[0].GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying && s.clip.name == "menu_book");
+					soundAtTheGuard |= hall[0].GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying && s.clip.name == "menu_book");
 					app.Frames(1);
 				}
 				app.Frames(2);
@@ -153,18 +152,18 @@ namespace Tests.App
 				Assert.False(Music.isPlaying);
 			}
 			finally {
-				Leave(scene);
+				Leave(hall);
 			}
 		}
 
 		[Fact]
 		public void SpeechPausesInTheInGameMenuAndGoesOnAfterIt()
 		{
-			List<GameObject> speakers = NewGameInTheHall();
+			List<GameObject> hall = NewGameInTheHall();
 			try {
 				Play("sequences_e01c01_hello");
-				app.Until(() => speakers[0].GetComponentInChildren<AudioSource>() != null && speakers[0].GetComponentInChildren<AudioSource>().isPlaying, "the guard's line");
-				AudioSource guard = speakers[0].GetComponentInChildren<AudioSource>();
+				app.Until(() => hall[0].GetComponentInChildren<AudioSource>() != null && hall[0].GetComponentInChildren<AudioSource>().isPlaying, "the guard's line");
+				AudioSource guard = hall[0].GetComponentInChildren<AudioSource>();
 				app.Key(KeyCode.Escape);
 				app.Until(() => app.Application.ApplicationState == ApplicationState.IngameMenu, "the in-game menu");
 				float at = guard.time;
@@ -180,7 +179,7 @@ namespace Tests.App
 				app.Until(() => !Sequences.IsActive, "the end of the dialog");
 			}
 			finally {
-				Leave(speakers);
+				Leave(hall);
 			}
 		}
 
