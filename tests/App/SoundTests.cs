@@ -8,6 +8,7 @@ using GalsaNia.UnityPlugins.Game.Audio;
 using GalsaNia.UnityPlugins.Game.Behaviours.Audio;
 using GalsaNia.UnityPlugins.Game.Behaviours.Identifiers;
 using GalsaNia.UnityPlugins.Game.GUI;
+using GalsaNia.UnityPlugins.Game.Util;
 using UnityEngine;
 using Xunit;
 
@@ -73,7 +74,7 @@ namespace Tests.App
 
 		/// <summary>
 		/// A new game in the hall with what its level would hold for sound: the speakers (an identified object with a focus
-		/// target), its event sounds and its music request.
+		/// target), its event sounds, its music request and its ambient sound set.
 		/// </summary>
 		List<GameObject> NewGameInTheHall()
 		{
@@ -97,6 +98,14 @@ namespace Tests.App
 			request.playMode = MusicItem.MusicPlayMode.Loop;
 			Object.DontDestroyOnLoad(music);
 			placed.Add(music);
+			GameObject ambience = new GameObject("ambience");
+			ambience.AddComponent<AudioSource>();
+			AudioSet set = ambience.AddComponent<AudioSet>();
+			set.items.Add(new AudioSet.AudioSetItem { clip = Resources.Load<AudioClip>("Sfx/menu_book") });
+			set.randomVolume = new MinMaxEnabled(); // as Unity's serializer fills them
+			set.replayBreak = new MinMaxEnabled();
+			Object.DontDestroyOnLoad(ambience);
+			placed.Add(ambience);
 			app.NewGame();
 			return placed;
 		}
@@ -117,7 +126,7 @@ namespace Tests.App
 				List<string> heard = new List<string>();
 				int frames = 0;
 				for (; frames < 150 && Sequences.IsActive; frames++) {
-					foreach (GameObject speaker in hall)
+					foreach (GameObject speaker in hall.Take(2))
 						foreach (AudioSource source in speaker.GetComponentsInChildren<AudioSource>())
 							if (source.isPlaying && !heard.Contains(speaker.name + ":" + source.clip.name)) {
 								heard.Add(speaker.name + ":" + source.clip.name);
@@ -150,6 +159,29 @@ namespace Tests.App
 				app.Frames(2);
 				Assert.True(musicPlayed && soundAtTheGuard && pitchedDown);
 				Assert.False(Music.isPlaying);
+			}
+			finally {
+				Leave(hall);
+			}
+		}
+
+		[Fact]
+		public void TheScenesSoundSetPlaysOnAtTheEffectVolume()
+		{
+			List<GameObject> hall = NewGameInTheHall();
+			try {
+				AudioSource ambience = hall[4].GetComponent<AudioSource>();
+				app.Frames(90); // the scene's sounds fade in as it is entered
+				int played = 0;
+				for (int i = 0; i < 30; i++) {
+					if (ambience.isPlaying) {
+						played++;
+						Assert.Equal(app.Application.Config.Data.EffectVolume, ambience.volume, 3);
+					}
+					app.Frames(1);
+				}
+				// the set's clip is an eighth of a second long, and the set plays it again and again
+				Assert.InRange(played, 20, 30);
 			}
 			finally {
 				Leave(hall);
