@@ -31,15 +31,15 @@ namespace Tests.App
 		{
 			NewGame();
 			OpenIngameMenu();
-			Tap("IngameMenuView/Right/SaveGame");
+			Touch("IngameMenuView/Right/SaveGame");
 			Assert.IsType<SaveGameView>(App.BookView.CurrentView);
-			Tap("SaveGameView/Left/Back");
-			Tap("IngameMenuView/Right/LoadGame");
+			Touch("SaveGameView/Left/Back");
+			Touch("IngameMenuView/Right/LoadGame");
 			Assert.IsType<LoadGameView>(App.BookView.CurrentView);
-			Tap("LoadGameView/Left/Back");
-			Tap("IngameMenuView/Right/Settings");
+			Touch("LoadGameView/Left/Back");
+			Touch("IngameMenuView/Right/Settings");
 			Assert.IsType<SettingsMenuView>(App.BookView.CurrentView);
-			Tap("SettingsMenuView/Left/Back");
+			Touch("SettingsMenuView/Left/Back");
 			Assert.IsAssignableFrom<IngameMenuView>(App.BookView.CurrentView);
 			CloseIngameMenu();
 			Assert.Equal(ApplicationState.Ingame, App.ApplicationState);
@@ -48,13 +48,13 @@ namespace Tests.App
 			ItemAsset key = Item("items_e01c01_key");
 			TakeKey();
 			OpenIngameMenu();
-			Tap("IngameMenuView/Right/Continue");
+			Touch("IngameMenuView/Right/Continue");
 			app.Until(() => App.ApplicationState == ApplicationState.Ingame && !App.SceneManager.IsLoading, "the autosave");
 			Assert.NotSame(key, Item("items_e01c01_key"));
 			Assert.True(Item("items_e01c01_key").Logic.InState("lying"));
 
 			OpenIngameMenu();
-			Tap("IngameMenuView/Left/MainMenu");
+			Touch("IngameMenuView/Left/MainMenu");
 			app.Until(() => App.ApplicationState == ApplicationState.MainMenu, "the main menu");
 			Assert.Null(App.GameContext);
 		}
@@ -86,9 +86,9 @@ namespace Tests.App
 			App.GameContext.GlobalSystem.RemoveFlag("saved_flag");
 
 			OpenIngameMenu();
-			Tap("IngameMenuView/Right/LoadGame");
+			Touch("IngameMenuView/Right/LoadGame");
 			Assert.Equal("saved game", Listed().First());
-			Tap("LoadGameView/Right/Load");
+			Touch("LoadGameView/Right/Load");
 			app.Until(() => App.ApplicationState == ApplicationState.Ingame && !App.SceneManager.IsLoading, "the loaded game");
 
 			key = Item("items_e01c01_key");
@@ -111,9 +111,9 @@ namespace Tests.App
 			TakeKey();
 
 			OpenIngameMenu();
-			Tap("IngameMenuView/Left/MainMenu");
+			Touch("IngameMenuView/Left/MainMenu");
 			app.Until(() => App.ApplicationState == ApplicationState.MainMenu && App.BookView.CurrentView is MainMenuView, "the main menu");
-			Tap("MainMenuView/Right/Continue");
+			Touch("MainMenuView/Right/Continue");
 			app.Until(() => App.ApplicationState == ApplicationState.Ingame && !App.SceneManager.IsLoading, "the continued game");
 			Assert.True(Item("items_e01c01_key").Logic.InState("lying"));
 			Assert.Equal("scenes_e01c01_hall", App.GameContext.GameState.GetCurrentSceneId());
@@ -160,11 +160,11 @@ namespace Tests.App
 				Save(name);
 
 			OpenIngameMenu();
-			Tap("IngameMenuView/Right/LoadGame");
+			Touch("IngameMenuView/Right/LoadGame");
 			Assert.Equal(new[] { "list 5", "list 4", "list 3", "list 2" }, Listed().Take(4));
-			Tap("LoadGameView/Right/Next");
+			Pick("LoadGameView/Right/Next");
 			Assert.Equal("list 1", Listed().First());
-			Tap("LoadGameView/Right/Prev");
+			Pick("LoadGameView/Right/Prev");
 			Assert.Equal("list 5", Listed().First());
 			CloseIngameMenu();
 		}
@@ -179,9 +179,9 @@ namespace Tests.App
 			int count = App.SavegameManager.GetSavegames().Count();
 
 			OpenIngameMenu();
-			Tap("IngameMenuView/Right/SaveGame");
-			Tap("SaveGameView/Right/Content/Name(overwritten)");
-			Tap("SaveGameView/Right/Save");
+			Touch("IngameMenuView/Right/SaveGame");
+			Pick("SaveGameView/Right/Content/Name(overwritten)");
+			Touch("SaveGameView/Right/Save");
 			Assert.True(App.NotificationView.IsActive());
 			Assert.Equal(first, saved.CreationDateTime);
 
@@ -238,11 +238,11 @@ namespace Tests.App
 		void Save(string name)
 		{
 			OpenIngameMenu();
-			Tap("IngameMenuView/Right/SaveGame");
-			Tap("SaveGameView/Right/Content/Name(newgame)");
+			Touch("IngameMenuView/Right/SaveGame");
+			Pick("SaveGameView/Right/Content/Name(newgame)");
 			InputFeed.Text(name);
 			app.Frames(2);
-			Tap("SaveGameView/Right/Save");
+			Touch("SaveGameView/Right/Save");
 			app.Until(() => App.BookView.CurrentView is IngameMenuView, "the in-game menu after saving");
 			CloseIngameMenu();
 		}
@@ -264,8 +264,20 @@ namespace Tests.App
 			return Tree(App.BookView.CurrentView.PageLeft).Concat(Tree(App.BookView.CurrentView.PageRight));
 		}
 
-		/// <summary>Picks the element of the book's open page as BookMenuView's picking does, then clicks it.</summary>
-		void Tap(string name)
+		/// <summary>Touches the entry of the book's open page where the screen shows it (GameApp.Click).</summary>
+		void Touch(string name)
+		{
+			string entry = name.Substring(name.LastIndexOf('/') + 1);
+			app.Until(() => Elements().Any(e => e.Name == name), name);
+			app.Click(App.BookView.CurrentView, entry);
+			app.Frames(2);
+		}
+
+		/// <summary>
+		/// Picks an element of the page's list (its rows, Previous and Next lie in the list's container, where GameApp.Click
+		/// does not look) as BookMenuView's picking does, then clicks it.
+		/// </summary>
+		void Pick(string name)
 		{
 			app.Until(() => Elements().Any(e => e.Name == name), name);
 			app.Frames(35); // the book's page animations take a second
