@@ -68,20 +68,15 @@ namespace Tests.App
 			using (Hall hall = new Hall(app)) {
 				ActionSequence hello = Asset<ActionSequence>("sequences_e01c01_hello");
 				hall.Touch("characters_e01c01_guard");
-				app.Until(() => Options().Length == 2, "the dialog's options");
+				app.Until(() => app.DialogOptions().Length == 2, "the dialog's options");
 
-				app.Tap(Options()[0]);
+				app.Tap(app.DialogOptions()[0]);
 				app.Until(() => hello.GetActions().All(a => a.Done) && !Context.SequencePlayer.IsActive, "the topic's sequence");
 
-				app.Until(() => Options().Length == 2, "the options again");
-				app.Tap(Options()[1]);
+				app.Until(() => app.DialogOptions().Length == 2, "the options again");
+				app.Tap(app.DialogOptions()[1]);
 				app.Until(() => !Context.DialogSystem.IsActive, "the dialog's end");
 			}
-		}
-
-		Drawable[] Options()
-		{
-			return app.Gui().Where(d => d.Name == "DialogView/Option" && d.Visible).OrderBy(d => d.ScreenRect.y).ToArray();
 		}
 
 		/// <summary>

@@ -141,9 +141,16 @@ namespace Tests.App
 			return Elements(Application.GuiSystem.Screen).OfType<Drawable>();
 		}
 
-		static IEnumerable<AbstractGuiElement> Elements(AbstractGuiElement element)
+		/// <summary>The element and all below it.</summary>
+		internal static IEnumerable<AbstractGuiElement> Elements(AbstractGuiElement element)
 		{
 			return new[] { element }.Concat(element.Children.SelectMany(Elements));
+		}
+
+		/// <summary>The dialog's shown topic options, top first.</summary>
+		public Drawable[] DialogOptions()
+		{
+			return Gui().Where(d => d.Name == "DialogView/Option" && d.Visible).OrderBy(d => d.ScreenRect.y).ToArray();
 		}
 
 		/// <summary>Taps the middle of a GUI element at the screen coordinates a user would touch.</summary>

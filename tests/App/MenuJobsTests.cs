@@ -50,7 +50,7 @@ namespace Tests.App
 			app.MainMenu();
 			app.Click(app.Application.BookView.CurrentView, "Credits");
 			app.Until(() => app.Application.ApplicationState == ApplicationState.Credits, "the credits");
-			app.Until(() => Find(app.Application.GuiSystem.Screen, "Credits/The Bout2 team") != null, "the credits' last name");
+			app.Until(() => Find("Credits/The Bout2 team") != null, "the credits' last name");
 			app.Until(() => app.Application.ApplicationState == ApplicationState.MainMenu, "the credits' end");
 		}
 
@@ -148,24 +148,19 @@ namespace Tests.App
 
 		string Message()
 		{
-			return Find(app.Application.GuiSystem.Screen, "NotificationView/Message").LocaKey;
+			return Find("NotificationView/Message").LocaKey;
 		}
 
 		/// <summary>A touch on the screen where the GUI element of that name lies.</summary>
 		internal static void TouchGuiElement(GameApp app, string name)
 		{
-			app.Until(() => !app.Application.GuiSystem.IsBlocking(), "the GUI's effects");
-			Rect rect = Find(app.Application.GuiSystem.Screen, name).ScreenRect;
-			Vector3 target = app.Application.GuiSystem.Screen.ScreenToTarget(rect.center);
-			app.Touch(target.x, target.y);
+			app.Tap(app.Gui().First(d => d.Name == name));
 			app.Frames(2);
 		}
 
-		static Label Find(AbstractGuiElement root, string name)
+		Label Find(string name)
 		{
-			if (root.Name == name)
-				return (Label)root;
-			return root.Children.Select(c => Find(c, name)).FirstOrDefault(e => e != null);
+			return app.Gui().OfType<Label>().FirstOrDefault(l => l.Name == name);
 		}
 	}
 }

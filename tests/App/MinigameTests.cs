@@ -31,8 +31,7 @@ namespace Tests.App
 		/// <summary>A tap in the middle of the element, then the finger lifted (a tap right after a tap is taken as a drag).</summary>
 		void Tap(Drawable element)
 		{
-			Rect r = element.ScreenRect;
-			Vector3 at = app.Application.GuiSystem.Screen.ScreenToTarget(new Vector3(r.center.x, r.center.y, 0));
+			Vector2 at = app.At(element);
 			app.Touch(at.x, at.y);
 			app.Frames(2);
 		}

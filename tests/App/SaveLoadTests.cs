@@ -127,12 +127,12 @@ namespace Tests.App
 			App.ActionAutosave = true;
 			try {
 				App.GameControl.UseUtem((ItemAsset)PoolManager.Instance.GetAssetById("characters_e01c01_guard"));
-				app.Until(() => DialogOptions().Length == 2, "the guard's topics");
-				app.Tap(DialogOptions()[0]);
+				app.Until(() => app.DialogOptions().Length == 2, "the guard's topics");
+				app.Tap(app.DialogOptions()[0]);
 				app.Until(() => App.GameContext.SequencePlayer.IsActive, "the topic's sequence");
-				app.Until(() => DialogOptions().Length == 2, "the topics again");
+				app.Until(() => app.DialogOptions().Length == 2, "the topics again");
 				Assert.Equal(entered, App.SavegameManager.AutosaveItem.CreationDateTime); // not while the dialog blocks
-				app.Tap(DialogOptions()[1]);
+				app.Tap(app.DialogOptions()[1]);
 				app.Until(() => !App.GameContext.DialogSystem.IsActive, "the dialog's end");
 			}
 			finally {
@@ -195,11 +195,6 @@ namespace Tests.App
 
 		#region helpers
 
-		Drawable[] DialogOptions()
-		{
-			return app.Gui().Where(d => d.Name == "DialogView/Option" && d.Visible).OrderBy(d => d.ScreenRect.y).ToArray();
-		}
-
 		ItemAsset TakeKey()
 		{
 			ItemAsset key = Item("items_e01c01_key");
@@ -252,16 +247,11 @@ namespace Tests.App
 			return Elements().OfType<TextInputButton>().OrderBy(b => b.Y).Select(b => b.Text);
 		}
 
-		static IEnumerable<AbstractGuiElement> Tree(AbstractGuiElement e)
-		{
-			return new[] { e }.Concat(e.Children.SelectMany(Tree));
-		}
-
 		IEnumerable<AbstractGuiElement> Elements()
 		{
 			if (App.BookView.CurrentView == null)
 				return Enumerable.Empty<AbstractGuiElement>();
-			return Tree(App.BookView.CurrentView.PageLeft).Concat(Tree(App.BookView.CurrentView.PageRight));
+			return GameApp.Elements(App.BookView.CurrentView.PageLeft).Concat(GameApp.Elements(App.BookView.CurrentView.PageRight));
 		}
 
 		/// <summary>Touches the entry of the book's open page where the screen shows it (GameApp.Click).</summary>
