@@ -8,7 +8,8 @@ using UnityEngine.Hosting;
 // Does Unity's part and no more: loads the start scene (the object with the start class, and its camera), then the player loop until the
 // application quits (or for the number of frames given on the command line). What a user types on standard input goes
 // to the stand-in's Input, one command a line:
-//   key <KeyCode>       a key pressed this frame (e.g. key Escape, key Return)
+//   key <KeyCode>       a key pressed this frame (e.g. key Escape, key Return); keys joined by + are pressed together (key LeftControl+LeftAlt+S)
+//   text <characters>   characters typed (into Input.inputString, and an open touch-screen keyboard)
 //   click <x> <y>       a mouse click at screen coordinates
 //   touch <x> <y>       a touch at screen coordinates
 //   down <x> <y>        a finger put down at screen coordinates and held; move <x> <y> moves it, up lifts it (a drag)
@@ -51,7 +52,8 @@ static class Program
 		if (words.Length == 0) return 0;
 		Console.WriteLine("> " + command.Trim());
 		switch (words[0]) {
-			case "key": InputFeed.KeyDown((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true)); break;
+			case "key": foreach (string key in words[1].Split('+')) InputFeed.KeyDown((KeyCode)Enum.Parse(typeof(KeyCode), key, true)); break;
+			case "text": InputFeed.Text(command.Trim().Substring(4).TrimStart()); break;
 			case "click": InputFeed.Click(float.Parse(words[1]), float.Parse(words[2])); break;
 			case "touch": InputFeed.Touch(float.Parse(words[1]), float.Parse(words[2])); break;
 			case "down": InputFeed.TouchDown(float.Parse(words[1]), float.Parse(words[2])); break;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using UnityEngine;
@@ -56,8 +57,9 @@ namespace Tests.App
 			app.MainMenu();
 			app.Application.StartChapter("episode_01", "e01c02");
 			app.Until(() => app.Application.ApplicationState == ApplicationState.Ingame, "the second chapter");
-			var script = app.Application.ChapterLoader.LoadedChapter.ExportedFunctions;
-			script.GoToScene("scenes_e01c04_school_librarylight");
+			// the yard's library door used as the input manager uses the item under the cursor: its chart goes to the library
+			app.Application.GameControl.SetMouseOverItem(PoolManager.Instance.GetPool<ItemPool>().GetTypedAssetById("items_e01c02_librarydoor"));
+			app.Application.GameControl.UseCurrentItem();
 			app.Until(() => app.Application.NotificationView.IsActive(), "the app rater's question");
 			app.Until(() => !app.Application.SceneManager.IsLoading, "the library");
 
