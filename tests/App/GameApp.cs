@@ -175,7 +175,8 @@ namespace Tests.App
 		public void Click(AbstractBookView view, string entry)
 		{
 			Frames(35); // the book's page animations take a second
-			Until(() => !Application.GuiSystem.IsBlocking(), "the GUI's effects"); // a touch is taken by the GUI while they run
+			// a touch is taken by the GUI while its effects run, and the book picks nothing while it animates
+			Until(() => !Application.GuiSystem.IsBlocking() && !Application.BookView.IsBlocking(), "the GUI's effects and the book's animations");
 			LabelButton button = view.PageLeft.Children.Concat(view.PageRight.Children).OfType<LabelButton>()
 				.First(b => b.Name.EndsWith("/" + entry));
 			Assert.True(button.IsClickable(), entry + " is not clickable");
