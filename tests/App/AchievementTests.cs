@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
 using UnityEngine;
@@ -58,8 +57,7 @@ namespace Tests.App
 			app.Application.StartChapter("episode_01", "e01c02");
 			app.Until(() => app.Application.ApplicationState == ApplicationState.Ingame, "the second chapter");
 			// the yard's library door used as the input manager uses the item under the cursor: its chart goes to the library
-			app.Application.GameControl.SetMouseOverItem(PoolManager.Instance.GetPool<ItemPool>().GetTypedAssetById("items_e01c02_librarydoor"));
-			app.Application.GameControl.UseCurrentItem();
+			app.Use("items_e01c02_librarydoor");
 			app.Until(() => app.Application.NotificationView.IsActive(), "the app rater's question");
 			app.Until(() => !app.Application.SceneManager.IsLoading, "the library");
 

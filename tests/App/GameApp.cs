@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
+using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.UnityPlugins.Game;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
@@ -133,6 +134,16 @@ namespace Tests.App
 			Application.StartChapter(episode, chapter, null, info.StartScene);
 			Until(() => Application.ApplicationState == ApplicationState.Ingame, "Ingame in " + chapter, 120);
 			Settled();
+		}
+
+		/// <summary>Uses a scene's item as the input manager uses the item under the cursor.</summary>
+		public ItemAsset Use(string item)
+		{
+			ItemAsset asset = PoolManager.Instance.GetPool<ItemPool>().GetTypedAssetById(item);
+			Application.GameControl.SetMouseOverItem(asset);
+			Application.GameControl.UseCurrentItem();
+			Frames(5);
+			return asset;
 		}
 
 		/// <summary>The drawables of the GUI's screen (the in-game views), shown or not.</summary>

@@ -14,15 +14,6 @@ namespace Tests.App
 
 		public MinigameTests(GameApp app) { this.app = app; }
 
-		ItemAsset Use(string item)
-		{
-			ItemAsset asset = PoolManager.Instance.GetPool<ItemPool>().GetTypedAssetById(item);
-			app.Application.GameControl.SetMouseOverItem(asset);
-			app.Application.GameControl.UseCurrentItem();
-			app.Frames(5);
-			return asset;
-		}
-
 		T Find<T>(string name) where T : Drawable
 		{
 			return app.Gui().OfType<T>().Last(e => e.Name == name);
@@ -52,14 +43,14 @@ namespace Tests.App
 		{
 			app.NewGame();
 			AssetLogic nim = PoolManager.Instance.GetAssetById("tasks_mg_nim").GetLogic();
-			Use("items_e01c01_stones");
+			app.Use("items_e01c01_stones");
 			Assert.True(nim.InState("playing"));
 			foreach (int[] move in new[] { new[] { 0, 1 }, new[] { 1, 1 }, new[] { 2, 1 }, new[] { 2, 1 }, new[] { 2, 1 }, new[] { 2, 1 }, new[] { 2, 1 } })
 				Take(move[0], move[1]);
 			app.Until(() => nim.InState("idle"), "lost");
 			Assert.False(app.Application.GameContext.MinigameSystem.IsActive);
 
-			Use("items_e01c01_stones");
+			app.Use("items_e01c01_stones");
 			foreach (int[] move in new[] { new[] { 0, 1 }, new[] { 1, 3 }, new[] { 3, 1 }, new[] { 3, 1 }, new[] { 3, 1 }, new[] { 3, 2 } })
 				Take(move[0], move[1]);
 			app.Until(() => nim.InState("won"), "won");
@@ -78,13 +69,13 @@ namespace Tests.App
 		public void TrapDodgeIsLostUnderTheGolemAndWonAtTheTreasure()
 		{
 			app.NewGame();
-			ItemAsset trapdoor = Use("items_e01c01_trapdoor");
+			ItemAsset trapdoor = app.Use("items_e01c01_trapdoor");
 			Assert.True(trapdoor.Logic.InState("playing"));
 			Steps("NN");
 			Assert.True(trapdoor.Logic.InState("idle"));
 			Assert.False(app.Application.GameContext.MinigameSystem.IsActive);
 
-			Use("items_e01c01_trapdoor");
+			app.Use("items_e01c01_trapdoor");
 			Steps("ENNWNNNEE");
 			Assert.True(trapdoor.Logic.InState("won"));
 			Assert.False(app.Application.GameContext.MinigameSystem.IsActive);
@@ -96,11 +87,11 @@ namespace Tests.App
 		/// </summary>
 		void PlayPoker(string item)
 		{
-			ItemAsset dice = Use(item);
+			ItemAsset dice = app.Use(item);
 			bool won = false, lost = false;
 			for (int game = 0; game < 100 && !(won && lost); game++) {
 				if (!dice.Logic.InState("playing"))
-					Use(item);
+					app.Use(item);
 				Assert.True(dice.Logic.InState("playing"));
 				app.Until(() => {
 					LabelButton button = new[] { "NoLbl", "RerollLbl", "CallPairLbl", "CallTwoPairLbl", "CallThreeOfAKindLbl", "CallStreetLbl", "CallFullHouseLbl", "CallFourOfAKindLbl", "CallFiveOfAKindLbl" }
@@ -135,14 +126,14 @@ namespace Tests.App
 		public void DrunkenPunchIsLostWhenEveryTargetGetsAwayAndWonByPunchingEachOne()
 		{
 			app.NewGame();
-			ItemAsset drunk = Use("items_e01c01_drunk");
+			ItemAsset drunk = app.Use("items_e01c01_drunk");
 			Assert.True(drunk.Logic.InState("playing"));
 			app.Until(() => !drunk.Logic.InState("playing"), "every target to get away");
 			Assert.True(drunk.Logic.InState("idle"));
 			Assert.Equal(0f, drunk.Logic.GetProperty("Hits"));
 			Assert.False(app.Application.GameContext.MinigameSystem.IsActive);
 
-			Use("items_e01c01_drunk");
+			app.Use("items_e01c01_drunk");
 			GuiSprite target = Find<GuiSprite>("Minigames/DrunkenPunch/Target");
 			app.Until(() => {
 				if (target.Visible)

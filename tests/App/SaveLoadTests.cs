@@ -197,9 +197,7 @@ namespace Tests.App
 
 		ItemAsset TakeKey()
 		{
-			ItemAsset key = Item("items_e01c01_key");
-			App.GameControl.SetMouseOverItem(key);
-			App.GameControl.UseCurrentItem();
+			ItemAsset key = app.Use("items_e01c01_key");
 			app.Until(() => key.Logic.InState("taken"), "the key taken");
 			return key;
 		}
