@@ -82,22 +82,23 @@ namespace Tests.App
 		[Fact]
 		public void APartyMembersButtonMakesItTheCurrentCharacterWithItsInventory()
 		{
-			app.NewGame();
-			Character hero = Asset<Character>("characters_hero"), guard = Asset<Character>("characters_e01c01_guard");
-			ItemAsset key = Asset<ItemAsset>("items_e01c01_key");
-			Context.Inventory.AddItem(key); // the hero's
-			Func<Character, Drawable> button = c => app.Gui().Single(d => d.Name == "PartyView/Button" && ((Button)d).ToolTipLocaKey == "party_" + c.Id);
-			Assert.True(button(guard).Visible);
+			using (new Hall(app)) {
+				Character hero = Asset<Character>("characters_hero"), guard = Asset<Character>("characters_e01c01_guard");
+				ItemAsset key = Asset<ItemAsset>("items_e01c01_key");
+				Assert.True(app.Application.Party.CharactersPlaced);
+				Context.Inventory.AddItem(key); // the hero's
+				Func<Character, Drawable> button = c => app.Gui().Single(d => d.Name == "PartyView/Button" && ((Button)d).ToolTipLocaKey == "party_" + c.Id);
+				Assert.True(button(guard).Visible);
 
-			app.Tap(button(guard));
-			app.Until(() => Context.CurrentCharacter == guard, "the guard as the current character");
-			Assert.Equal(guard.Id, Context.Inventory.CurrentCharacter);
-			Assert.False(Context.Inventory.Contains(key));
+				app.Tap(button(guard));
+				app.Until(() => Context.CurrentCharacter == guard, "the guard as the current character");
+				Assert.Equal(guard.Id, Context.Inventory.CurrentCharacter);
+				Assert.False(Context.Inventory.Contains(key));
 
-			app.Tap(button(hero));
-			app.Until(() => Context.CurrentCharacter == hero, "the hero again");
-			Assert.True(Context.Inventory.Contains(key));
-			app.MainMenu();
+				app.Tap(button(hero));
+				app.Until(() => Context.CurrentCharacter == hero, "the hero again");
+				Assert.True(Context.Inventory.Contains(key));
+			}
 		}
 
 		/// <summary>

@@ -846,12 +846,12 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 
         internal CharacterOffPosition GetOffPosition(SceneCharacter sceneCharacter, SceneCharacter newAvatar)
         {
-             return GetOffPositions(sceneCharacter.Character.Id,  sceneCharacter.GetNavLayerMask(Context.CurrentScene.Id)).OrderBy(op => RateCollision(op, sceneCharacter, newAvatar)).FirstOrDefault();
+             return GetOffPositions(sceneCharacter.Character.Id,  sceneCharacter.GetNavLayerMask(Context.GameState.GetCurrentSceneId())).OrderBy(op => RateCollision(op, sceneCharacter, newAvatar)).FirstOrDefault();
         }
 
         internal CharacterOffPosition GetOffPosition(SceneCharacter sceneCharacter, float maxRange)
         {
-            return GetOffPositions(sceneCharacter.Character.Id, sceneCharacter.GetNavLayerMask(Context.CurrentScene.Id)).Where(op => RateCloseness(op, sceneCharacter) < maxRange).OrderBy(op => RateCloseness(op, sceneCharacter)).FirstOrDefault();
+            return GetOffPositions(sceneCharacter.Character.Id, sceneCharacter.GetNavLayerMask(Context.GameState.GetCurrentSceneId())).Where(op => RateCloseness(op, sceneCharacter) < maxRange).OrderBy(op => RateCloseness(op, sceneCharacter)).FirstOrDefault();
         }
 
         internal void EnableObstacle(CharacterOffPosition offPoint)
