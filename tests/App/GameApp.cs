@@ -107,6 +107,7 @@ namespace Tests.App
 			if (!(Application.BookView.CurrentView is MainMenuView))
 				Click(Application.BookView.CurrentView, "Back");
 			Until(() => Application.BookView.CurrentView is MainMenuView, "the main menu's first page");
+			Settled();
 		}
 
 		/// <summary>From the main menu: NewGame, then the episode on the new-game page, until Ingame in its first scene.</summary>
@@ -120,7 +121,10 @@ namespace Tests.App
 			Settled();
 		}
 
-		/// <summary>Waits for the busy indicator of the chapter's autosave to be gone (its fade takes the GUI's touches).</summary>
+		/// <summary>
+		/// Waits for the busy indicator of an autosave (a chapter's start, an episode's end) to be gone: it shows for
+		/// three seconds, and its fade out takes the GUI's touches, also on the main menu's book.
+		/// </summary>
 		void Settled()
 		{
 			Until(() => !Gui().Any(d => d.Name == "BusyView/Scroll" && d.Visible) && !Application.GuiSystem.IsBlocking(), "the busy indicator gone");
