@@ -33,6 +33,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Tablets
                     }
                     else
                     {
+                        Text = Text.TrimEnd(new[] { '|' });
                         keyboard = null;
                     }
                 }
