@@ -57,7 +57,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character._2d
 			if (animator != null)
 				animator.enabled = true;
 
-			var s = visualStates.Find(a => a.name == name);
+			var s = visualStates.Find(a => a.name == _currentVisualState);
 			if (s != null)
 				_renderer.sprite = s;
 
