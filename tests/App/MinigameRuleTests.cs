@@ -16,6 +16,7 @@ namespace Tests.App
 		[InlineData(new[] { 1, 1, 1, 2, 2 }, (int)(PokerRollResult.Pair | PokerRollResult.ThreeOfAKind | PokerRollResult.FullHouse))]
 		[InlineData(new[] { 3, 6, 3, 6, 3 }, (int)(PokerRollResult.ThreeOfAKind | PokerRollResult.FourOfAKind | PokerRollResult.FiveOfAKind))]
 		[InlineData(new[] { 6, 4, 1, 3, 5 }, (int)(PokerRollResult.Pair | PokerRollResult.Street))]
+		[InlineData(new[] { 6, 6, 6, 6, 6 }, (int)(PokerRollResult.Pair | PokerRollResult.TwoPair | PokerRollResult.ThreeOfAKind | PokerRollResult.Street | PokerRollResult.FullHouse | PokerRollResult.FourOfAKind | PokerRollResult.FiveOfAKind))]
 		public void APokerHandRanksByItsSameDiceAndRunsWithTheSixAsJoker(int[] dice, int rank)
 		{
 			PokerRoll roll = new PokerRoll();

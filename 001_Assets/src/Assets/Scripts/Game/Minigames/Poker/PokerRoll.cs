@@ -112,6 +112,9 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.Poker
 					available.Add(num);
 			}
 			available.Sort();
+			// Jokers only: they stand for any pattern
+			if (available.Count == 0)
+				return true;
 
 			// Check all list entrys if they are big enough
 			foreach (var l in numbers)
