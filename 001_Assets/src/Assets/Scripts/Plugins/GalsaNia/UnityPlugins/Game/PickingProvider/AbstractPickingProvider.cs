@@ -74,7 +74,7 @@ namespace GalsaNia.UnityPlugins.Game.PickingProvider
 				if ( location.Locations[i].SceneId == currentScene && location.Locations[i].Shot == currentShot ) return true;
 			}
 
-			return true;
+			return false;
 		}
 
 	}
