@@ -58,9 +58,10 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Html
 
                 if (type.StartsWith(HTML_TAG_PARAGRAPH))
                 {
-                    AddChild(new Paragaph( GetAttributes(node), nodes[++i]) );
+                    string text = (i + 1 < nodes.Length && !nodes[i + 1].ToLower().Equals("/" + type)) ? nodes[++i] : "";
+                    AddChild(new Paragaph( GetAttributes(node), text) );
                     
-                    if (!nodes[++i].ToLower().Equals("/" + type))
+                    if (i + 1 >= nodes.Length || !nodes[++i].ToLower().Equals("/" + type))
                     {
                         //error
                         return;
@@ -72,9 +73,10 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Html
                     
                     if(int.TryParse(type.Substring(1,type.Length-1), out size))
                     {
-                        AddChild(new Headline(GetAttributes(node), nodes[++i], size) );
+                        string text = (i + 1 < nodes.Length && !nodes[i + 1].ToLower().Equals("/" + type)) ? nodes[++i] : "";
+                        AddChild(new Headline(GetAttributes(node), text, size) );
                     }
-                    if (!nodes[++i].ToLower().Equals("/" + type))
+                    if (i + 1 >= nodes.Length || !nodes[++i].ToLower().Equals("/" + type))
                     {
                         //error
                         return;
@@ -89,7 +91,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Html
 
         private static Dictionary<string, string> GetAttributes(string node)
         {
-            string noEnd        = node;
+            string noEnd        = node.TrimEnd('/').TrimEnd();
             string[] type       = noEnd.Split(' ');
             
             Dictionary<string, string> attributes   = null;
@@ -98,7 +100,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Html
             {
                 attributes  = new Dictionary<string, string>();
 
-                for (int j = 1; j < type.Length - (node.EndsWith("/") ? 1 : 0); j++)
+                for (int j = 1; j < type.Length; j++)
                 {
                     string[] attribute      = type[j].Split(new char[]{'='});
                     
