@@ -259,7 +259,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
                         }
                     }
                     else
-                        sw.Write(";;;");
+                        sw.Write(";");
                 }
             }
 
