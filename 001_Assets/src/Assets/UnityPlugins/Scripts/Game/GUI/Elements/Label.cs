@@ -42,7 +42,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
 
         public GlyphMesh.SpecialChunk GetSpecialChunk(string id) {
             GlyphMesh.SpecialChunk ret = new GlyphMesh.SpecialChunk();
-            ImageAtlas.Entry entry = _imageAtlas.GetEntry(id);
+            ImageAtlas.Entry entry = _imageAtlas != null ? _imageAtlas.GetEntry(id) : new ImageAtlas.Entry();
             if(!entry.Equals(new ImageAtlas.Entry())) {
                 ret.Id = entry.name; // convert to name
                 ret.Width = entry.sourceRect.width * (1.0f / Scale);
@@ -84,6 +84,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                     _factory.Destroy(sprite, false);
                 }
             }
+            _sprites.Clear();
         }
 
         #endregion        
