@@ -17,6 +17,7 @@ namespace UnityEngine
 	{
 		public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
 		public static void LoadOrtho() { }
+		public static void LoadPixelMatrix() { }
 		public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
 		public static void PushMatrix() { }
 		public static void PopMatrix() { }

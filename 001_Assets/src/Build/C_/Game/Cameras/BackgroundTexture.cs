@@ -11,7 +11,10 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras
 
         void OnPostRender()
         {
+            GL.PushMatrix();
+            GL.LoadPixelMatrix();
             Graphics.DrawTexture(new Rect(0, 0, Screen.width, Screen.height), texture);
+            GL.PopMatrix();
         }
     }
 }
