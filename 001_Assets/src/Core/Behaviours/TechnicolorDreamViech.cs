@@ -44,7 +44,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
                 var col = ignoreTintBeWhite ? Color.white : color;
                 foreach (var renderer in GetComponentsInChildren<SkinnedMeshRenderer>())
                 {
-                    renderer.sharedMaterial.SetColor("_Tint", col);
+                    renderer.material.SetColor("_Tint", col);
                 }
                 oldColor = color;
                 oldIgnoreTintBeWhite = ignoreTintBeWhite;
