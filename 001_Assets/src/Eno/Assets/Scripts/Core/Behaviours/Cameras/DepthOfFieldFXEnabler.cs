@@ -45,7 +45,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras
 		#region Unity callbacks
 		private void OnDestroy()
 		{
-			if (_enabled)
+			if (_enabled && _fxMgr != null)
 			{
                 _fxMgr.PlayEffectAnimation<DepthOfFieldScatter>(
                     new DepthOfFieldParameters(), 0, null);
@@ -68,6 +68,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras
 
                 else if (_fxMgr.IsEffectSupported<DepthOfFieldScatter>())
                 {
+                    _enabled = true;
 #pragma warning disable 728
                     _fxMgr.PlayEffectAnimation<DepthOfFieldScatter>(Params, 0, null);
 #pragma warning restore 728
