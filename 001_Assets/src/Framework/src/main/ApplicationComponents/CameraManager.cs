@@ -90,7 +90,8 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 
         private void RefreshCurrentShot()
         {
-            this.SwitchShot(CurrentCamera.ShotName, false, null, true);
+            if (CurrentCamera != null)
+                this.SwitchShot(CurrentCamera.ShotName, false, null, true);
         }
 
         private void UpdateScreenShotTextures(int width, int height)
