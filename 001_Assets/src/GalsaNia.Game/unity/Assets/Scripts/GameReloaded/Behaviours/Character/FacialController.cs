@@ -108,6 +108,9 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
             if (Mathf.Approximately(Time.timeScale, 0))
                 return;
 
+            if (_blinkExpression == null)
+                return;
+
             float _deltaTime = Time.deltaTime;
 
 			_blinkExpression.Update (_deltaTime);
@@ -142,6 +145,9 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
         public void LateUpdate()
         {
             if (Mathf.Approximately(Time.timeScale, 0))
+                return;
+
+            if (_blinkExpression == null)
                 return;
 
 			if (DEBUG_Expression >= 0)
