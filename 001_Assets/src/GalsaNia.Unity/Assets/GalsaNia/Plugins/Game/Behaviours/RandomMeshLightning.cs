@@ -19,7 +19,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 			var lineRenderer = GetComponent<LineRenderer>();
 			lineRenderer.SetVertexCount( NUMBER_OF_VERTICES );
 			lineRenderer.SetWidth(0.1f,0.1f);
-			lineRenderer.useWorldSpace = false;
+			lineRenderer.useWorldSpace = true;
 			lineRenderer.castShadows = false;
 			lineRenderer.receiveShadows = false;
 		}
@@ -278,7 +278,10 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 			}
 			 
 			GameObject newInstanceObj = new GameObject();
-			newInstanceObj.transform.parent = this.transform;//attach anywhere, because we are taking world position / normals / etc from the mesh.
+			newInstanceObj.transform.parent = this.transform;//attach with identity local pose, because we are taking mesh-local positions / normals / etc from the mesh.
+			newInstanceObj.transform.localPosition = Vector3.zero;
+			newInstanceObj.transform.localRotation = Quaternion.identity;
+			newInstanceObj.transform.localScale = Vector3.one;
 			newInstanceObj.name = "lightningInstance"; 
 			RandomMeshLightningInstance instance = newInstanceObj.AddComponent<RandomMeshLightningInstance>();
 			instance.positionA = vertices[triangleStart];
