@@ -18,14 +18,21 @@ namespace GalsaNia.UnityPlugins.Game.Sequence
         }
 
         private bool _mayActivate = false;
+        private bool _failed = false;
         public override void PrepareActivation()
         {
             this._mayActivate = false;
             SceneCharacter character = this._application.SceneManager.GetCharacter(this.MovingCharacterAsset.AssetId);
             
-            if (character != null)
-                if (!character.MoveToAndPlayAnimation(this.AnimationName, this.OnAnimationDone, this.OnAnimationStarted))
-                    this.Done = true;
+            this._failed = character == null || !character.MoveToAndPlayAnimation(this.AnimationName, this.OnAnimationDone, this.OnAnimationStarted);
+            if (this._failed)
+                this._mayActivate = true;
+        }
+
+        protected override void Start()
+        {
+            if (this._failed)
+                this.Done = true;
         }
 
         private void OnAnimationStarted(GameObject gameObject, AbstractAnimationProvider sender, string animationName)
