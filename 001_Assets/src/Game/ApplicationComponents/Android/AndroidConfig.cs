@@ -181,7 +181,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.Android
 						}
 					}
 					result = new ConfigValues(
-						_lang.GetAllSpeech(),
+						GetInstalledSpeechLangs(),
 						_lang.GetAllText(),
 						Resolutions.ToArray(),
                         Qualities.ToArray(),
