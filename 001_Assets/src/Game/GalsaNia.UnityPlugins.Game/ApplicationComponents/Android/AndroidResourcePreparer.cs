@@ -71,6 +71,13 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.Android
             WWW copyFromWWW = new WWW(copyFrom);
             yield return copyFromWWW;
 
+            if(!string.IsNullOrEmpty(copyFromWWW.error))
+            {
+                Debug.LogError("failed to load " + copyFrom + ": " + copyFromWWW.error);
+                copyFromWWW.Dispose();
+                yield break;
+            }
+
             string directoryName = Path.GetDirectoryName(copyTo);
             if(!Directory.Exists(directoryName)) 
                 Directory.CreateDirectory(directoryName);
