@@ -76,8 +76,9 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents.Android
                     yield return www;
                     _speechResources = www.assetBundle;
                     www.Dispose();
-                    _speechResources.name = speachFile;
-                    if (_speechResources.Contains("overrides"))
+                    if (_speechResources != null)
+                        _speechResources.name = speachFile;
+                    if (_speechResources != null && _speechResources.Contains("overrides"))
                     {
                         var overridesAsset = _speechResources.Load("overrides") as TextAsset;
                         if (overridesAsset != null)

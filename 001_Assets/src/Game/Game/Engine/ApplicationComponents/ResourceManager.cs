@@ -278,8 +278,9 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
                 {
                     _speechResources = AssetBundle.CreateFromFile(speachFile);
                     _loadedSpeechLang = _speechLang;
-                    _speechResources.name = speachFile;
-                    if (_speechResources.Contains("overrides"))
+                    if (_speechResources != null)
+                        _speechResources.name = speachFile;
+                    if (_speechResources != null && _speechResources.Contains("overrides"))
                     {
                         var overridesAsset = _speechResources.Load("overrides") as UnityEngine.TextAsset;
                         if (overridesAsset != null)
