@@ -173,7 +173,10 @@ namespace GalsaNia.UnityPlugins.Game.SceneObjects
 					}
 				}
 				else
+				{
+					UnityEngine.Object.Destroy(speechObject);
 					Debug.LogWarning("unable create speech source for character '" + Identifier.AssetId + "'. Is the 'FocusTarget' missing?");
+				}
 			}
 
 			return _speechSource;
