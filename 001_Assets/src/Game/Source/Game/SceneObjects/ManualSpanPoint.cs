@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -27,17 +28,17 @@ namespace GalsaNia.UnityPlugins.Game.SceneObjects
             // format is always: "x y z"
             var pos = position.Split(' ');
             _position = new Vector3();
-            _position.x = float.Parse(pos[0]);
-            _position.y = float.Parse(pos[1]);
-            _position.z = float.Parse(pos[2]);
+            _position.x = float.Parse(pos[0], CultureInfo.InvariantCulture);
+            _position.y = float.Parse(pos[1], CultureInfo.InvariantCulture);
+            _position.z = float.Parse(pos[2], CultureInfo.InvariantCulture);
 
             // format is always: "x y z w"
             var rot = rotation.Split(' ');
             _rotation = new Quaternion();
-            _rotation.x = float.Parse(rot[0]);
-            _rotation.y = float.Parse(rot[1]);
-            _rotation.z = float.Parse(rot[2]);
-            _rotation.w = float.Parse(rot[3]);
+            _rotation.x = float.Parse(rot[0], CultureInfo.InvariantCulture);
+            _rotation.y = float.Parse(rot[1], CultureInfo.InvariantCulture);
+            _rotation.z = float.Parse(rot[2], CultureInfo.InvariantCulture);
+            _rotation.w = float.Parse(rot[3], CultureInfo.InvariantCulture);
         }
 
         public Vector3 Position

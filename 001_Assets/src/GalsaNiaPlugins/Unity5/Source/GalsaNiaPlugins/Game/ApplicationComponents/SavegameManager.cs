@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using GalsaNia.Game.Core.Events;
@@ -170,8 +171,8 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
             {
                 Vector3 pos = avatar.GameObject.transform.position;
                 Quaternion rot = avatar.GameObject.transform.rotation;
-                character.SetAttribute("position", pos.x + " " + pos.y + " " + pos.z);
-                character.SetAttribute("rotation", rot.x + " " + rot.y + " " + rot.z + " " + rot.w);
+                character.SetAttribute("position", pos.x.ToString(CultureInfo.InvariantCulture) + " " + pos.y.ToString(CultureInfo.InvariantCulture) + " " + pos.z.ToString(CultureInfo.InvariantCulture));
+                character.SetAttribute("rotation", rot.x.ToString(CultureInfo.InvariantCulture) + " " + rot.y.ToString(CultureInfo.InvariantCulture) + " " + rot.z.ToString(CultureInfo.InvariantCulture) + " " + rot.w.ToString(CultureInfo.InvariantCulture));
             }
             return gamestate;
         }
