@@ -14,7 +14,7 @@ namespace GalsaNia.UnityPlugins.Game.Util
 				{
 					Color color = texture.GetPixel(i, j);
 
-					var grayColor = (r * color.r + g * color.g + b * color.b) / 3.0f;
+					var grayColor = r * color.r + g * color.g + b * color.b;
 					color.b = color.g = color.r = grayColor;
 
 					grayTexture.SetPixel(i, j, color);
