@@ -53,8 +53,8 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
         }
         else
         {
-          molecule.position += molecule.velocity * Time.fixedDeltaTime + .5f * acceleration * Time.fixedDeltaTime * Time.fixedDeltaTime;
-          molecule.velocity += acceleration * Time.fixedDeltaTime;
+          molecule.position += molecule.velocity * Time.deltaTime + .5f * acceleration * Time.deltaTime * Time.deltaTime;
+          molecule.velocity += acceleration * Time.deltaTime;
 
           if (molecule.position.y < target.cutoffHeight)
           {

@@ -61,7 +61,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 				molecule.position.y = (molecule.position.y < cutoff) ? (cutoff) : (molecule.position.y);
 				if (molecule.index < _molecules.Count)
 					line.SetPosition(molecule.index, molecule.position);
-				molecule.t += Time.fixedDeltaTime;
+				molecule.t += Time.deltaTime;
 
 				if (molecule.t > lifeTime)
 				{
