@@ -75,6 +75,12 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 			renderer.sharedMaterial.SetTexture("_Realtime", mirrorCamera.targetTexture);
 		}
 	
+		public void OnDisable()
+		{
+			if (mirrorCamera != null)
+				mirrorCamera.enabled = false;
+		}
+
 		public void Update()
 		{
 			if (cameraManager == null || cameraManager.CurrentCamera == null)
