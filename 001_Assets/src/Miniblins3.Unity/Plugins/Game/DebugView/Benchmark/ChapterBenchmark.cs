@@ -75,6 +75,10 @@ namespace GalsaNia.UnityPlugins.Game.DebugView.Benchmark
 
             _chapter = chapter;
             string[] scenes = GetAvailableScenes(episodeId, chapter.ChapterName, settings);
+            if (scenes.Length == 0)
+            {
+                yield break;
+            }
 
             Debug.Log(episodeId + ", " + chapter.ChapterName + ", " + scenes[0]);
 
