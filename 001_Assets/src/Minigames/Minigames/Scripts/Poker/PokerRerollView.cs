@@ -39,6 +39,7 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.Poker
 		public override void Stop() 
 		{
 			_factory.Destroy(_rerollButton, false);			
+			_factory.Destroy(_background, false);
 			
 			_stoped = true;
 			base.Stop();
