@@ -172,7 +172,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 				float ShutEyes		= Mathf.Min(1,Mathf.Max((_eyeBlink-0.05f)*5,0));
 				
 				float eyeWeight		= OpenEyes*ShutEyes; // Combined Blink value
-				ExpressionWeights[6] = eyeWeight; // blink
+				if (ExpressionWeights.Count > 6) ExpressionWeights[6] = eyeWeight; // blink
 			}
 			if(DoHairFix && ExpressionWeights.Count > 7)
 			{
@@ -191,7 +191,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours
 				PrepareBones();
 				
 				_NumBoneModifications	= 0;
-				for(int e=Math.Max(_expressions.Count,ExpressionWeights.Count),i=0; i<e; i++)
+				for(int e=Math.Min(_expressions.Count,ExpressionWeights.Count),i=0; i<e; i++)
 				{
 					if ( ExpressionWeights[i] > 0 ) AddExpression( _expressions[i], ExpressionWeights[i] );
 				}
