@@ -225,6 +225,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
     private float GetRequiredGlyphSpace(int i)
     {
       float ret = 0.0f;
+      i += this._text.Length - this._text.TrimStart().Length; // i counts in the trimmed text
       if (i > this._text.Length)
         return ret;
 
@@ -456,12 +457,12 @@ namespace GalsaNia.UnityPlugins.Game.GUI
       string currentSpecialChunkString = ""; // special chunk string
 
       for (int i = 0; i < text.Length; i++) {
-        char c = this._text[i];
+        char c = text[i];
 
         if (currentSpecialChunk is SpecialChunk)
           currentSpecialChunkString += c;
         if (currentSpecialChunk == null) {
-          if (this._specialChunkProvider != null && c == ESCAPE_CHARACTER && i + 1 < this._text.Length && this._text[i + 1] > ' ')
+          if (this._specialChunkProvider != null && c == ESCAPE_CHARACTER && i + 1 < text.Length && text[i + 1] > ' ')
             currentSpecialChunk = new SpecialChunk();
           else
             currentSpecialChunk = new TextChunk();
