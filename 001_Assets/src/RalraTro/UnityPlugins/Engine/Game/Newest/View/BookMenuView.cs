@@ -580,7 +580,7 @@ namespace GalsaNia.UnityPlugins.Game.View
                 var fx = _bookCam.GetComponent<FullScreenTexture>();
                 CameraManager.ScreenShotBlurTexture.GetNativeTexturePtr();
 
-                if (((int)CameraManager.ScreenShotBlurTexture.GetNativeTexturePtr()) == 0)
+                if (CameraManager.ScreenShotBlurTexture.GetNativeTexturePtr() == IntPtr.Zero)
                     Application.CameraManager.ScreenShot((rt) => fx.SetTexture(CameraManager.ScreenShotTexture, CameraManager.ScreenShotBlurTexture), true, 3, 0.4f);
             }
         }
