@@ -75,7 +75,7 @@ public class AutoAnimationMode : DebugMode {
 				
 				GUILayout.Label(_currentController.name, CreateFontStyle(16, FontStyle.Bold, FontColor.Yellow, TextAnchor.MiddleLeft));
 				if (!_currentController.enabled) GUILayout.Label("CONTOLLER IS DISABLED", CreateFontStyle(14, FontStyle.Bold, FontColor.Red, TextAnchor.MiddleCenter));
-			GUILayout.EndVertical();
+			GUILayout.EndHorizontal();
 
 			GUILayout.BeginVertical();
 				if (GUILayout.Button("SHOW IDs")) _showIds = !_showIds;
@@ -112,6 +112,7 @@ public class AutoAnimationMode : DebugMode {
 					GUILayout.Label(" ", CreateFontStyle(4));
 				}
 			GUILayout.EndVertical();
+		GUILayout.EndVertical();
 	}
 	
 	private void DrawState(AutoAnimationState state, AbstractAutoAnimationController controller) {
