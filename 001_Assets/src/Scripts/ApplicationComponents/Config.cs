@@ -123,7 +123,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents {
 		}
 
 		public virtual void RevertChanges() {
-			Data = this._oldData;
+			Data = this._oldData.Clone();
 		}
 
 		public virtual string GetCurrentAspectRatio() {
