@@ -423,7 +423,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras
         public float GetBestTrackPos(Vector3 target)
         {
             var frameCount = _frames.Count - 1;
-            for (int i = 0; i < frameCount - 1; ++i)
+            for (int i = 0; i < frameCount; ++i)
             {
                 var t = GetTweenFactor(i, target);
                 if (t >= 0 && t <= 1)
