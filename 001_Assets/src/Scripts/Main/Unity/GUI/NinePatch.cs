@@ -53,6 +53,8 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 if (_marginLeft != value)
                 {
                     _marginLeft = value;
+                    UpdateRegions();
+                    RebuildMesh();
                     UpdateProperties();
                 }
             }
@@ -69,6 +71,8 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 if (_marginRight != value)
                 {
                     _marginRight = value;
+                    UpdateRegions();
+                    RebuildMesh();
                     UpdateProperties();
                 }
             }
@@ -85,6 +89,8 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 if (_marginTop != value)
                 {
                     _marginTop = value;
+                    UpdateRegions();
+                    RebuildMesh();
                     UpdateProperties();
                 }
             }
@@ -101,6 +107,8 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 if (_marginBottom != value)
                 {
                     _marginBottom = value;
+                    UpdateRegions();
+                    RebuildMesh();
                     UpdateProperties();
                 }
             }
@@ -155,6 +163,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 if (_sourceRegion != value)
                 {
                     _sourceRegion = value;
+                    UpdateRegions();
                     RebuildMesh();
                     UpdateProperties();
                 }
