@@ -25,7 +25,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Properties
             Button.ToolTipLocaKey = ToolTipLocaKey;
             Button.StateNames = StateNames;
 
-            if (Button.ImageAtlas == null && Texture != null)
+            if (Button.ImageAtlas == null && Texture != null && TxaData != null)
                 Button.ImageAtlas = new ImageAtlas(Texture as UnityEngine.Texture2D, TxaData.bytes);
         }
 
