@@ -131,7 +131,7 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame {
 				Container container = (_texts[id] as Container);
 				if (container != null) container.Hide(false);
 
-				GuiElementFactory.Destroy(_texts[id], false);
+				GuiElementFactory.Destroy(_texts[id], true);
 				_texts.Remove(id);
 			}
 		}

@@ -304,7 +304,7 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
 
                 foreach (Container child in _options)
                 {
-                   if (_isallmarkup)
+                   if (_isallmarkup || !(child is Label))
                    {
                        GuiElementFactory.Destroy(child, true);
                    }
