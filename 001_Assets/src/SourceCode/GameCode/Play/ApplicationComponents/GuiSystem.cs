@@ -159,10 +159,9 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 
         private void UpdateControllerInput()
         {
+            Application.InputManager.OnMainVectorChanged -= OnMainVectorChanged;
             if (Application.InputManager.IsController())
                 Application.InputManager.OnMainVectorChanged += OnMainVectorChanged;
-            else
-                Application.InputManager.OnMainVectorChanged -= OnMainVectorChanged;
         }
 
         private void InitSafeFrame()
