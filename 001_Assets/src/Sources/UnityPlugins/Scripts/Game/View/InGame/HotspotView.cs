@@ -110,7 +110,7 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
 			{
 				if(!_tempSceneObjects.Contains(hotspot.SceneObject) || !IsItemVisible(hotspot.SceneObject))
 				{
-					if(!GuiSystem.IsControllerInput() && !GuiSystem.IsTouchInput())
+					if(!GuiSystem.IsControllerInput() && !GuiSystem.IsTouchInput() && _hotspotSprites.ContainsKey(hotspot.SceneObject))
 					{
 						_hotspotSprites[hotspot.SceneObject].Hide(false);
 						GuiElementFactory.Destroy(_hotspotSprites[hotspot.SceneObject], false);
@@ -151,6 +151,8 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
 		{
 			foreach(Hotspot hotspot in _hotspots)
 			{
+				if(!_hotspotSprites.ContainsKey(hotspot.SceneObject))
+					continue;
 				_hotspotSprites[hotspot.SceneObject].X = hotspot.X;
 				_hotspotSprites[hotspot.SceneObject].Y = hotspot.Y;
 				if(_interactionIcons.ContainsKey(hotspot.SceneObject.Asset.InteractionMode))
