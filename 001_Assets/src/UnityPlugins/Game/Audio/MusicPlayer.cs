@@ -27,9 +27,13 @@ namespace GalsaNia.UnityPlugins.Game.Audio
                 return;
 
             //no running music; queue it so the next update starts it
-            if (_currentMusic == null && _musicQueue.Count == 0)
+            if (_currentMusic == null)
             {
-                Enqueue(item);
+                if (_musicQueue.Count == 0 || item.Priority >= _musicQueue.Peek().Priority || force)
+                {
+                    _musicQueue.Clear();
+                    Enqueue(item);
+                }
             }
             else if (_currentMusic != null)
             {
@@ -92,6 +96,8 @@ namespace GalsaNia.UnityPlugins.Game.Audio
             {
                 _currentMusic = _musicQueue.Dequeue();
                 _currentMusic.Play(_source, _currentMusic.FadeTime * 0.5f);
+                if (_damped)
+                    _currentMusic.Damp(_currentMusic.FadeTime * 0.5f);
             }
         }
 

@@ -32,6 +32,7 @@ namespace GalsaNia.UnityPlugins.Game.Audio
         private float _fadeTime;             // seconds to fade in and out
         private float _volume;
         private float _maxVolume;
+        private float _dampFactor = 1f;      // volume factor while damped
 
         private MusicState _state;           // current state of the clip
         private MusicPlayMode _playMode;
@@ -138,7 +139,7 @@ namespace GalsaNia.UnityPlugins.Game.Audio
         private void StartPlayback()
         {
             _source.clip = _resManager.GetMusic(_musicId);
-            _source.volume = _maxVolume;
+            _source.volume = _maxVolume * _dampFactor;
             _source.pitch = 1.0f;
             _source.Play();
 
@@ -227,11 +228,13 @@ namespace GalsaNia.UnityPlugins.Game.Audio
 
         public void Damp(float time)
         {
+            _dampFactor = 0.5f;
             Fade(0.5f, time);
         }
 
         public void Undamp(float time)
         {
+            _dampFactor = 1f;
             Fade(1f, time);
         }
 
