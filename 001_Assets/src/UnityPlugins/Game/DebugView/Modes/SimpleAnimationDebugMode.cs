@@ -86,7 +86,7 @@ namespace GalsaNia.UnityPlugins.Game.DebugView
 
             GUILayout.Label(_currentProvider.name, CreateFontStyle(16, FontStyle.Bold, FontColor.Yellow, TextAnchor.MiddleLeft));
 
-            GUILayout.EndVertical();
+            GUILayout.EndHorizontal();
 
             SceneObjectIdentifier identi = _currentProvider.GetComponent<SceneObjectIdentifier>();
 
