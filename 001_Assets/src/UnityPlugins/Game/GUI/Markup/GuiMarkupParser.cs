@@ -2,6 +2,7 @@ using GalsaNia.UnityPlugins.Game.Util;
 using UnityEngine;
 using System;
 using System.Xml;
+using System.Globalization;
 using GalsaNia.UnityPlugins.Game.GUI.Effects;
 using static GalsaNia.UnityPlugins.Game.Util.EaseUtil;
 using GalsaNia.UnityPlugins.Game.ApplicationComponents;
@@ -232,7 +233,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Markup
 	    private void ApplyClickHandler(Drawable drawable, XmlNode node)
 	    {
 		    drawable.Clickable = HasAttribute(node, "clickable");
-		    drawable.Pickable = drawable.Clickable;
+		    drawable.Pickable |= drawable.Clickable;
 		    if (drawable.Clickable)
 			    drawable.OnClicked += _provider.GetClickedEventHandeler();
 	    }
@@ -345,7 +346,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI.Markup
 
 	    private float QueryValue(XmlNode xmlNode, string attribute)
 	    {
-		    return float.Parse(xmlNode.Attributes[attribute].Value);
+		    return float.Parse(xmlNode.Attributes[attribute].Value, CultureInfo.InvariantCulture);
 	    }
 	
 		private void ApplyFixedSize(Container item, XmlNode node)
