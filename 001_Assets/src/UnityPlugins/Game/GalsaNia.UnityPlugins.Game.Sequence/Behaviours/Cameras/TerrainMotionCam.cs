@@ -42,7 +42,8 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Cameras
 
             float _move_distance = speed * Time.deltaTime;
 
-            _progress += _move_distance / _distance;
+            if (_distance > 0.0f)
+                _progress += _move_distance / _distance;
 
             while (_progress > 1.0f)
                 _progress -= 1.0f;
