@@ -37,6 +37,7 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
         private bool _visible = false;
         private bool _dialogSystemActive = false;
         private bool _sequencePlayerBlocking = false;
+        private bool _controllerHandlersActive = false;
 
         private float _yPosTarget = 0;
         private float _xPosTarget = 0;
@@ -231,6 +232,7 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
             if (GuiSystem.IsControllerInput())
             {
                 PickFirstPickable();
+                _controllerHandlersActive = true;
                 _control.BlockInteraction(BlockOperations.Inventory);
                 GuiSystem.Application.InputManager.RegisterAction(InputAction.NextAction, OnNextActionHandler, 50);
                 GuiSystem.Application.InputManager.RegisterAction(InputAction.PreviousAction, OnPrevActionHandler, 50);
@@ -289,8 +291,9 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
                 return;
 
             _visible = false;
-            if (GuiSystem.IsControllerInput())
+            if (_controllerHandlersActive)
             {
+                _controllerHandlersActive = false;
                 _control.UnblockInteraction(BlockOperations.Inventory);
                 GuiSystem.Application.InputManager.UnRegisterAction(InputAction.NextAction, OnNextActionHandler, 50);
                 GuiSystem.Application.InputManager.UnRegisterAction(InputAction.PreviousAction, OnPrevActionHandler, 50);
