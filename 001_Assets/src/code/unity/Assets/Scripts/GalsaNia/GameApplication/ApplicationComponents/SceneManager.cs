@@ -340,6 +340,10 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
             if (levelLoader == null)
             {
                 UnityEngine.Debug.LogError("Scene '" + request.TargetSceneId + "' does not exist!");
+                if (Control != null)
+                    Control.UnblockInteraction(BlockOperations.SceneChange);
+                if (Context != null)
+                    Application.BusyView.Hide(BusyView.Cause.LoadingScene);
                 IsLoading = false;
                 yield break;
             }
