@@ -347,13 +347,17 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
                 using (var docReader = XmlReader.Create(new FileStream(chapterLoader.GetAssetFilename("", "statecharts", "xml"), FileMode.Open, FileAccess.Read)))
 				{
 					var childDoc = new XmlDocument();
-					while (docReader.Read())
+					while (!docReader.EOF)
 					{
 						if (docReader.Name == "scxml")
 						{
 							childDoc.LoadXml(docReader.ReadOuterXml());
 							var id = childDoc.DocumentElement.GetAttribute("id");
 							StateChartPool.AddInstance(new DataInstanceId<string>(id), StateChartPool.CreateStateChartFromDoc(id, childDoc));
+						}
+						else
+						{
+							docReader.Read();
 						}
 					}
 				}
@@ -411,7 +415,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
                     try
                     {
 						var doc = new XmlDocument();
-						while (docReader.Read())
+						while (!docReader.EOF)
 						{
 							if (docReader.Name == "asset")
 							{
@@ -433,6 +437,10 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 									_frameTimer.Reset();
 									_frameTimer.Start();
 								}
+							}
+							else
+							{
+								docReader.Read();
 							}
 						}
 
