@@ -377,7 +377,7 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 
 		public override void OnConfigChanged(Config.ConfigData oldConfig, Config.ConfigData newConfig)
 		{
-			if (newConfig.Input == Config.InputType.Classic)
+			if (newConfig.Input == Config.InputType.Classic || newConfig.Input == Config.InputType.Touch)
 			{
 				Enable();
 			}
@@ -453,6 +453,10 @@ namespace GalsaNia.UnityPlugins.Game.ApplicationComponents
 				if (!_HandItem.Visible)
 				{
 					ShowHandItem();
+				}
+				else
+				{
+					_HandItem.TextureAtlas = Application.ResourceManager.GetInventoryIcon(PoolManager.Instance.GetPool<ItemPool>().GetTypedAssetById(Context.HandItem.Id));
 				}
 			}
 			else if (_HandItem.Visible)
