@@ -32,7 +32,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
         {
             get
             {
-                return _fontSize / _glyphMesh.Font.baseline;
+                return (float)_fontSize / _glyphMesh.Font.baseline;
             }
         }
 
@@ -470,7 +470,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
                 this._glyphMesh.WordWrap = this._wrapMode;
 
                 if (_lineSpacing > 0)
-                    this._glyphMesh.LineHeight = (float)_lineSpacing / (float)_fontSize;
+                    this._glyphMesh.LineHeight = (float)_lineSpacing / scale;
                 else
                     _glyphMesh.LineHeight = _maxFontHeight;
 
