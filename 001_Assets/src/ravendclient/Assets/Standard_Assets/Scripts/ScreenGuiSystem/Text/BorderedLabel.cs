@@ -28,7 +28,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
         {
             set
             {
-                this.BorderColor = this.BorderColor.ChangeAlpha(base.Color.a);
+                this.BorderColor = this.BorderColor.ChangeAlpha(value.a);
                 base.Color = value;
             }
         }
