@@ -196,6 +196,8 @@ namespace GalsaNia.UnityPlugins.Game.PickingHelper
 		internal Drawable BestFit(Vector2 mainVector)
 		{
 			mainVector.y *= -1;
+			if (_origin == null)
+				return null;
 
 			var bestFitInNVector = from pick in _ySorted where pick != _origin select pick;
 			var bestFit = bestFitInNVector.OrderByDescending(pick => RateBestFit(mainVector, pick)).FirstOrDefault();
