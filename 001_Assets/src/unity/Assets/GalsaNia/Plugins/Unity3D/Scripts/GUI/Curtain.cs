@@ -113,7 +113,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
       UnityEngine.Debug.Log(string.Format("[CURTAIN] up (time: {0})", time));
       CancelPending();
 
-      if (_currentState != _targetState) _progress = -_progress;
+      if (_currentState != _targetState) _progress = _targetState == State.Down ? 1.0f - _progress : -_progress;
       else if (_currentState != State.Up) _progress = 0.0f;
       else _progress = 1.0f;
 
@@ -130,7 +130,7 @@ namespace GalsaNia.UnityPlugins.Game.GUI
       UnityEngine.Debug.Log("[CURTAIN] down (time: " + time + ")\t" + UnityEngine.StackTraceUtility.ExtractStackTrace());
       CancelPending();
 
-      if (_currentState != _targetState) _progress = -_progress;
+      if (_currentState != _targetState) _progress = _targetState == State.Up ? 1.0f - _progress : -_progress;
       else if (_currentState != State.Down) _progress = 0.0f;
       else _progress = 1.0f;
 
