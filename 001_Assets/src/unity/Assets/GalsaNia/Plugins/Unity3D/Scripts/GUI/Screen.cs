@@ -157,8 +157,8 @@ namespace GalsaNia.UnityPlugins.Game.GUI
 
     public Vector3 UVToScreen(Vector3 uv)
     {
-      float x = uv.x * _cam.pixelHeight;
-      float y = uv.y * _cam.pixelWidth;
+      float x = uv.x * _cam.pixelWidth;
+      float y = uv.y * _cam.pixelHeight;
 
       return TargetToScreen(new Vector2(x, y));
     }
