@@ -61,7 +61,10 @@ namespace GalsaNia.UnityPlugins.Game.ResourceData
             leafIds.Add(row[0], row[1]);
           }
 
-          leafs.Add(row[1]);
+          if (row.Length > 1)
+          {
+            leafs.Add(row[1]);
+          }
         }
       }
       Debug.Log("loaded " + leafIds.Count + " leafIds");
