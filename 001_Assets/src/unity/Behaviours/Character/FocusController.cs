@@ -62,7 +62,7 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Character
 			_focusTarget = null;
 			_focusEnabled = false;
 			if(FocusChangedEvent != null)
-				FocusChangedEvent(true);
+				FocusChangedEvent(false);
 		}
 		public void Focus(Vector3 targetPosition)
 		{
