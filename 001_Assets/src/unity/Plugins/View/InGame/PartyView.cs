@@ -305,7 +305,7 @@ namespace GalsaNia.UnityPlugins.Game.View.InGame
 			int value;
 			foreach (Drawable drawable in _members.Keys)
 			{
-				value = MEMBER_WIDTH * i++;
+				value = MEMBER_WIDTH * i++ + 69;
 				if (drawable.X != value)
 				{
 					drawable.AddEffect("move", new EaseEffect("X", drawable.X, value, 0.5f, false));
