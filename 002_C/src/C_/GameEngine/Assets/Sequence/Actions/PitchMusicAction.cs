@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {
@@ -36,12 +37,12 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 
         public override void FromXml(XmlNode node)
         {
-            this.Time = float.Parse(node.Attributes["time"].Value);
+            this.Time = float.Parse(node.Attributes["time"].Value, CultureInfo.InvariantCulture);
         }
 
         public override void ToXml(XmlElement node)
         {
-            node.SetAttribute("time", this.Time.ToString());
+            node.SetAttribute("time", this.Time.ToString(CultureInfo.InvariantCulture));
         }
     }
 }
