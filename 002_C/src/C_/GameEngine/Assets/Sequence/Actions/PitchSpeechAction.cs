@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {
@@ -42,7 +43,7 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             if (node.Attributes["sceneObjectId"] != null)
                 this.SceneObjectId = node.Attributes["sceneObjectId"].Value;
             if (node.Attributes["targetValue"] != null)
-                this.TargetValue = float.Parse(node.Attributes["targetValue"].Value);
+                this.TargetValue = float.Parse(node.Attributes["targetValue"].Value, CultureInfo.InvariantCulture);
         }
 
         public override void ToXml(XmlElement node)
@@ -50,7 +51,7 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             base.ToXml(node);
 
             node.SetAttribute("sceneObjectId", this.SceneObjectId);
-            node.SetAttribute("targetValue", this.TargetValue.ToString());
+            node.SetAttribute("targetValue", this.TargetValue.ToString(CultureInfo.InvariantCulture));
         }
     }
 }
