@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {
@@ -49,9 +50,9 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             if (node.Attributes["priority"] != null)
                 Priority = Int32.Parse(node.Attributes["priority"].Value);
             if (node.Attributes["volume"] != null)
-                Volume = Single.Parse(node.Attributes["volume"].Value);
+                Volume = Single.Parse(node.Attributes["volume"].Value, CultureInfo.InvariantCulture);
             if (node.Attributes["fade"] != null)
-                Fade = Single.Parse(node.Attributes["fade"].Value);
+                Fade = Single.Parse(node.Attributes["fade"].Value, CultureInfo.InvariantCulture);
             if (node.Attributes["loop"] != null)
                 Loop = Boolean.Parse(node.Attributes["loop"].Value);
         }
@@ -62,8 +63,8 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 
             node.SetAttribute("musicId", MusicId);
             node.SetAttribute("priority", Priority.ToString());
-            node.SetAttribute("volume", Volume.ToString());
-            node.SetAttribute("fade", Fade.ToString());
+            node.SetAttribute("volume", Volume.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("fade", Fade.ToString(CultureInfo.InvariantCulture));
             if (!Loop) node.SetAttribute("loop", Loop.ToString());
         }
     }
