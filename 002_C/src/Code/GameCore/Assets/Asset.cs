@@ -308,7 +308,10 @@ namespace GalsaNia.Game.Core.Assets
         {
             if (interpreter != null && instanceId != null)
             {
-                this.context.GameState.Saving -= CurrentGameState_Saving;
+                if (this.context != null)
+                {
+                    this.context.GameState.Saving -= CurrentGameState_Saving;
+                }
                 this.context = null;
                 this.currentState = null;
 
