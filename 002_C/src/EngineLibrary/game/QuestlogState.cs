@@ -443,7 +443,7 @@ namespace GalsaNia.Game.Core.Game
 
         private static string GetHtmlFromNodes(XmlElement note) {
             string result = "";
-            foreach (XmlElement node in note.ChildNodes) {
+            foreach (XmlElement node in note.ChildNodes.OfType<XmlElement>()) {
                 if (node.LocalName == "text") {
                     result += string.Format("<p>{0}</p>", node.GetAttribute("src"));
                 }
