@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {
@@ -51,14 +52,14 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             base.FromXml(node);
             if (node.Attributes["tolerance"] != null)
             {
-                Tolerance = float.Parse(node.Attributes["tolerance"].Value);
+                Tolerance = float.Parse(node.Attributes["tolerance"].Value, CultureInfo.InvariantCulture);
             }
         }
 
         public override void ToXml(XmlElement node)
         {
             base.ToXml(node);
-            node.SetAttribute("tolerance", Tolerance.ToString());
+            node.SetAttribute("tolerance", Tolerance.ToString(CultureInfo.InvariantCulture));
         }
     }
 }
