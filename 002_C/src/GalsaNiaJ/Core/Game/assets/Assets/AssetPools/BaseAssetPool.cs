@@ -540,9 +540,9 @@ namespace GalsaNia.Game.Core.Assets.Pools {
 
                 if (newId != oldId) {
                     try {
-                        loader.DeleteAsset(this.poolName, oldId, "xml");
-                        node.Attributes["id"].Value = newId;
+                        ((XmlElement)node).SetAttribute("id", newId);
                         loader.SaveAsset(node.OwnerDocument, this.poolName, newId, "xml");
+                        loader.DeleteAsset(this.poolName, oldId, "xml");
                     } catch (Exception) {
 
                     }
