@@ -83,7 +83,7 @@ namespace GalsaNia.Game.Core.Game
         {
             if (typeof(T).IsEnum)
             {
-                return (T)Enum.ToObject(typeof(T), int.Parse(value));
+                return (T)Enum.Parse(typeof(T), value);
             }
             else
             {
