@@ -97,7 +97,8 @@ namespace GalsaNia.Game.Core.Game
                 _element.AppendChild(pageNode);
             }
 
-            XmlElement noteElement = pageNode.SelectSingleNode(string.Format("note[@id={0}]", noteId)) as XmlElement;
+            XmlElement noteElement = pageNode.SelectSingleNode(string.Format("note[@id='{0}']", noteId)) as XmlElement;
+            bool isNewNote = noteElement == null;
 
             if (noteElement == null)
             {
@@ -108,7 +109,8 @@ namespace GalsaNia.Game.Core.Game
             QuestlogNote note = new QuestlogNote(noteElement);
             note.Id = noteId;
             note.AddData(noteData);
-            _notes[page].Add(note);
+            if (isNewNote)
+                _notes[page].Add(note);
 
             return note;
         }
