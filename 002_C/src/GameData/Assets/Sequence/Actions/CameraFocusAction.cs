@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {
@@ -32,11 +33,11 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             if (node.Attributes["targetref"] != null)
                 this.Target = node.Attributes["targetref"].Value;
             if (node.Attributes["zoom"] != null)
-                this.Zoom = float.Parse(node.Attributes["zoom"].Value);
+                this.Zoom = float.Parse(node.Attributes["zoom"].Value, CultureInfo.InvariantCulture);
             if (node.Attributes["pan"] != null)
-                this.Pan = float.Parse(node.Attributes["pan"].Value);
+                this.Pan = float.Parse(node.Attributes["pan"].Value, CultureInfo.InvariantCulture);
             if (node.Attributes["duration"] != null)
-                this.Duration = float.Parse(node.Attributes["duration"].Value);
+                this.Duration = float.Parse(node.Attributes["duration"].Value, CultureInfo.InvariantCulture);
         }
 
         public override void ToXml(XmlElement node)
@@ -44,9 +45,9 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             base.ToXml(node);
 
             node.SetAttribute("targetref", this.Target);
-            node.SetAttribute("zoom", this.Zoom.ToString());
-            node.SetAttribute("pan", this.Pan.ToString());
-            node.SetAttribute("duration", this.Duration.ToString());
+            node.SetAttribute("zoom", this.Zoom.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("pan", this.Pan.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("duration", this.Duration.ToString(CultureInfo.InvariantCulture));
         }
     }
 }
