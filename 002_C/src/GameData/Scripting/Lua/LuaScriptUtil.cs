@@ -56,7 +56,8 @@ namespace GalsaNia.Game.Core.Scripting.Lua
                     Asset asset = PoolManager.Instance.GetAssetById(id);
                     if (asset == null)
                     {                        
-                        return input;
+                        id = null;
+                        break;
                     }
 
                     currentPartsLogic = asset.GetLogic();                    
