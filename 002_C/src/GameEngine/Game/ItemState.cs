@@ -173,7 +173,7 @@ namespace GalsaNia.Game.Core.Game {
         public void SetInteractionSequence(string mode, string seqid, string characterId = null) {
             XmlElement intnode;
             if (characterId == null) {
-                intnode = dataNode.SelectSingleNode("interaction[@mode='" + mode + "']") as XmlElement;
+                intnode = dataNode.SelectSingleNode("interaction[@mode='" + mode + "' and not(@characterId)]") as XmlElement;
             } else {
                 intnode = dataNode.SelectSingleNode("interaction[@mode='" + mode + "' and @characterId='" + characterId + "']") as XmlElement;
             }
@@ -197,7 +197,7 @@ namespace GalsaNia.Game.Core.Game {
                 return intnode.Attributes["sequenceref"].Value;
             }
 
-            intnode = dataNode.SelectSingleNode("interaction[@mode='" + mode + "']") as XmlElement;
+            intnode = dataNode.SelectSingleNode("interaction[@mode='" + mode + "' and not(@characterId)]") as XmlElement;
             if (intnode != null) {
                 return intnode.Attributes["sequenceref"].Value;
             }
@@ -209,7 +209,7 @@ namespace GalsaNia.Game.Core.Game {
             XmlNodeList intnodes = dataNode.SelectNodes("interaction[@mode='used_by' and @item='" + itemid + "']");
             XmlElement resultnode = null;
             foreach (XmlNode intnode in intnodes) {
-                if (characterId == null || (intnode.Attributes["characterId"] != null && intnode.Attributes["characterId"].Value == characterId)) {
+                if (characterId == null ? intnode.Attributes["characterId"] == null : (intnode.Attributes["characterId"] != null && intnode.Attributes["characterId"].Value == characterId)) {
                     if (intnode.Attributes["condition"] == null || string.IsNullOrEmpty(intnode.Attributes["condition"].Value)) {
                         resultnode = intnode as XmlElement;
                         break;
@@ -235,7 +235,7 @@ namespace GalsaNia.Game.Core.Game {
         public void SetUsedByInteractionSequence(string itemid, string seqid, string conditionstring, string characterId) {
             XmlElement intnode;
             if (characterId == null) {
-                intnode = dataNode.SelectSingleNode("interaction[@mode='used_by' and @item='" + itemid + "' and @condition='" + conditionstring + "']") as XmlElement;
+                intnode = dataNode.SelectSingleNode("interaction[@mode='used_by' and @item='" + itemid + "' and @condition='" + conditionstring + "' and not(@characterId)]") as XmlElement;
             } else {
                 intnode = dataNode.SelectSingleNode("interaction[@mode='used_by' and @item='" + itemid + "' and @condition='" + conditionstring + "' and @characterId='" + characterId + "']") as XmlElement;
             }
@@ -298,6 +298,7 @@ namespace GalsaNia.Game.Core.Game {
             XmlNode defaultnode = null;
             XmlNodeList moSeqNodes = dataNode.SelectNodes("interactmouseover[@itemref='" + handItem.Id + "']");
             foreach (XmlNode moSeqNode in moSeqNodes) {
+                if (moSeqNode.Attributes["characterId"] != null && moSeqNode.Attributes["characterId"].Value != characterId) continue;
                 if (moSeqNode.Attributes["condition"] == null) {
                     defaultnode = moSeqNode;
                     continue;
@@ -335,7 +336,7 @@ namespace GalsaNia.Game.Core.Game {
                 if (condition == null) {
                     XmlNodeList moSeqNodes;
                     if (characterId == null) {
-                        moSeqNodes = dataNode.SelectNodes("interactmouseover[@itemref='" + handItem.Id + "']");
+                        moSeqNodes = dataNode.SelectNodes("interactmouseover[@itemref='" + handItem.Id + "' and not(@characterId)]");
                     } else {
                         moSeqNodes = dataNode.SelectNodes("interactmouseover[@itemref='" + handItem.Id + "' and @characterId='" + characterId + "']");
                     }
@@ -357,7 +358,7 @@ namespace GalsaNia.Game.Core.Game {
                 } else {
                     XmlElement intMoSeqNode;
                     if (characterId == null) {
-                        intMoSeqNode = dataNode.SelectSingleNode("interactmouseover[@itemref='" + handItem.Id + "' and @condition='" + condition + "']") as XmlElement;
+                        intMoSeqNode = dataNode.SelectSingleNode("interactmouseover[@itemref='" + handItem.Id + "' and @condition='" + condition + "' and not(@characterId)]") as XmlElement;
                     } else {
                         intMoSeqNode = dataNode.SelectSingleNode("interactmouseover[@itemref='" + handItem.Id + "' and @condition='" + condition + "' and @characterId='" + characterId + "']") as XmlElement;
                     }
