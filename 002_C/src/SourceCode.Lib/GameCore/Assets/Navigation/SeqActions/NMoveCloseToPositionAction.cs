@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
@@ -19,14 +20,14 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             base.FromXml(node);
             if (node.Attributes["tolerance"] != null)
             {
-                DistanceTolerance = float.Parse(node.Attributes["tolerance"].Value);
+                DistanceTolerance = float.Parse(node.Attributes["tolerance"].Value, CultureInfo.InvariantCulture);
             }
         }
 
         public override void ToXml(XmlElement node)
         {
             base.ToXml(node);
-            node.SetAttribute("tolerance", DistanceTolerance.ToString());
+            node.SetAttribute("tolerance", DistanceTolerance.ToString(CultureInfo.InvariantCulture));
         }
     }
 }
