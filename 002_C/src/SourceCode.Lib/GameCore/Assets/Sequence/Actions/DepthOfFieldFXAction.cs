@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
@@ -93,13 +94,13 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
         public override void FromXml(XmlNode node)
         {
             base.FromXml(node);
-            TweenDuration = float.Parse(node.Attributes["tweenDuration"].Value);
-            FocalLength = float.Parse(node.Attributes["focalLength"].Value);
-            FocalSize = float.Parse(node.Attributes["focalSize"].Value);
-            Aperture = float.Parse(node.Attributes["aperture"].Value);
+            TweenDuration = float.Parse(node.Attributes["tweenDuration"].Value, CultureInfo.InvariantCulture);
+            FocalLength = float.Parse(node.Attributes["focalLength"].Value, CultureInfo.InvariantCulture);
+            FocalSize = float.Parse(node.Attributes["focalSize"].Value, CultureInfo.InvariantCulture);
+            Aperture = float.Parse(node.Attributes["aperture"].Value, CultureInfo.InvariantCulture);
             if (node.Attributes["maxBlurSize"] != null)
             {
-                MaxBlurSize = float.Parse(node.Attributes["maxBlurSize"].Value);
+                MaxBlurSize = float.Parse(node.Attributes["maxBlurSize"].Value, CultureInfo.InvariantCulture);
             }
             if (node.Attributes["isEnabled"] != null)
             {
@@ -116,11 +117,11 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
         {
             base.ToXml(node);
 
-            node.SetAttribute("tweenDuration", TweenDuration.ToString());
-            node.SetAttribute("focalLength", FocalLength.ToString());
-            node.SetAttribute("focalSize", FocalSize.ToString());
-            node.SetAttribute("aperture", Aperture.ToString());
-            node.SetAttribute("maxBlurSize", MaxBlurSize.ToString());
+            node.SetAttribute("tweenDuration", TweenDuration.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("focalLength", FocalLength.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("focalSize", FocalSize.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("aperture", Aperture.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("maxBlurSize", MaxBlurSize.ToString(CultureInfo.InvariantCulture));
             node.SetAttribute("isEnabled", IsEnabled.ToString());
             node.SetAttribute("visualize", Visualize.ToString());
             node.SetAttribute("useCamFocus", UseCamFocus.ToString());
