@@ -53,7 +53,7 @@ namespace GalsaNia.Game.Core.Assets
         /// <returns></returns>
         public override bool UsesAsset(Asset a)
         {
-            return vis2D.UsesAsset(a) || base.UsesAsset(a);
+            return (vis2D != null && vis2D.UsesAsset(a)) || base.UsesAsset(a);
         }   
     }
 }
