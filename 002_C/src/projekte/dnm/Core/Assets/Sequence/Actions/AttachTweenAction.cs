@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 using GalsaNia.Game.Core.Game;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
@@ -32,7 +33,7 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 
             SceneObjectId = node.Attributes["sceneObjectId"].Value;
             AttachmentId = node.Attributes["attachmentId"].Value;
-            TransitionDuration = Single.Parse(node.Attributes["duration"].Value);
+            TransitionDuration = Single.Parse(node.Attributes["duration"].Value, CultureInfo.InvariantCulture);
         }
 
         public override void ToXml(XmlElement node)
@@ -41,7 +42,7 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 
             node.SetAttribute("sceneObjectId", SceneObjectId);
             node.SetAttribute("attachmentId", AttachmentId);
-            node.SetAttribute("duration", TransitionDuration.ToString());
+            node.SetAttribute("duration", TransitionDuration.ToString(CultureInfo.InvariantCulture));
         }
     }
 }
