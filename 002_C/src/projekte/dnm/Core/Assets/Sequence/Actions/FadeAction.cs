@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 using Pixelpracht.Drawing;
 using GalsaNia.Game.Core.Game;
 
@@ -48,7 +49,7 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 
             if (node.Attributes["time"] != null)
             {
-                Time = float.Parse(node.Attributes["time"].Value);
+                Time = float.Parse(node.Attributes["time"].Value, CultureInfo.InvariantCulture);
             }
         }
 
@@ -56,7 +57,7 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
         {
             base.ToXml(node);
             node.SetAttribute("color", TargetColor.RGBA.ToString());
-            node.SetAttribute("time", Time.ToString());
+            node.SetAttribute("time", Time.ToString(CultureInfo.InvariantCulture));
         }
     }
 }
