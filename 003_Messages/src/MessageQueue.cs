@@ -40,7 +40,8 @@ namespace GalsaNia.Network
 				listener.BeginAccept(new AsyncCallback(AcceptCallback), this);
 			} catch (Exception ex) {
 				Log(ex.ToString());
-				Reset();
+				listener.Close();
+				listener = null;
 			}
 		}
 
@@ -113,7 +114,7 @@ namespace GalsaNia.Network
 					if (msg == null) break;
 					context.ProcessIncoming(msg);
 				}
-			} catch (IOException ex) {
+			} catch (Exception ex) {
 				context.Log(ex.ToString());
 			} finally {
 				context.Reset();
@@ -128,7 +129,7 @@ namespace GalsaNia.Network
 					ProtoMessage msg = context.ProcessOutgoing();
 					ProtoBuf.Serializer.SerializeWithLengthPrefix<ProtoMessage>(context.stream, msg, ProtoBuf.PrefixStyle.Base128);
 				}
-			} catch (IOException ex) {
+			} catch (Exception ex) {
 				context.Log(ex.ToString());
 			} finally {
 				context.Reset();
