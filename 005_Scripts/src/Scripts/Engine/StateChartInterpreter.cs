@@ -524,23 +524,30 @@ namespace GalsaNia.StateChart.Engine
                 {
                     // only one top level event:
                     // Send until last event has been processed:
-                    while (eventqueues.Count > 0)
+                    try
                     {
-                        queuedevent = eventqueues.Peek();
-
-                        bool transitionfound = false;
-                        for (int i = 0; i < sct.StateChartRoot.States.Count && !transitionfound; i++)
+                        while (eventqueues.Count > 0)
                         {
-                            if (sct.StateChartRoot.States[i] != null)
+                            queuedevent = eventqueues.Peek();
+
+                            bool transitionfound = false;
+                            for (int i = 0; i < sct.StateChartRoot.States.Count && !transitionfound; i++)
                             {
-                                BasicState state = sct.StateChartRoot.States[i];
-                                if (HandleEvent(state, queuedevent.eventstring, queuedevent._eventdata))
+                                if (sct.StateChartRoot.States[i] != null)
                                 {
-                                    transitionfound = true;
+                                    BasicState state = sct.StateChartRoot.States[i];
+                                    if (HandleEvent(state, queuedevent.eventstring, queuedevent._eventdata))
+                                    {
+                                        transitionfound = true;
+                                    }
                                 }
                             }
+                            eventqueues.Dequeue();
                         }
-                        eventqueues.Dequeue();
+                    }
+                    finally
+                    {
+                        eventqueues.Clear();
                     }
                 }
                 // else another event chain is already being processed!
