@@ -220,7 +220,13 @@ namespace GalsaNia.StateChart.Engine
         {
             for (XmlNode node = stateChartNode.FirstChild; node != null; node = node.NextSibling)
             {
-                if (node.LocalName == "state")
+                if (node.LocalName == "initial")
+                {
+                    BasicState initialState = ParseState(node);
+                    initialState.StateType = StateType.INITIAL;
+                    chart.AddSubtree(initialState, null);
+                }
+                else if (node.LocalName == "state")
                 {
                     BasicState defaultState = ParseState(node);
                     chart.AddSubtree(defaultState, null);
