@@ -52,7 +52,10 @@ static class Program
 		if (words.Length == 0) return 0;
 		Console.WriteLine("> " + command.Trim());
 		switch (words[0]) {
-			case "key": foreach (string key in words[1].Split('+')) InputFeed.KeyDown((KeyCode)Enum.Parse(typeof(KeyCode), key, true)); break;
+			case "key":
+				if (words.Length < 2) { Console.WriteLine("usage: key <KeyCode>"); break; }
+				foreach (string key in words[1].Split('+')) { KeyCode code; if (Enum.TryParse(key, true, out code)) InputFeed.KeyDown(code); else Console.WriteLine("unknown key: " + key); }
+				break;
 			case "text": InputFeed.Text(command.Trim().Substring(4).TrimStart()); break;
 			case "click": InputFeed.Click(float.Parse(words[1]), float.Parse(words[2])); break;
 			case "touch": InputFeed.Touch(float.Parse(words[1]), float.Parse(words[2])); break;
