@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Xml;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
@@ -67,6 +69,18 @@ namespace Tests.Core
 			Assert.False(context.SequencePlayer.IsActive);
 			Assert.InRange(ms, 500, 800);
 			Assert.Equal("pre;main;taken;end;post;", binding["trace"]);
+		}
+
+		[Fact]
+		public void ADecimalWaitLastsAsLongOnADeviceWithACommaDecimalSeparator()
+		{
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try {
+				new SequenceTests().PlaysPreSequenceWaitScriptAndBranchesToItsEnd();
+			} finally {
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

@@ -2,6 +2,7 @@ using GalsaNia.Game.Core.Assets.Pools;
 using Pixelpracht.Drawing;
 using System;
 using System.Xml;
+using System.Globalization;
 using System.Xml.Serialization;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
@@ -122,7 +123,7 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             delay = 0.5f;
             if (node.Attributes["delay"] != null)
             {
-                delay = float.Parse(node.Attributes["delay"].Value);
+                delay = float.Parse(node.Attributes["delay"].Value, CultureInfo.InvariantCulture);
             }
 
             skipable = true;
@@ -134,13 +135,13 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             X = -1;
             if (node.Attributes["x"] != null)
             {
-                X = float.Parse(node.Attributes["x"].Value);
+                X = float.Parse(node.Attributes["x"].Value, CultureInfo.InvariantCulture);
             }
 
             Y = -1;
             if (node.Attributes["y"] != null)
             {
-                Y = float.Parse(node.Attributes["y"].Value);
+                Y = float.Parse(node.Attributes["y"].Value, CultureInfo.InvariantCulture);
             }
 
             if ((node.Attributes["x"] != null) && (node.Attributes["y"] != null))
@@ -166,15 +167,15 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             node.SetAttribute("textref", text.AssetId);
             if(SpeachTarget != null && SpeachTarget != "")
                 node.SetAttribute("speachtarget", SpeachTarget);
-            node.SetAttribute("delay", delay.ToString());
+            node.SetAttribute("delay", delay.ToString(CultureInfo.InvariantCulture));
             if (!skipable)
             {
                 node.SetAttribute("skip", skipable.ToString());
             }
             if (ManualPalcement)
             {
-                node.SetAttribute("x", X.ToString());
-                node.SetAttribute("y", Y.ToString());
+                node.SetAttribute("x", X.ToString(CultureInfo.InvariantCulture));
+                node.SetAttribute("y", Y.ToString(CultureInfo.InvariantCulture));
             }
 
             if (Show == ShowMode.Hide)

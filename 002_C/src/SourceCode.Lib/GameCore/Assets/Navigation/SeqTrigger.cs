@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using System.Globalization;
 using GalsaNia.Game.Core.Assets.Sequence.Actions;
 
 namespace GalsaNia.Game.Core.Assets.Sequence
@@ -139,12 +140,12 @@ namespace GalsaNia.Game.Core.Assets.Sequence
                     break;
                 case "Delayed":
                     SetType(TriggerType.Delayed);
-                    Delay = float.Parse(node.Attributes["delay"].Value);
+                    Delay = float.Parse(node.Attributes["delay"].Value, CultureInfo.InvariantCulture);
                     break;
                 case "Event":
                     SetType(TriggerType.Event);
                     Event = node.Attributes["event"].Value;
-                    Delay = float.Parse(node.Attributes["delay"].Value);
+                    Delay = float.Parse(node.Attributes["delay"].Value, CultureInfo.InvariantCulture);
                     break;
                 default:
                     break;
@@ -172,11 +173,11 @@ namespace GalsaNia.Game.Core.Assets.Sequence
                 case TriggerType.Event:
                     element.SetAttribute("type", "Event");
                     element.SetAttribute("event", Event);
-                    element.SetAttribute("delay", Delay.ToString());
+                    element.SetAttribute("delay", Delay.ToString(CultureInfo.InvariantCulture));
                     break;
                 default:
                     element.SetAttribute("type", "Delayed");
-                    element.SetAttribute("delay", Delay.ToString());
+                    element.SetAttribute("delay", Delay.ToString(CultureInfo.InvariantCulture));
                     break;
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 using GalsaNia.Game.Core.Assets;
 using GalsaNia.Game.Core.Assets.Pools;
 
@@ -74,11 +75,11 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             }
             if (node.Attributes["x"] != null)
             {
-                X = float.Parse(node.Attributes["x"].Value);
+                X = float.Parse(node.Attributes["x"].Value, CultureInfo.InvariantCulture);
             }
             if (node.Attributes["y"] != null)
             {
-                Y = float.Parse(node.Attributes["y"].Value);
+                Y = float.Parse(node.Attributes["y"].Value, CultureInfo.InvariantCulture);
             }
             if (node.Attributes["targetScreen"] != null)
             {
@@ -90,7 +91,7 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             }
             if (node.Attributes["duration"] != null)
             {
-                Duration = float.Parse(node.Attributes["duration"].Value);
+                Duration = float.Parse(node.Attributes["duration"].Value, CultureInfo.InvariantCulture);
             }
         }
 
@@ -98,13 +99,13 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
         {
             base.ToXml(node);
             node.SetAttribute("textref", Text.AssetId);
-            node.SetAttribute("x", X.ToString());
-            node.SetAttribute("y", Y.ToString());
+            node.SetAttribute("x", X.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("y", Y.ToString(CultureInfo.InvariantCulture));
             if (!String.IsNullOrEmpty(TargetScreen))
                 node.SetAttribute("targetScreen", TargetScreen);
             if (Persistent)
                 node.SetAttribute("persistent", Persistent.ToString());
-            node.SetAttribute("duration", Duration.ToString());
+            node.SetAttribute("duration", Duration.ToString(CultureInfo.InvariantCulture));
         }
 
         public override bool UsesAsset(Asset a)

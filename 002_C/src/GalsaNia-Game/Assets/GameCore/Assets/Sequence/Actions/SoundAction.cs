@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {
@@ -71,7 +72,7 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             }
             if (node.Attributes["volume"] != null)
             {
-                Volume = Single.Parse(node.Attributes["volume"].Value);
+                Volume = Single.Parse(node.Attributes["volume"].Value, CultureInfo.InvariantCulture);
             }
             if (node.Attributes["blocking"] != null)
             {
@@ -89,7 +90,7 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 
             node.SetAttribute("sceneObjectId", SceneObjectId);
             node.SetAttribute("soundId", SoundId);
-            node.SetAttribute("volume", Volume.ToString());
+            node.SetAttribute("volume", Volume.ToString(CultureInfo.InvariantCulture));
             if (!Blocking) node.SetAttribute("blocking", Blocking.ToString());
         }
     }

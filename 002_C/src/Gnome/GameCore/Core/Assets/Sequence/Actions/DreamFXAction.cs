@@ -1,6 +1,7 @@
 using System;
 
 using System.Xml;
+using System.Globalization;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 {
@@ -30,16 +31,16 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
         public override void FromXml(XmlNode node)
         {
             base.FromXml(node);
-            TweenDuration = float.Parse(node.Attributes["tweenDuration"].Value);
-            DistorationValue = float.Parse(node.Attributes["distortionValue"].Value);
-            FalloffValue = float.Parse(node.Attributes["falloffValue"].Value);
+            TweenDuration = float.Parse(node.Attributes["tweenDuration"].Value, CultureInfo.InvariantCulture);
+            DistorationValue = float.Parse(node.Attributes["distortionValue"].Value, CultureInfo.InvariantCulture);
+            FalloffValue = float.Parse(node.Attributes["falloffValue"].Value, CultureInfo.InvariantCulture);
         }
         public override void ToXml(XmlElement node)
         {
             base.ToXml(node);
-            node.SetAttribute("tweenDuration", TweenDuration.ToString());
-            node.SetAttribute("distortionValue", DistorationValue.ToString());
-            node.SetAttribute("falloffValue", FalloffValue.ToString());
+            node.SetAttribute("tweenDuration", TweenDuration.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("distortionValue", DistorationValue.ToString(CultureInfo.InvariantCulture));
+            node.SetAttribute("falloffValue", FalloffValue.ToString(CultureInfo.InvariantCulture));
         }
 
         protected DreamFXParameters _dreamEffectParameters;

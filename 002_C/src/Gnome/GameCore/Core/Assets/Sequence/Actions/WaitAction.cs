@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 using GalsaNia.Game.Core.Util;
 
 namespace GalsaNia.Game.Core.Assets.Sequence.Actions
@@ -81,7 +82,7 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
             base.FromXml(node);
 
             if (node.Attributes["duration"] != null)
-                duration = float.Parse(node.Attributes["duration"].Value);
+                duration = float.Parse(node.Attributes["duration"].Value, CultureInfo.InvariantCulture);
 
             if (node.Attributes["skipable"] != null)
                 skipable = bool.Parse(node.Attributes["skipable"].Value);
@@ -94,7 +95,7 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
         public override void ToXml(XmlElement node)
         {
             base.ToXml(node);
-            node.SetAttribute("duration", duration.ToString());
+            node.SetAttribute("duration", duration.ToString(CultureInfo.InvariantCulture));
             if (this.skipable)
                 node.SetAttribute("skipable", this.skipable.ToString());
 
