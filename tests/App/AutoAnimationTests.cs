@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests.App
 {
-	/// <summary>How an auto-animated object chooses its next visual state and its next idle (issue 10).</summary>
+	/// <summary>How an auto-animated object chooses its next visual state and its next idle.</summary>
 	public class AutoAnimationTests
 	{
 		static AutoAnimationConfig Config()

@@ -11,7 +11,7 @@ using Quality = GalsaNia.UnityPlugins.Game.ApplicationComponents.QualityManager.
 
 namespace Tests.App
 {
-	/// <summary>Graphics quality and image effects as the program joins them (issue 10).</summary>
+	/// <summary>Graphics quality and image effects as the program joins them.</summary>
 	[Collection("App")]
 	public class QualityTests
 	{

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Tests.App
 {
-	/// <summary>Music, speech and video as the program joins them (issue 9).</summary>
+	/// <summary>Music, speech and video as the program joins them.</summary>
 	[Collection("App")]
 	public class SoundTests
 	{
