@@ -61,6 +61,16 @@ namespace Tests.StateChart
 		}
 
 		[Fact]
+		public void AConditionThatFailsTakesNoTransitionAndLeavesTheScriptGlobalsAsTheyWere()
+		{
+			InstanceId door = Start(StateChartPool.CreateStateChartFromFile(Path.Combine(Dir, "door.xml")), "door");
+			StateChartPool.SendEvent("knock", "hard", door);
+			Assert.True(StateChartPool.IsInState("closed", door));
+			Assert.Null(binding["this"]);
+			Assert.Null(binding["eventdata"]);
+		}
+
+		[Fact]
 		public void XmiChartRuns()
 		{
 			InstanceId lamp = Start(StateChartPool.CreateStateChartFromFile(Path.Combine(Dir, "lamp.xmi")), "lamp");

@@ -91,7 +91,7 @@ namespace GalsaNia.StateChart.Engine.LuaDataBinding
                         for (int i = 0; i < pi.Length; i++)
                         {
                             lsFuncArgNames.Add(pi[i].Name);
-                            lsFuncArgTypes.Add(FuncArgTypes[i]);
+                            lsFuncArgTypes.Add(FuncArgTypes != null ? FuncArgTypes[i] : null);
                         }
 
                         // 添加到此包装类中
@@ -189,11 +189,17 @@ namespace GalsaNia.StateChart.Engine.LuaDataBinding
                         this["this"] = this[instanceId.ToString()];
                         this["eventdata"] = eventdata;
 
-                        object[] result = _luaVM.DoString(script);
+                        object[] result;
+                        try
+                        {
+                            result = _luaVM.DoString(script);
+                        }
+                        finally
+                        {
+                            this[instanceId.ToString()] = this["this"];
 
-                        this[instanceId.ToString()] = this["this"];
-
-                        _PopGlobals();
+                            _PopGlobals();
+                        }
 
                         return result;
 
@@ -224,7 +230,7 @@ namespace GalsaNia.StateChart.Engine.LuaDataBinding
                         instanceId);
 
                     // 获取第一个bool返回值
-                    bool bRt = true;
+                    bool bRt = result != null;
                     if (result != null)
                     {
                         foreach (object retvalue in result)
