@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using GalsaNia.Game.Core.Assets;
+using GalsaNia.Game.Core.Assets.Pools;
 using GalsaNia.Game.Core.Game;
 using Xunit;
 
@@ -25,6 +27,19 @@ namespace Tests.Core
 			{
 				Assert.True(Chapter.Get<ItemAsset>("items_key").Logic.InState("lying"));
 				Assert.True(Chapter.Get<ItemAsset>("items_door").Logic.InState("open"));
+			}
+		}
+
+		[Fact]
+		public void TheManagerReportsAClearedPoolOnceItsAssetsAreGone()
+		{
+			using (new Chapter())
+			{
+				PoolManager pools = PoolManager.Instance;
+				Asset[] seen = null;
+				pools.PoolCleared += new EventHandler((sender, e) => seen = pools.GetAssets());
+				pools.GetPool<ItemPool>().Clear();
+				Assert.DoesNotContain(seen, a => a.Id == "items_key");
 			}
 		}
 

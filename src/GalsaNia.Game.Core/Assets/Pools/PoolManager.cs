@@ -110,11 +110,11 @@ namespace GalsaNia.Game.Core.Assets.Pools {
         }
 
         private void assetPool_PoolCleared(object sender, EventArgs e) {
-            FirePoolCleared();
             allAssets.Clear();
             foreach (BaseAssetPool p in pools.Values) {
                 allAssets.AddRange(p.GetAssets());
             }
+            FirePoolCleared();
         }
 
         private void assetPool_AssetChanged(object sender, AssetEventArgs e) {
