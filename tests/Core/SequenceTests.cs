@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Xml;
 using GalsaNia.Game.Core.Assets;
@@ -84,8 +85,22 @@ namespace Tests.Core
 		}
 
 		[Fact]
+		public void ACameraFocusHoldsTheSequenceForItsDuration()
+		{
+			context.SequencePlayer.PlaySequence(Sequence("sequences_focus"), ActionSequencePlayer.MAIN_CHANNEL);
+			Run(10);
+			Assert.Equal("", binding["trace"]);
+
+			int ms = Run(1000);
+			Assert.False(context.SequencePlayer.IsActive);
+			Assert.InRange(ms, 300, 600);
+			Assert.Equal("focused;", binding["trace"]);
+		}
+
+		[Fact]
 		public void SyncGroupEventDelayedTriggerAndSkip()
 		{
+			Assert.Equal(new[] { "w", "s1", "p" }, Sequence("sequences_edited").GetInitialActions().Select(a => a.Id));
 			context.SequencePlayer.PlaySequence(Sequence("sequences_edited"), ActionSequencePlayer.MAIN_CHANNEL);
 			Run(10);
 			Assert.Equal("together;", binding["trace"]);

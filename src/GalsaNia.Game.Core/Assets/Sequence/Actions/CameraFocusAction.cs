@@ -8,8 +8,10 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
     /// Lets the camera focus a scene object, with zoom and pan, over a duration.
     /// </summary>
     [ActionType("CameraFocusAction")]
-    public class CameraFocusAction : InstantAction
+    public class CameraFocusAction : FixedTimeAction
     {
+        private float timeLeft;
+
         public override string Type
         {
             get { return "CameraFocusAction"; }
@@ -25,6 +27,21 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
         /// seconds the camera takes
         /// </summary>
         public float Duration { get; set; }
+
+        protected override void _Start()
+        {
+            this.timeLeft = Duration;
+            base._Start();
+        }
+
+        public override void Update(int milliseconds)
+        {
+            base.Update(milliseconds);
+
+            timeLeft -= milliseconds / 1000.0f;
+            if (timeLeft <= 0)
+                this.Done = true;
+        }
 
         public override void FromXml(XmlNode node)
         {

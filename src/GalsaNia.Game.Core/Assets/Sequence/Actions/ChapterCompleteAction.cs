@@ -23,12 +23,12 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 
         public override void FromXml(XmlNode node)
         {
-            // nothing to do              
+            base.FromXml(node);
         }
 
         public override void ToXml(XmlElement node)
         {
-            // nothing to do
+            base.ToXml(node);
         }
     }
 }

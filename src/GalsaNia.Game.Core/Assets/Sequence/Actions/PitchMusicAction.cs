@@ -37,11 +37,13 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 
         public override void FromXml(XmlNode node)
         {
+            base.FromXml(node);
             this.Time = float.Parse(node.Attributes["time"].Value, CultureInfo.InvariantCulture);
         }
 
         public override void ToXml(XmlElement node)
         {
+            base.ToXml(node);
             node.SetAttribute("time", this.Time.ToString(CultureInfo.InvariantCulture));
         }
     }

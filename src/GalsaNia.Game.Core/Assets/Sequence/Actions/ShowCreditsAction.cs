@@ -38,10 +38,12 @@ namespace GalsaNia.Game.Core.Assets.Sequence.Actions
 
         public override void FromXml(XmlNode node)
         {
+            base.FromXml(node);
         }
 
         public override void ToXml(XmlElement node)
         {
+            base.ToXml(node);
         }
     }
 }
