@@ -32,6 +32,12 @@ namespace GalsaNia.UnityPlugins.Game.Behaviours.Slave
 			}
 		}
 
+		private void OnDestroy ()
+		{
+			if (master != null)
+				master.UnregisterAnimationStartedEvent (OnAnimationStarted);
+		}
+
 		private void OnAnimationStarted (GameObject gameObject, AbstractAnimationProvider sender, string animationName)
 		{
 			if (_animation.HasAnimation (animationName)) {

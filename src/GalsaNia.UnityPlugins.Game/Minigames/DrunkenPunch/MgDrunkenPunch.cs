@@ -425,10 +425,10 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.DrunkenPunch
 				Rect safeArea = Application.GuiSystem.SafeFrame.ScreenRect;
 
 				if(Mathf.Abs(coord.y) > (safeArea.height-_settings.TargetHeight) / 2 && coord.y*outDir.y > 0)
-				   outDir = new Vector3(-outDir.x, outDir.y, outDir.z);
+				   outDir = new Vector3(outDir.x, -outDir.y, outDir.z);
 				
 				if(Mathf.Abs(coord.x) > (safeArea.width-_settings.TargetWidth ) / 2 && coord.x*outDir.x > 0)
-				   outDir = new Vector3(outDir.x, -outDir.y, outDir.z);
+				   outDir = new Vector3(-outDir.x, outDir.y, outDir.z);
 			}
 			
 			return outDir;

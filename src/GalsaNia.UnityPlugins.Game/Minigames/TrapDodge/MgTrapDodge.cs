@@ -295,6 +295,7 @@ namespace GalsaNia.UnityPlugins.Game.Minigames.TrapDodge
             if (_background != null)
             {
                 Application.InputManager.OnMainVectorChanged -= OnMainVectorChanged;
+                Application.InputManager.UnRegisterAction(InputAction.BackAction, OnBackActionHandler, 50);
                 _logic.BoulderMoveEvent -= OnBoulderMove;
                 _logic.GolemMoveEvent -= OnGolemMove;
                 _background.OnEffectDone -= OnBackgroundFXDoneHandler;
