@@ -37,8 +37,10 @@ namespace Tests.Core
 			{
 				PoolManager pools = PoolManager.Instance;
 				Asset[] seen = null;
-				pools.PoolCleared += new EventHandler((sender, e) => seen = pools.GetAssets());
+				EventHandler record = (sender, e) => seen = pools.GetAssets();
+				pools.PoolCleared += record;
 				pools.GetPool<ItemPool>().Clear();
+				pools.PoolCleared -= record;
 				Assert.DoesNotContain(seen, a => a.Id == "items_key");
 			}
 		}
